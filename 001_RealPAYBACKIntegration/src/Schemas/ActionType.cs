@@ -1,0 +1,11 @@
+namespace Real.PAYBACK.Integration.Schemas
+{
+    /// <summary>
+    /// Member names are lower case, so their text form is lower case.
+    /// </summary>
+    public enum ActionType
+    {
+        grant,
+        revoke
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using DravaVo;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DravaVo.Features.Account.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AccountPage
+    {
+        public AccountPage()
+        {
+            InitializeComponent();
+
+            // Runs after InitializeComponent, so these values replace the title, image and colour
+            // set in the XAML.
+            Title = StyleHelper.Translate("ViewsAccountPageTitle");
+            TitleImage = "user.svg";
+            TitleImageColor = Color.White;
+        }
+
+        private void OnFrameTapped(object sender, EventArgs e)
+        {
+            // Only Frame senders are marked; the tapped frame keeps this StyleId afterwards.
+            if (sender is Frame component) component.StyleId = "frametapped";
+        }
+    }
+}

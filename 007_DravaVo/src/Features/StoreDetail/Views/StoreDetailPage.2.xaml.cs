@@ -1,0 +1,6 @@
+namespace DravaVo.Features.StoreDetail.Views
+{
+    public partial class StoreDetailPage
+    {
+    }
+}

@@ -1,0 +1,16 @@
+#pragma warning disable 1591
+
+#pragma warning restore 1591
+namespace DravaVo.Droid {
+	
+	
+	/// <summary>
+	///  Accessesor for generated resources
+	/// </summary>
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.1.111")]
+	public partial class Resource {
+		static Resource() {
+			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+	}
+}
