@@ -100,7 +100,7 @@ namespace Real.MELBENO
             ActiveProfile = profile;
         }
 
-        public MelbenoToken Token { get; set; }
+        public RossoToken Token { get; set; }
         
         public Generated.User User => _user;
         public List<Address> Addresses { get; set; }
@@ -133,7 +133,7 @@ namespace Real.MELBENO
             {
                 Log.WriteEntry(TAG, "RequestLogin() called.");
                 var url = _profile.TokenURL;
-                var body = new MelbenoLoginRequest()
+                var body = new RossoLoginRequest()
                 {
                     GrantType = "password",
                     Scope = "openid",
@@ -149,7 +149,7 @@ namespace Real.MELBENO
                     // configure new token
                     var tokenExpire = DateTime.Now.AddSeconds(data.Expires_in);
                     var tokenExpireTimeStamp = TimeConverter.GetUnixTime(tokenExpire);
-                    Token = new MelbenoToken(data.Access_token, data.Refresh_token, tokenExpireTimeStamp.ToString() ?? "");
+                    Token = new RossoToken(data.Access_token, data.Refresh_token, tokenExpireTimeStamp.ToString() ?? "");
                     
                     LoginComplete?.Invoke(this, new LoginCompleteEventArgs(Token));
                 };
@@ -192,7 +192,7 @@ namespace Real.MELBENO
                         Log.WriteEntry(TAG, "RequestProviderLogin() successful");
                         // Expires is passed through unchanged, unlike password login, which
                         // converts a relative lifetime into a Unix time.
-                        Token = new MelbenoToken(data.AccessToken, data.RefreshToken, data.Expires.ToString() ?? "");
+                        Token = new RossoToken(data.AccessToken, data.RefreshToken, data.Expires.ToString() ?? "");
                         // LoginComplete is raised here with TokenRefreshedEventArgs rather than
                         // LoginCompleteEventArgs, so handlers must not assume the concrete
                         // argument type.
@@ -230,7 +230,7 @@ namespace Real.MELBENO
         /// The client credentials go in a Basic auth header, because there is no user token yet at
         /// sign-up.
         /// </summary>
-        public string Register(MelbenoRegisterRequestBody body)
+        public string Register(RossoRegisterRequestBody body)
         {
             string requestId = Guid.NewGuid().ToString();
             try
@@ -241,7 +241,7 @@ namespace Real.MELBENO
                 var url = _profile.BasePlatformUrl;
                 var auth = _loginClient.FormatBasicAuthHeader(_profile.ClientID, _profile.ClientSecret);
                 
-                Action<MelbenoRegisterResponseBody, ErrorSchema, string> successCallback = (MelbenoRegisterResponseBody data, ErrorSchema status, string id) =>
+                Action<RossoRegisterResponseBody, ErrorSchema, string> successCallback = (RossoRegisterResponseBody data, ErrorSchema status, string id) =>
                 {
                     // from api documentation, response may be resulting 200 with a logical error
                     if (data.Response.Equals("OK"))
@@ -299,7 +299,7 @@ namespace Real.MELBENO
                 Log.WriteEntry(TAG, "RequestProviderRegister() called");
 
                 // Create the standard MELBENO register url
-                var url = _profile.FallbackMelbenoUrl;
+                var url = _profile.FallbackRossoUrl;
                 var body = new RapRegisterRequestBody
                 {
                     Type = provider,
@@ -348,7 +348,7 @@ namespace Real.MELBENO
                 // exactly as given, with no escaping.
                 var body = "{\"email\":\"" + username + "\"}";
 
-                Action<MelbenoRecoveryResponseBody, ErrorSchema, string> successCallback = (MelbenoRecoveryResponseBody data, ErrorSchema status, string id) =>
+                Action<RossoRecoveryResponseBody, ErrorSchema, string> successCallback = (RossoRecoveryResponseBody data, ErrorSchema status, string id) =>
                 {
                     OperationCompleted?.Invoke(this, new OperationCompleteEventArgs(id, status.Code ,status.Message));
                 };
@@ -468,7 +468,7 @@ namespace Real.MELBENO
                 //Create the correct Refresh Login request body:
                 var url = _profile.TokenURL;
                 var auth = _loginClient.FormatBasicAuthHeader(_profile.ClientID, _profile.ClientSecret);
-                var body = new MelbenoRefreshTokenRequest
+                var body = new RossoRefreshTokenRequest
                 {
                     GrantType = "refresh_token",
                     RefreshToken = Token.RefreshToken
@@ -480,7 +480,7 @@ namespace Real.MELBENO
                     // The expiry is computed as the current Unix time plus Expires_in. For
                     // example, 1000 + 3600 gives 4600, which has the same meaning as the value
                     // password login stores.
-                    Token = new MelbenoToken(data.Access_token, data.Refresh_token, (TimeConverter.GetUnixTime() + data.Expires_in).ToString() ?? "");
+                    Token = new RossoToken(data.Access_token, data.Refresh_token, (TimeConverter.GetUnixTime() + data.Expires_in).ToString() ?? "");
                     TokenRefreshed?.Invoke(this, new TokenRefreshedEventArgs(Token));
                 };
 

@@ -16,10 +16,10 @@ namespace Real.MELBENO.Abstractions
         /// <summary>
         /// The enum is cast to its numeric value, so a 404 becomes Code 404.
         /// </summary>
-        public ErrorSchema GetStatus(HttpStatusCode code, string message, string description)
+        public ErrorSchema GetStatus(HttpStatusCode? code, string message, string description)
         {
             return new ErrorSchema() {
-                Code = (int) code,
+                Code = (int) (code ?? 0),
                 Message = message,
                 Description = description
             };

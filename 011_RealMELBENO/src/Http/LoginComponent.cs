@@ -20,7 +20,7 @@ namespace Real.MELBENO.Http
         /// with requestId so the caller can match replies. An exception thrown inside either
         /// callback is caught below and sent to Sentry, and neither callback is called again.
         /// </summary>
-        public async void RequestLogin(string baseUrl, MelbenoLoginRequest body, Action<TokenSchema, ErrorSchema, string> success, Action<ErrorSchema, string> failure, string requestId)
+        public async void RequestLogin(string baseUrl, RossoLoginRequest body, Action<TokenSchema, ErrorSchema, string> success, Action<ErrorSchema, string> failure, string requestId)
         {
             try
             {
@@ -50,7 +50,7 @@ namespace Real.MELBENO.Http
             }
         }
 
-        async Task<(ErrorSchema, TokenSchema)> RequestLoginPOST(string baseUrl, MelbenoLoginRequest body)
+        async Task<(ErrorSchema, TokenSchema)> RequestLoginPOST(string baseUrl, RossoLoginRequest body)
         {
             string where = $"{this}.ServerCartRequestAsync";
             try
@@ -168,7 +168,7 @@ namespace Real.MELBENO.Http
                     // A malformed body makes Newtonsoft throw a reader exception, which the
                     // general handler turns into 500. A null body throws ArgumentNullException,
                     // which the ArgumentException handler turns into 502.
-                    ErrorSchema error = JsonConvert.DeserializeObject<ErrorSchema>(response.Error.Content);
+                    ErrorSchema error = JsonConvert.DeserializeObject<ErrorSchema>((response.Error as ApiException)?.Content);
 
                     RapLoginResponseBody apiErrorReponse = null;
 
@@ -210,13 +210,13 @@ namespace Real.MELBENO.Http
         /// <summary>
         /// The authentication value is passed as-is to the REST interface for this call.
         /// </summary>
-        public async void Register(string baseUrl, string authentication, MelbenoRegisterRequestBody body, Action<MelbenoRegisterResponseBody, ErrorSchema, string> success, Action<ErrorSchema, string> failure, string requestId)
+        public async void Register(string baseUrl, string authentication, RossoRegisterRequestBody body, Action<RossoRegisterResponseBody, ErrorSchema, string> success, Action<ErrorSchema, string> failure, string requestId)
         {
             try
             {
                 if (!IsOnline) { failure(new ErrorSchema { Code = 521, Message = "App is offline" }, requestId); return; }
 
-                (ErrorSchema, MelbenoRegisterResponseBody) result = await RegisterPOST(baseUrl, authentication, body);
+                (ErrorSchema, RossoRegisterResponseBody) result = await RegisterPOST(baseUrl, authentication, body);
 
                 if (result.Item2 != null)
                 {
@@ -237,26 +237,26 @@ namespace Real.MELBENO.Http
         /// Unlike the provider variants, this method drops the error body, so an HTTP error always
         /// yields a null result and a failure callback.
         /// </summary>
-        async Task<(ErrorSchema, MelbenoRegisterResponseBody)> RegisterPOST(string baseUrl, string authentication, MelbenoRegisterRequestBody body)
+        async Task<(ErrorSchema, RossoRegisterResponseBody)> RegisterPOST(string baseUrl, string authentication, RossoRegisterRequestBody body)
         {
             string where = $"{this}.ServerCartRequestAsync";
             try
             {
                 Interfaces.ILogin apiResponse = GetRestService<Interfaces.ILogin>(baseUrl);
 
-                Polly.PolicyResult<ApiResponse<MelbenoRegisterResponseBody>> restResult = null;
+                Polly.PolicyResult<ApiResponse<RossoRegisterResponseBody>> restResult = null;
 
                 restResult = await Policy.ExecuteAndCaptureAsync(async () => await apiResponse.Register(authentication, body));
 
                 if (restResult.Result.Content != null)
                 {
-                    ApiResponse<MelbenoRegisterResponseBody> response = restResult.Result;
+                    ApiResponse<RossoRegisterResponseBody> response = restResult.Result;
 
                     return (GetStatus(response.StatusCode, response.ReasonPhrase, null), response.Content);
                 }
                 else if (restResult.Result.Error != null)
                 {
-                    ApiResponse<MelbenoRegisterResponseBody> response = restResult.Result;
+                    ApiResponse<RossoRegisterResponseBody> response = restResult.Result;
 
                     return (GetStatus(response.StatusCode, response.Error.Message, response.Error.StackTrace), null);
                 }
@@ -334,7 +334,7 @@ namespace Real.MELBENO.Http
 
                     // A null error body makes Newtonsoft throw ArgumentNullException, which maps
                     // to 502. Unparseable JSON maps to 500.
-                    ErrorSchema error = JsonConvert.DeserializeObject<ErrorSchema>(response.Error.Content);
+                    ErrorSchema error = JsonConvert.DeserializeObject<ErrorSchema>((response.Error as ApiException)?.Content);
 
                     RapRegisterResponseBody apiErrorReponse = null;
 
@@ -376,7 +376,7 @@ namespace Real.MELBENO.Http
         /// The refresh flow mirrors RequestLogin: a token reaches success, and everything else
         /// reaches failure with a status.
         /// </summary>
-        public async void RefreshToken(string baseUrl, string authentication, MelbenoRefreshTokenRequest body, Action<TokenSchema, ErrorSchema, string> success, Action<ErrorSchema, string> failure, string requestId)
+        public async void RefreshToken(string baseUrl, string authentication, RossoRefreshTokenRequest body, Action<TokenSchema, ErrorSchema, string> success, Action<ErrorSchema, string> failure, string requestId)
         {
             try
             {
@@ -403,7 +403,7 @@ namespace Real.MELBENO.Http
         /// The error mapping is identical to RequestLoginPOST: 400 for a bad URL or an empty
         /// response, 502 for argument errors, and 500 otherwise.
         /// </summary>
-        async Task<(ErrorSchema, TokenSchema)> RefreshTokenPOST(string baseUrl, string authentication, MelbenoRefreshTokenRequest body)
+        async Task<(ErrorSchema, TokenSchema)> RefreshTokenPOST(string baseUrl, string authentication, RossoRefreshTokenRequest body)
         {
             string where = $"{this}.ServerCartRequestAsync";
             try

@@ -10,7 +10,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Polly;
 using Real.MELBENO.Abstractions;
-using Real.MELBENO.RestCore;
 using Sentry;
 using Task = System.Threading.Tasks.Task; 
 
@@ -31,7 +30,7 @@ namespace Real.MELBENO.Http
             string baseUrl,
             string linkTemplate,
              string body,
-            Action<MelbenoRecoveryResponseBody, ErrorSchema,string> success,
+            Action<RossoRecoveryResponseBody, ErrorSchema,string> success,
             Action<ErrorSchema,string> failure, string requestId)
         {
             try
@@ -66,7 +65,7 @@ namespace Real.MELBENO.Http
         /// status. The body is non-null only on success. Exceptions are mapped to 400, 502 or 500
         /// and reported to Sentry.
         /// </summary>
-        private async Task<(ErrorSchema, MelbenoRecoveryResponseBody)> PasswordRecoveryPOST(
+        private async Task<(ErrorSchema, RossoRecoveryResponseBody)> PasswordRecoveryPOST(
             string baseUrl,
             string linkTemplate,
              string body
@@ -81,7 +80,7 @@ namespace Real.MELBENO.Http
                 // A REST client for IUsers is obtained for each call from baseUrl. A malformed
                 // baseUrl is expected to throw UriFormatException, which is mapped to 400 below.
                 apiResponse = GetRestService<IUsers>(baseUrl);
-                PolicyResult<ApiResponse<MelbenoRecoveryResponseBody>> response = null;
+                PolicyResult<ApiResponse<RossoRecoveryResponseBody>> response = null;
                 // ExecuteAndCaptureAsync returns the outcome instead of rethrowing. If every
                 // attempt fails with an exception, response.Result is the default value, null. The
                 // null access below then lands in the general catch and maps to 500.
@@ -93,7 +92,7 @@ namespace Real.MELBENO.Http
                 if (response.Result.Content != null)
                 {
                     var responseResult = response.Result;
-                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase),
+                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase, null),
                         responseResult.Content);
                 }
 
@@ -113,22 +112,22 @@ namespace Real.MELBENO.Http
                 // This is reached when there is neither content nor an error, for example a
                 // success status with an empty body. It is reported as 400 even though the server
                 // did not send 400.
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (UriFormatException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (ArgumentException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway"), null);
+                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway", null), null);
             }
             catch (Exception ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error"), null);
+                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error", null), null);
             }
         }
 
@@ -180,7 +179,7 @@ namespace Real.MELBENO.Http
                 if (response.Result.Content != null)
                 {
                     var responseResult = response.Result;
-                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase),
+                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase, null),
                         responseResult.Content);
                 }
 
@@ -195,22 +194,22 @@ namespace Real.MELBENO.Http
                         null);
                 }
 
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (UriFormatException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (ArgumentException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway"), null);
+                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway", null), null);
             }
             catch (Exception ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error"), null);
+                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error", null), null);
             }
         }
 
@@ -263,7 +262,7 @@ namespace Real.MELBENO.Http
                 if (response.Result.Content != null)
                 {
                     var responseResult = response.Result;
-                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase),
+                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase, null),
                         responseResult.Content);
                 }
 
@@ -278,22 +277,22 @@ namespace Real.MELBENO.Http
                         null);
                 }
 
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (UriFormatException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (ArgumentException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway"), null);
+                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway", null), null);
             }
             catch (Exception ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error"), null);
+                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error", null), null);
             }
         }
 
@@ -347,7 +346,7 @@ namespace Real.MELBENO.Http
                 if (response.Result.Content != null)
                 {
                     var responseResult = response.Result;
-                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase),
+                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase, null),
                         responseResult.Content);
                 }
 
@@ -362,22 +361,22 @@ namespace Real.MELBENO.Http
                         null);
                 }
 
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (UriFormatException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (ArgumentException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway"), null);
+                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway", null), null);
             }
             catch (Exception ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error"), null);
+                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error", null), null);
             }
         }
 
@@ -431,7 +430,7 @@ namespace Real.MELBENO.Http
                 if (response.Result.Content != null)
                 {
                     var responseResult = response.Result;
-                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase),
+                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase, null),
                         responseResult.Content);
                 }
 
@@ -446,22 +445,22 @@ namespace Real.MELBENO.Http
                         null);
                 }
 
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (UriFormatException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (ArgumentException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway"), null);
+                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway", null), null);
             }
             catch (Exception ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error"), null);
+                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error", null), null);
             }
         }
 
@@ -521,7 +520,7 @@ namespace Real.MELBENO.Http
                 if (response.Result.StatusCode == HttpStatusCode.NoContent || response.Result.StatusCode == HttpStatusCode.PreconditionFailed  || response.Result.StatusCode == HttpStatusCode.Conflict)
                 {
                     var responseResult = response.Result;
-                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase),
+                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase, null),
                         "success");
                 }
 
@@ -536,22 +535,22 @@ namespace Real.MELBENO.Http
                         null);
                 }
 
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (UriFormatException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (ArgumentException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway"), null);
+                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway", null), null);
             }
             catch (Exception ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error"), null);
+                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error", null), null);
             }
         }
 
@@ -607,7 +606,7 @@ namespace Real.MELBENO.Http
                 if (response.Result.Content != null)
                 {
                     var responseResult = response.Result;
-                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase),
+                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase, null),
                         responseResult.Content);
                 }
 
@@ -622,22 +621,22 @@ namespace Real.MELBENO.Http
                         null);
                 }
 
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (UriFormatException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (ArgumentException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway"), null);
+                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway", null), null);
             }
             catch (Exception ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error"), null);
+                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error", null), null);
             }
         }
 
@@ -693,7 +692,7 @@ namespace Real.MELBENO.Http
                 if (response.Result.Content != null)
                 {
                     var responseResult = response.Result;
-                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase),
+                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase, null),
                         responseResult.Content);
                 }
 
@@ -708,22 +707,22 @@ namespace Real.MELBENO.Http
                         null);
                 }
 
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (UriFormatException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (ArgumentException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway"), null);
+                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway", null), null);
             }
             catch (Exception ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error"), null);
+                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error", null), null);
             }
         }
 
@@ -777,7 +776,7 @@ namespace Real.MELBENO.Http
                 if (response.Result.Content != null)
                 {
                     var responseResult = response.Result;
-                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase),
+                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase, null),
                         responseResult.Content);
                 }
 
@@ -792,22 +791,22 @@ namespace Real.MELBENO.Http
                         null);
                 }
 
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (UriFormatException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (ArgumentException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway"), null);
+                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway", null), null);
             }
             catch (Exception ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error"), null);
+                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error", null), null);
             }
         }
 
@@ -865,7 +864,7 @@ namespace Real.MELBENO.Http
                 if (response.Result.Content != null)
                 {
                     var responseResult = response.Result;
-                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase),
+                    return (GetStatus(responseResult.StatusCode, responseResult.ReasonPhrase, null),
                         responseResult.Content);
                 }
 
@@ -880,22 +879,22 @@ namespace Real.MELBENO.Http
                         null);
                 }
 
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (UriFormatException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust"), null);
+                return (GetStatus(HttpStatusCode.BadRequest, "Bad Reqeust", null), null);
             }
             catch (ArgumentException ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway"), null);
+                return (GetStatus(HttpStatusCode.BadGateway, "Bad Gateway", null), null);
             }
             catch (Exception ex)
             {
                 SentrySdk.CaptureException(ex);
-                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error"), null);
+                return (GetStatus(HttpStatusCode.InternalServerError, "Internal Server Error", null), null);
             }
         }
     }
