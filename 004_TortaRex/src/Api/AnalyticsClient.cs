@@ -16,6 +16,7 @@ namespace TortaRex.Api
         private static object _syncRoot = new object();
         private static AnalyticsClient _instance;
         private const string API_KEY = "<API_KEY>";
+        // BASE_URL is the default; the environment variable ANALYTICS_BASE_URL, when set, names another server.
         private const string BASE_URL = "https://api.apps.shop.example";
 
         public static AnalyticsClient Instance
@@ -82,7 +83,7 @@ namespace TortaRex.Api
             string method = $"{this}.EventPOST";
             try
             {
-                IAnalyticsApi apiResponse = GetRestService<IAnalyticsApi>(BASE_URL);
+                IAnalyticsApi apiResponse = GetRestService<IAnalyticsApi>(Environment.GetEnvironmentVariable("ANALYTICS_BASE_URL") ?? BASE_URL);
                 // ExecuteAndCaptureAsync records the outcome instead of throwing it, so the
                 // retries finish before the result is inspected.
                 var policyResult = await Policy.ExecuteAndCaptureAsync(async () =>
