@@ -16,9 +16,21 @@ namespace Tests
         private static readonly Lazy<string> _root = new Lazy<string>(() =>
         {
             StandIn.DataFolder = Path.Combine(Path.GetTempPath(), "device-tests-" + Guid.NewGuid().ToString("N"));
-            var app = ServerProgram.Build(Array.Empty<string>());
-            app.StartAsync().GetAwaiter().GetResult();
-            return app.Urls is { Count: > 0 } urls ? new System.Collections.Generic.List<string>(urls)[0] : "http://localhost:5080";
+            // Another test run on this machine may hold the port for a while: wait for it, at most two minutes.
+            for (var attempt = 0; ; attempt++)
+            {
+                var app = ServerProgram.Build(Array.Empty<string>());
+                try
+                {
+                    app.StartAsync().GetAwaiter().GetResult();
+                    break;
+                }
+                catch (IOException) when (attempt < 120)
+                {
+                    System.Threading.Thread.Sleep(1000);
+                }
+            }
+            return "http://localhost:5080";
         });
 
         /// <summary>The server's root URL, starting it first if needed.</summary>
