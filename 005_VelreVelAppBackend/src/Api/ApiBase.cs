@@ -23,7 +23,7 @@ namespace VelreVel.AppBackend.Api
                 BaseAddress = new Uri(baseUrl)
             };
 
-            var restService = RestService.For<T>(getHttpClient);
+            var restService = RestService.For<T>(getHttpClient, new RefitSettings(new NewtonsoftJsonContentSerializer()));
 
             return restService;
         }

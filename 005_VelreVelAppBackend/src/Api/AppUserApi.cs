@@ -311,9 +311,9 @@ namespace VelreVel.AppBackend.Api
             {
                 // Any request type other than the two handled here sends an empty reference type.
                 string rType = "";
-                if (reqType == RequestType.RealApp) {
+                if (reqType == RequestType.ROSSO) {
                     rType = "r";
-                } else if (reqType == RequestType.OneSignal) {
+                } else if (reqType == RequestType.ONE_SIGNAL) {
                     rType = "o";
                 }
                 

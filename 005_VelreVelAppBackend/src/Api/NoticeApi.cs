@@ -78,14 +78,14 @@ namespace VelreVel.AppBackend.Api
 					{
 						if (api.statusCode == HttpStatusCode.OK)
 						{
-							ApiEvents.Instance.AppNotice.RaiseRequestCompleteEvent(this, new AppNoticeEventArgs(success: true, api.Response, requestedAt));
+							ApiEvents.Instance.AppNotice.RaiseRequestCompleteEvent(this, new AppNoticeEventArgs(available: true, api.Response, requestedAt));
 							return;
 						}
 						else
-							ApiEvents.Instance.AppNotice.RaiseRequestCompleteEvent(this, new AppNoticeEventArgs(success: false, requestedAt));
+							ApiEvents.Instance.AppNotice.RaiseRequestCompleteEvent(this, new AppNoticeEventArgs(available: false, requestedAt));
 					}
 					else
-						ApiEvents.Instance.AppNotice.RaiseRequestCompleteEvent(this, new AppNoticeEventArgs(success: false, requestedAt));
+						ApiEvents.Instance.AppNotice.RaiseRequestCompleteEvent(this, new AppNoticeEventArgs(available: false, requestedAt));
 				}
 				catch (Exception ex)
 				{
@@ -93,7 +93,7 @@ namespace VelreVel.AppBackend.Api
 				}
 			}
 			else
-				ApiEvents.Instance.AppNotice.RaiseRequestCompleteEvent(this, new AppNoticeEventArgs(success: false, DateTime.Now));
+				ApiEvents.Instance.AppNotice.RaiseRequestCompleteEvent(this, new AppNoticeEventArgs(available: false, DateTime.Now));
 		}
 
 		/// <summary>

@@ -103,7 +103,7 @@ namespace VelreVel.AppBackend.Api
             {
                 // The Refit client is built with RestService.For directly, not GetRestService as
                 // in the other services, and a new one is created on every call.
-                var apiResponse = RestService.For<IOffersApi>(Config.BaseUri);
+                var apiResponse = RestService.For<IOffersApi>(Config.BaseUri, new RefitSettings(new NewtonsoftJsonContentSerializer()));
 
                 // Exceptions inside the delegate are captured, not thrown. On failure Result is
                 // default, so the .Content check below throws and ends in the general catch.
@@ -161,7 +161,7 @@ namespace VelreVel.AppBackend.Api
 
                     // Only food maps to "food"; every other category type, including any added
                     // later, is sent as "nonfood".
-                    if (type == OfferCategoryType.food)
+                    if (type == OfferCategoryType.Food)
                     {
                         param = "food";
                     }
@@ -196,7 +196,7 @@ namespace VelreVel.AppBackend.Api
 
             try
             {
-                var apiResponse = RestService.For<IOffersApi>(Config.BaseUri);
+                var apiResponse = RestService.For<IOffersApi>(Config.BaseUri, new RefitSettings(new NewtonsoftJsonContentSerializer()));
 
                 var waitAndRetryPolicy = await Policy
                    .ExecuteAndCaptureAsync(async () => await apiResponse.GetCategories(authToken, type, bkz, langCode));
@@ -277,7 +277,7 @@ namespace VelreVel.AppBackend.Api
 
             try
             {
-                var apiResponse = RestService.For<IOffersApi>(Config.BaseUri);
+                var apiResponse = RestService.For<IOffersApi>(Config.BaseUri, new RefitSettings(new NewtonsoftJsonContentSerializer()));
 
                 var waitAndRetryPolicy = await Policy
                    .ExecuteAndCaptureAsync(async () => await apiResponse.GetOffersByCategory(authToken, categoryId, bkz, langCode));
