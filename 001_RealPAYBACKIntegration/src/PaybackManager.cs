@@ -834,6 +834,18 @@ namespace Real.PAYBACK.Integration
 			Log.WriteEntry(this.ToString(), "OnSuccessRequestConsentsState");
 
 			PaybackEvents.PaybackAccountConsentsStateReceived -= OnSuccessRequestConsentsState;
+
+			PaybackConsents consents = (PaybackConsents)e.Content;
+			ConsentsStatus status = consents.status ? ConsentsStatus.grant : ConsentsStatus.revoked;
+
+			if (consents.shortName == ConsentsType.INTEGRATION_MARKETING.ToString())
+			{
+				MarketingConsents = status;
+			}
+			else if (consents.shortName == ConsentsType.INTEGRATION_OIMIKI.ToString())
+			{
+				EWEConsents = status;
+			}
 		}
 
 		private void OnDeleteCacheFail(object sender, ObjectEventArgs e)

@@ -181,7 +181,7 @@ namespace Real.PAYBACK.Integration.Components
                 // unchanged to the caller, which then decides on success.
                 if(response.Result != null)
                 {
-                    return (response.Result.StatusCode, null);
+                    return (response.Result.StatusCode.Value, null);
                 }
                 if (response.Result.StatusCode == HttpStatusCode.Unauthorized)
                 {
@@ -235,7 +235,7 @@ namespace Real.PAYBACK.Integration.Components
 
                 if (response.Result != null)
                 {
-                    return (response.Result.StatusCode, null);
+                    return (response.Result.StatusCode.Value, null);
                 }
                 if (response.Result.StatusCode == HttpStatusCode.Unauthorized)
                 {
@@ -357,7 +357,7 @@ namespace Real.PAYBACK.Integration.Components
                 // code.
                 if (response.Result != null)
                 {
-                    return (response.Result.StatusCode, null);
+                    return (response.Result.StatusCode.Value, null);
                 }
                 if (response.Result.StatusCode == HttpStatusCode.Unauthorized)
                 {

@@ -10,7 +10,7 @@ namespace Real.PAYBACK.Integration.Events
     {
         public object Content { get; set; }
 
-        public ObjectEventArgs(object content)
+        public ObjectEventArgs(object content = null)
         {
             Content = content;
         }
