@@ -39,6 +39,7 @@ namespace StubServer
             app.MapAppBackend(data);
             app.MapPayback(data);
             app.MapProducts(data);
+            app.MapPaybackPages(data);
             return app;
         }
     }

@@ -110,13 +110,13 @@ namespace Real.PAYBACK.Integration.UI.ViewModels
         }
 
         /// <summary>
-        /// Returns true if paybackManager is <b>SERVICE_ACTIVE</b>
+        /// Returns true if paybackManager is <b>active</b>
         /// </summary>
         public bool IsPaybackActiv
         {
             get
             {
-                return (_paybackManager.ServiceStatus == ServiceStatusStates.SERVICE_ACTIVE);
+                return (_paybackManager.ServiceStatus == ServiceStatusStates.active);
             }
 
         }

@@ -220,20 +220,20 @@ private void UnsubscribeEvents()
                 {
                     return;
                 }
-                // Only the names of BACKENDCOMMUNICATION and DATAPROCESSING start a request; any
+                // Only the names of INTEGRATION_OIMIKI and INTEGRATION_MARKETING start a request; any
                 // other name is ignored, and the comparison is case-sensitive.
-                if (Enum.GetName(typeof(ConsentsType), ConsentsType.BACKENDCOMMUNICATION).Equals(ConsentName))
+                if (Enum.GetName(typeof(ConsentsType), ConsentsType.INTEGRATION_OIMIKI).Equals(ConsentName))
                 {
                     // Subscribes once per request and unsubscribes in the handler, so every reply
                     // removes one subscription; this view also handles replies to requests made
                     // elsewhere.
                     PaybackEvents.PaybackAccountConsentsStateReceived += OnPaybackConsentsReceived;
-                    PaybackManager.Instance.GetConsents(ConsentsType.BACKENDCOMMUNICATION);
+                    PaybackManager.Instance.GetConsents(ConsentsType.INTEGRATION_OIMIKI);
                 }
-                else if (Enum.GetName(typeof(ConsentsType), ConsentsType.DATAPROCESSING).Equals(ConsentName))
+                else if (Enum.GetName(typeof(ConsentsType), ConsentsType.INTEGRATION_MARKETING).Equals(ConsentName))
                 {
                     PaybackEvents.PaybackAccountConsentsStateReceived += OnPaybackConsentsReceived;
-                    PaybackManager.Instance.GetConsents(ConsentsType.DATAPROCESSING);
+                    PaybackManager.Instance.GetConsents(ConsentsType.INTEGRATION_MARKETING);
                 }
             }
             catch (Exception e)
