@@ -24,7 +24,8 @@ namespace StubServer
         {
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions
             {
-                Args = args,
+                // No file watching: the settings are read once at the start.
+                Args = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Append(args, "--hostBuilder:reloadConfigOnChange=false")),
                 ContentRootPath = AppContext.BaseDirectory
             });
             var port = builder.Configuration.GetValue("Port", 5080);
