@@ -83,11 +83,14 @@ namespace VelvaRia
                     VelvaRia.BarcodeSearch.BarcodeSearchComponent.BaseAaasUrl = config.AaaSBaseUrl;
 
                 }
-                IsCheckingRemoteConfig = false;
             }
             catch (Exception ex)
             {
                 Track.Exception(tag, ex);
+            }
+            finally
+            {
+                IsCheckingRemoteConfig = false;
             }
         }
 

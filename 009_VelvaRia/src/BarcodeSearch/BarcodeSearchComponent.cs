@@ -24,6 +24,7 @@ namespace VelvaRia.BarcodeSearch
         /// store.
         /// </summary>
         public static string _AaasStore = "8715";
+        // The default; the environment variable GTIN_BASE_URL, when set, names another server.
         private readonly string _baseGTINUrl = "http://opengtindb.org/";
         private readonly string _userId = "YOUR_OPENGTINDB_USER_ID";
 
@@ -140,7 +141,7 @@ namespace VelvaRia.BarcodeSearch
             var op = $"{this}.GetFromGTIN";
             try
             {
-                var api = GetRestService<IGTINRequest>(_baseGTINUrl);
+                var api = GetRestService<IGTINRequest>(Environment.GetEnvironmentVariable("GTIN_BASE_URL") ?? _baseGTINUrl);
 
                 PolicyResult<ApiResponse<HttpContent>> result = await Policy
                     .ExecuteAndCaptureAsync(async () => {
@@ -182,7 +183,7 @@ namespace VelvaRia.BarcodeSearch
                 var source = await result.Content.ReadAsByteArrayAsync();
                 // The reply is plain text with one key=value pair per line, such as "name=Milk"
                 // and "error=0".
-                var lines = Encoding.UTF7.GetString(source).Split('\n');
+                var lines = Encoding.UTF8.GetString(source).Split('\n');
 
                 foreach ( var line in lines )
                 {

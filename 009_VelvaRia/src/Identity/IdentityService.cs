@@ -206,10 +206,10 @@ namespace VelvaRia.Identity
 
                 // Gender "0" maps to male and any other value to female. Only fields that differ
                 // cause a request, and each request id is kept until its completion arrives.
-                if (User.Gender != (gender == "0" ? UserGender.male : UserGender.female))
+                if (User.Gender != (gender == "0" ? UserGender.M : UserGender.W))
                 {
-                    User.Gender = gender == "0" ? UserGender.male : UserGender.female;
-                    RequestIDList.Add(UserManager.Instance.ChangeGender(User.Gender == UserGender.male ? true : false));
+                    User.Gender = gender == "0" ? UserGender.M : UserGender.W;
+                    RequestIDList.Add(UserManager.Instance.ChangeGender(User.Gender == UserGender.W ? true : false));
                 }
 
                 if (User.GivenName != firstName)
@@ -498,8 +498,14 @@ namespace VelvaRia.Identity
                 // Each completion removes its own id. The user is saved and the event published
                 // once the last pending change is done. If no field changed, the list stays empty
                 // and no completion comes, so the handler stays attached.
-                RequestIDList.Remove(e.RequestId);
-                if (!RequestIDList.Any())
+                // Completions arrive on several threads at once, so the list is changed under a lock.
+                bool isLast;
+                lock (RequestIDList)
+                {
+                    RequestIDList.Remove(e.RequestId);
+                    isLast = !RequestIDList.Any();
+                }
+                if (isLast)
                 {
                     Gateway.Instance.Storage.SaveUser(User);
                     MessageBus.Instance.Publish(new UpdateUserCompletedEvent(false));

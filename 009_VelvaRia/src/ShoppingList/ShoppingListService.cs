@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using VelreVel.AppBackend.Logging;
 using VelvaRia.ShoppingList.Models;
 
 namespace VelvaRia.ShoppingList

@@ -9,6 +9,7 @@ using VelreVel.AppBackend.Model;
 using Real.MELBENO.Schemas.Generated;
 using Xamarin.Essentials;
 using System.Collections.ObjectModel;
+using Category = VelvaRia.WeeklyOffers.Models.Category;
 
 namespace VelvaRia.Storage
 {

@@ -2,7 +2,6 @@ using System;
 using VelreVel.AppBackend.Api;
 using VelreVel.AppBackend.Events;
 using VelreVel.AppBackend.Events.Models;
-using CalnoNor;
 using EventBus;
 using Xamarin.Essentials;
 

@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading.Tasks;
 using VelreVel.AppBackend;
 using VelreVel.AppBackend.Api;
-using CalnoNor;
 using VelvaRia.WeeklyOffers.Models;
 using QualaLia;
 using QualaLia.Models;
@@ -265,8 +264,8 @@ namespace VelvaRia.WeeklyOffers
         }
 
         /// <summary>
-        /// Combines two category types into one list in request order: Offers first, then
-        /// OutDutyCategories.
+        /// Combines two category types into one list in request order: Food first, then
+        /// NonFood.
         /// </summary>
         public async Task<bool> DownloadAllOfferCategories()
         {
@@ -285,7 +284,7 @@ namespace VelvaRia.WeeklyOffers
                 }
                 var allCategories = new List<Category>();
                 var allCategResponse = await OffersApi.Instance.GetCategories(
-                    QualaLia.Schemas.Offers.Categories.OfferCategoryType.Offers,
+                    QualaLia.Schemas.Offers.Categories.OfferCategoryType.Food,
                     Gateway.Instance.MyStore.Bkz,
                     langCode);
                 // A failed or non-ok reply adds nothing, but the method continues, so a partial or
@@ -299,7 +298,7 @@ namespace VelvaRia.WeeklyOffers
                 }
 
                 allCategResponse = await OffersApi.Instance.GetCategories(
-                    QualaLia.Schemas.Offers.Categories.OfferCategoryType.OutDutyCategories,
+                    QualaLia.Schemas.Offers.Categories.OfferCategoryType.NonFood,
                     Gateway.Instance.MyStore.Bkz,
                     langCode);
                 if (allCategResponse != null && allCategResponse.Stat.ToLower().Equals("ok"))

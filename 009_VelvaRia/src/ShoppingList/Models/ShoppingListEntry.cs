@@ -1,5 +1,4 @@
 using System;
-using VelreVel.AppBackend.Logging;
 
 namespace VelvaRia.ShoppingList.Models
 {

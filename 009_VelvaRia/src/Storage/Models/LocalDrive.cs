@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using VelreVel.AppBackend.Helpers;
-using VelreVel.AppBackend.Logging;
 using VelreVel.AppBackend.Model;
 using VelvaRia.ShoppingList.Models;
 using VelvaRia.StoreInfo.Models;

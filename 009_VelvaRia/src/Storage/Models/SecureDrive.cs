@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Real.MELBENO.Schemas.Generated;
-using VelreVel.AppBackend.Logging;
 using VelreVel.AppBackend.Model;
 using Xamarin.Essentials;
 using VelvaRia.Identity.Models;
@@ -260,7 +259,7 @@ namespace VelvaRia.Storage.Models
             try
             {
                 var social = await GetSocial();
-                EventBus.MessageBus.Instance.Publish(new Events.SocialLoadedEvent("", social));
+                EventBus.MessageBus.Instance.Publish(new Events.SocialLoadedEvent("", social, false));
 
                 return true;
             }

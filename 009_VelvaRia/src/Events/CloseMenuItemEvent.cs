@@ -1,0 +1,14 @@
+using EventBus.Interfaces;
+
+namespace VelvaRia.Events
+{
+    public class CloseMenuItemEvent : IMessage
+    {
+        public bool IsOnMainThread { get; set; }
+
+        public CloseMenuItemEvent(bool save)
+        {
+            IsOnMainThread = save;
+        }
+    }
+}

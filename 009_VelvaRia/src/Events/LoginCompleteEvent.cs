@@ -1,0 +1,9 @@
+using EventBus.Interfaces;
+
+namespace VelvaRia.Events
+{
+    public class LoginCompleteEvent : IMessage
+    {
+        public bool IsOnMainThread { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace VelvaRia.Models
+{
+    public enum ProductionMode
+    {
+        Production
+    }
+}

@@ -1,0 +1,12 @@
+namespace VelvaRia.ShoppingList.Models
+{
+    public enum ShoppingListEntryOperation
+    {
+        Add,
+        Complete,
+        Create,
+        Remove,
+        TextChange,
+        ToggleIsComplete
+    }
+}
