@@ -20,8 +20,17 @@ namespace Tests.Accounts
         public UserManagerTests()
         {
             _ = TestServer.Root;
-            UserManager.Init(ProfileMode.Live, ProfilePlatform.Android);
-            _m = UserManager.Instance;
+            try
+            {
+                _m = UserManager.Instance;
+            }
+            catch (InvalidOperationException)
+            {
+                // The app calls Init once; PaybackManager keeps the instance it was created with.
+                UserManager.Init(ProfileMode.Live, ProfilePlatform.Android);
+                _m = UserManager.Instance;
+            }
+            _m.Token = null;
         }
 
         /// <summary>Makes a request and gives the first event it raised on the handler field.</summary>
