@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using DravaVo.Base.Hybrid.JS;
-using DravaVo.Base.Hybrid.Models;
 using Xamarin.Forms;
 
 namespace DravaVo.Base.Hybrid

@@ -1,5 +1,4 @@
 using System;
-using Real.Models;
 using VelvaRia;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -7,7 +7,6 @@ using Acr.UserDialogs;
 using DravaVo.Base;
 using DravaVo.Base.ViewModels;
 using DravaVo.Features.Account.Views;
-using DravaVo.GlobalResources;
 using DravaVo.Validations;
 using EventBus;
 using EventBus.Interfaces;
@@ -330,7 +329,7 @@ namespace DravaVo.Features.Account.ViewModels
             try
             {
                 // Only Female maps to "1". Every other gender value, including unset, becomes "0".
-                Gender.Value = User.Gender == UserGender.Female ? "1" : "0";
+                Gender.Value = User.Gender == UserGender.W ? "1" : "0";
 
                 FirstName.Value = User.GivenName;
                 LastName.Value = User.FamilyName;

@@ -8,7 +8,6 @@ using System;
 namespace DravaVo.Features.Account.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Features/Account/Views/AccountOverviewPage.xaml")]
     public partial class AccountOverviewPage : BaseContentPage
     {
         public AccountOverviewPage()
