@@ -111,10 +111,6 @@ namespace VelvaRia.WeeklyOffers.Models
         public Product()
         {
         }
-        /// <summary>
-        /// BildStandard, BildExtra and BildSlider must be non-null, or StartsWith throws and the
-        /// whole offer list load fails.
-        /// </summary>
         public Product(QualaLia.Schemas.Offers.Angebote angebote)
         {
             Href = angebote.Href;
@@ -132,7 +128,7 @@ namespace VelvaRia.WeeklyOffers.Models
             PreisAlt = angebote.PreisAlt;
             Preis = angebote.Preis;
             PreisUVP = angebote.PreisUVP;
-            if (angebote.BildStandard.StartsWith("https://legacy-shop.example"))
+            if (angebote.BildStandard?.StartsWith("https://legacy-shop.example") == true)
             {
                 BildStandard = angebote.BildStandard.Replace("https://legacy-shop.example", "https://www.shop.example");
             }
@@ -140,7 +136,7 @@ namespace VelvaRia.WeeklyOffers.Models
             {
                 BildStandard = angebote.BildStandard;
             }
-            if (angebote.BildExtra.StartsWith("https://legacy-shop.example"))
+            if (angebote.BildExtra?.StartsWith("https://legacy-shop.example") == true)
             {
                 BildExtra = angebote.BildExtra.Replace("https://legacy-shop.example", "https://www.shop.example");
             }
@@ -148,7 +144,7 @@ namespace VelvaRia.WeeklyOffers.Models
             {
                 BildExtra = angebote.BildExtra;
             }
-            if (angebote.BildSlider.StartsWith("https://legacy-shop.example"))
+            if (angebote.BildSlider?.StartsWith("https://legacy-shop.example") == true)
             {
                 BildSlider = angebote.BildSlider.Replace("https://legacy-shop.example", "https://www.shop.example");
             }

@@ -156,6 +156,7 @@ namespace DravaVo.Features.BarcodeScanner.ViewModels
         }
 
         public string Barcode { get; set; }
+        private Color _headerBackgroundColor;
         public Color HeaderBackgroundColor
         {
             get { return _headerBackgroundColor; }

@@ -2,6 +2,7 @@ using System;
 using DravaVo.Base.Views;
 using DravaVo.Features.BarcodeScanner.ViewModels;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 

@@ -3,15 +3,12 @@ using System;
 using Acr.UserDialogs;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using PaybackIntegration.UI;
 
 
 using DravaVo.Base;
 using DravaVo.Base.ViewModels;
-using DravaVo.Features.Home.Helpers;
 using VelvaRia;
 using VelvaRia.CouponCenter.Models;
-using DravaVo.Features.CouponCenter.Models;
 using DravaVo.Features.CouponCenter.Helpers;
 
 namespace DravaVo.Features.CouponCenter.ViewModels

@@ -1,13 +1,13 @@
 using System;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using DravaVo.Features.CouponCenter.Helpers;
 using DravaVo.Features.Language;
 using VelvaRia;
-using VelvaRia.Helpers;
 using VelvaRia.CouponCenter.Models;
 
 

@@ -69,13 +69,15 @@ namespace DravaVo.Features.ShoppingList.ViewModels
             {
                 ShoppingListCollectionLoadedSub = MessageBus.Instance.Subscribe<ShoppingListCollectionLoadedEvent>(OnShoppingListCollectionLoaded);
 
+                // These drop every earlier handler for the event type before subscribing. Then
+                // only the newest overview instance handles a remove, create or add-product
+                // request, and one request is not handled once per created view model.
+                MessageBus.Instance.ClearSubscriptions(typeof(RemoveShoppingListEvent));
                 RemoveShoppingListSub = MessageBus.Instance.Subscribe<RemoveShoppingListEvent>(OnRemoveShoppingList);
 
+                MessageBus.Instance.ClearSubscriptions(typeof(CreateShoppingListEvent));
                 CreateShoppingListSub = MessageBus.Instance.Subscribe<CreateShoppingListEvent>(OnCreateShoppingList);
 
-                // This drops every earlier handler for this event type before subscribing. Then
-                // only the newest overview instance handles an add-product request, and one
-                // product is not added once per created view model.
                 MessageBus.Instance.ClearSubscriptions(typeof(AddProductToShoppingListEvent));
                 AddProductToShoppingListEventSub = MessageBus.Instance.Subscribe<AddProductToShoppingListEvent>(OnAddProductToShoppingList);
             }

@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DravaVo.Features.ShoppingList.Views
 {
-    [XamlFilePath("Features/ShoppingList/Views/ShoppingListCardView.xaml")]
     public partial class ShoppingListCardView : ContentView
     {
         public ShoppingListCardView()

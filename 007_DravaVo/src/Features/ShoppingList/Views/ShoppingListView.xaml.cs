@@ -1,7 +1,6 @@
 using System;
 using EventBus;
 using DravaVo;
-using DravaVo.Core.Pages;
 using VelvaRia;
 using VelvaRia.Events;
 using VelvaRia.ShoppingList.Models;
@@ -86,7 +85,7 @@ namespace DravaVo.Features.ShoppingList.Views
 				// Empty or whitespace-only input publishes nothing and leaves the text in place.
 				// Otherwise the item goes out as a new, not-completed entry, and the box is
 				// cleared afterwards so the next blur can't add it again.
-				MessageBus.Instance.Publish(new ShoppingListEntryOperationEvent(new ShoppingListEntry(entry.Text, false), ShoppingListEntryOperation.Add, true));
+				MessageBus.Instance.Publish(new ShoppingListEntryOperationEvent(new ShoppingListEntry(entry.Text, false), ShoppingListEntryOperation.Create, true));
 				entry.Text = "";
 			}
 			catch (Exception exception)

@@ -47,8 +47,8 @@ namespace DravaVo.Features.ShoppingList.Views
 				MessageBus.Instance.Publish(
 					new ShoppingListEntryOperationEvent(
 					entry: entry,
-					operation: ShoppingListEntryOperation.Add,
-					save: true));
+					operation: ShoppingListEntryOperation.TextChange,
+					main: true));
 			}
 			catch (Exception ex)
 			{
@@ -109,8 +109,8 @@ namespace DravaVo.Features.ShoppingList.Views
 				MessageBus.Instance.Publish(
 					new ShoppingListEntryOperationEvent(
 					entry: entry,
-					operation: ShoppingListEntryOperation.Complete,
-					save: true));
+					operation: ShoppingListEntryOperation.ToggleIsComplete,
+					main: true));
 			}
 			catch (Exception ex)
 			{
@@ -142,7 +142,7 @@ namespace DravaVo.Features.ShoppingList.Views
 					new ShoppingListEntryOperationEvent(
 						entry: entry,
 						operation: ShoppingListEntryOperation.Remove,
-						save: true
+						main: true
 					)
 				);
 			}

@@ -42,6 +42,7 @@ namespace DravaVo.Features.StoreDetail.ViewModels
         bool _markthalleForFamiliesAvailable;
         bool _isPetrolstationAvailable;
         bool _currentStoreIsMarkthalle;
+        Color _myStoreBackgroundColor;
 
         #endregion
         #region Property
@@ -342,14 +343,12 @@ namespace DravaVo.Features.StoreDetail.ViewModels
                 // "0123 456" becomes "0123456".
                 phoneNumber = phoneNumber.Replace(" ", "");
 
-                // The branch is picked by substring, so the call resource text must contain
-                // "anrufen" and the copy text must contain "kopieren". The cancel text must
-                // contain neither, so cancelling does nothing.
-                if (answer.Contains("anrufen"))
+                // The branch is picked by the texts of the buttons, so cancelling does nothing.
+                if (answer.EndsWith((string)Application.Current.Resources["ViewsStoreDetailPageCallStorePromptAnswerCall"]))
                 {
                     PhoneDialer.Open(phoneNumber);
                 }
-                else if (answer.Contains("kopieren"))
+                else if (answer.Equals((string)Application.Current.Resources["ViewsStoreDetailPageCallStorePromptAnswerCopy"]))
                 {
                     await Clipboard.SetTextAsync(phoneNumber);
 
