@@ -431,7 +431,7 @@ namespace DravaVo.Features.Account.ViewModels
 
                 if (User == null)
                 {
-                    GetRossoUserData();
+                    User = Gateway.Instance.Identity.GetUserData();
                 }
 
                 if (_email.IsValid && _repeatEmail.IsValid)

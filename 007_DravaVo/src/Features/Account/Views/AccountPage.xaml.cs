@@ -17,6 +17,8 @@ namespace DravaVo.Features.Account.Views
             Title = StyleHelper.Translate("ViewsAccountPageTitle");
             TitleImage = "user.svg";
             TitleImageColor = Color.White;
+            // The form shows the signed-in user's data.
+            (BindingContext as ViewModels.AccountPageViewModel)?.GetRossoUserData();
         }
 
         private void OnFrameTapped(object sender, EventArgs e)

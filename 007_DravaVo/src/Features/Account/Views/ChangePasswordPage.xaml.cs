@@ -1,9 +1,7 @@
 using TortaRex;
 using DravaVo.Base.Views;
 using DravaVo.Features.Account.ViewModels;
-using DravaVo.Helpers;
 using DravaVo.Resources;
-using DravaVo.Services.Navigation;
 using System;
 using Xamarin.Forms;
 

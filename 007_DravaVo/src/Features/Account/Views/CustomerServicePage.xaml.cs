@@ -89,15 +89,16 @@ namespace DravaVo.Features.Account.Views
                     (string) Application.Current.Resources[
                         "ViewsCustomerServicePageCallCustomerServicePromptAnswerCopy"]);
 
-                // The answer is matched by substring, so the call and copy resource texts must
-                // contain "anrufen" and "kopieren". Any other answer, including cancel, does
-                // nothing.
-                if (anwser.Contains("anrufen"))
+                // The answer is matched against the call and copy texts of the current language.
+                // Any other answer, including cancel, does nothing.
+                if (anwser.EndsWith((string) Application.Current.Resources[
+                        "ViewsCustomerServicePageCallCustomerServicePromptAnswerCall"]))
                 {
                     // Dialed without the spaces shown in the prompt.
                     PhoneDialer.Open("08000000000");
                 }
-                else if (anwser.Contains("kopieren"))
+                else if (anwser == (string) Application.Current.Resources[
+                        "ViewsCustomerServicePageCallCustomerServicePromptAnswerCopy"])
                 {
                     await Clipboard.SetTextAsync("08000000000");
                     Base.Toast.MakeText(

@@ -1,10 +1,8 @@
 using System;
 using Xamarin.Forms;
 using DravaVo.Base;
-using DravaVo.Base.Models;
 using DravaVo.Base.Views;
 using DravaVo.Features.Account.ViewModels;
-using TortaRex = TortaRex;
 using VelvaRia;
 using APermissions = Plugin.Permissions.Abstractions;
 using Xamarin.Essentials;

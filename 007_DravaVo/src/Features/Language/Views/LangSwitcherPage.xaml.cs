@@ -14,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DravaVo.Features.Language.Views
 {
-    [XamlFilePath("Features/Language/Views/LangSwitcherPage.xaml")]
     public partial class LangSwitcherPage : BaseContentPage
     {
         #region FIELDS
