@@ -41,6 +41,7 @@ namespace StubServer
             app.MapPayback(data);
             app.MapProducts(data);
             app.MapPaybackPages(data);
+            app.MapPromotions(data);
             app.MapLegal(data);
             return app;
         }

@@ -1,7 +1,4 @@
 using DravaVo.Base.Views;
-using DravaVo.Features.Common.Views;
-using DravaVo.Features.Shopping;
-using DravaVo.Features.Shopping.Models;
 using VelvaRia;
 using TortaRex;
 using System;
