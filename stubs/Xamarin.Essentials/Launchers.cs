@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials: what the app hands to the system (browser, other apps, mail, phone,
-// clipboard, maps) is shown to the user by the host through StandIn.RequestShown; permissions are granted
+// clipboard, share, maps) is shown to the user by the host through StandIn.RequestShown; permissions are granted
 // unless the setting DEVICE_PERMISSIONS is "denied".
 using System;
 using System.Collections.Generic;
@@ -100,6 +100,24 @@ namespace Xamarin.Essentials
         {
             Text = text;
             StandIn.Show("copied: " + text);
+            return Task.CompletedTask;
+        }
+    }
+
+    public class ShareTextRequest
+    {
+        public string Title { get; set; }
+
+        public string Text { get; set; }
+
+        public string Subject { get; set; }
+    }
+
+    public static class Share
+    {
+        public static Task RequestAsync(ShareTextRequest request)
+        {
+            StandIn.Show("share: " + request?.Text);
             return Task.CompletedTask;
         }
     }

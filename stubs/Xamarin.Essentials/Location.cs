@@ -111,4 +111,12 @@ namespace Xamarin.Essentials
             return Task.FromResult<IEnumerable<Location>>(hits);
         }
     }
+
+    /// <summary>The device has no such feature (such as location).</summary>
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+        public FeatureNotSupportedException(string message) : base(message)
+        {
+        }
+    }
 }

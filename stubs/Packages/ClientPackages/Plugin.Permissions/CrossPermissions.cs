@@ -25,6 +25,10 @@ namespace Plugin.Permissions
     {
     }
 
+    public class LocationPermission : BasePermission
+    {
+    }
+
     public static class CrossPermissions
     {
         public static PermissionsImplementation Current => PermissionsImplementation.Current;

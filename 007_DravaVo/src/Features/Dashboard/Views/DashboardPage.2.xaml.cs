@@ -1,7 +1,5 @@
-using DravaVo.Base.Commands;
 using DravaVo.Base.ViewModels;
 using DravaVo.Base.Views;
-using DravaVo.Constants;
 using DravaVo.Features.Dashboard.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

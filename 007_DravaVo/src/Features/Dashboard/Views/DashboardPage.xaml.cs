@@ -6,14 +6,11 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using DravaVo.Helpers;
 using DravaVo.Base.Views;
 using QualaLia;
 using EventBus;
 using VelvaRia.Events;
 using DravaVo.Features.Dashboard.ViewModels;
-using DravaVo.Features.Onboarding.Views;
-using DravaVo.Features.Onboarding.ViewModels;
 
 namespace DravaVo.Features.Dashboard.Views
 {

@@ -101,7 +101,7 @@ namespace DravaVo.Features.FlyoutMenu.Views
 
                 // The returned task is not awaited, so navigation failures after the first await
                 // do not reach this catch.
-                Shell.Current.GoToAsync(nameof(Features.FlyoutMenu.Views.LangSwitcherPage));
+                Shell.Current.GoToAsync(nameof(Features.Language.Views.LangSwitcherPage));
             }
             catch (Exception ex)
             {

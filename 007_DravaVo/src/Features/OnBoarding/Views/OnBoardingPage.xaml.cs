@@ -271,7 +271,7 @@ namespace DravaVo.Features.OnBoarding.Views
                 {
                     Track.Warning(tag, "GPS data could not be received");
                     _location = _defaultLocation;
-                    viewModel.GetStoresViaLocation(_defaultLocation, umkreis: 50);
+                    viewModel.GetStoresViaLocation(_defaultLocation, radius: 50);
                 }
             }
             catch (Exception e)
@@ -290,7 +290,7 @@ namespace DravaVo.Features.OnBoarding.Views
                 // The map is built on the UI thread because Initialize continues here after
                 // awaiting the location lookup.
                 Device.BeginInvokeOnMainThread(() => {
-                    var map = new Map
+                    var map = new Mapsui.Map
                     {
                         CRS = "EPSG:3857",
                         Transformation = new MinimalTransformation(),
@@ -518,7 +518,7 @@ namespace DravaVo.Features.OnBoarding.Views
                 {
                     Track.Warning(tag, "GPS data could not be received");
                     _location = _defaultLocation;
-                    viewModel.GetStoresViaLocation(_defaultLocation, umkreis: 50);
+                    viewModel.GetStoresViaLocation(_defaultLocation, radius: 50);
                 }
             }
             catch (Exception ex)
@@ -687,7 +687,7 @@ namespace DravaVo.Features.OnBoarding.Views
                 {
                     Track.Warning(tag, "GPS data could not be received");
                     _location = _defaultLocation;
-                    viewModel.GetStoresViaLocation(_defaultLocation, umkreis: 50);
+                    viewModel.GetStoresViaLocation(_defaultLocation, radius: 50);
                 }
             }
             catch (Exception ex)
