@@ -1,22 +1,17 @@
-using QRScanner.Shared.QR;
 using QualaLia.Models;
 using DravaVo.Base;
 using DravaVo.Base.Permissions;
-using DravaVo.Features.CouponCenter.DTO;
 using DravaVo.Features.Language;
 using DravaVo.Features.Push;
 using DravaVo.Features.StartPage.Views;
 using DravaVo.Resources;
 using DravaVo.Styles;
-using ROSSO.Shared.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Extensions.Svg;
 using Xamarin.Forms.Xaml;
 using EventBus;
 using EventBus.Interfaces;
-using global::QualaLia.Client;
 using VelvaRia;
-using VelvaRia.Environment;
 using VelvaRia.Events;
 using VelvaRia.Models;
 using VelvaRia.Storage;
@@ -25,7 +20,6 @@ using Xamarin.Essentials;
 using System.Threading.Tasks;
 using OneSignalSDK.Xamarin;
 using OneSignalSDK.Xamarin.Core;
-using DravaVo.Features.Menu;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Real.PAYBACK.Integration;
@@ -146,12 +140,12 @@ namespace DravaVo
             ServiceManager.Instance.OnStartOrResume();
 
             // crash on launch during huawei review 05-01-2021
-            if (DeviceInfo.Manufacturer.ToUpper().Equals("HUAWEI") == false)
+            if (Xamarin.Essentials.DeviceInfo.Manufacturer.ToUpper().Equals("HUAWEI") == false)
                 RegisterDeeplinks();
 
             // Every start initialises analytics with a fresh random ID. A later
             // tracking-permission event may call Init again.
-            TortaRex.Analytics.Instance.Init(Guid.NewGuid().ToString(), useValues: false);
+            TortaRex.Analytics.Instance.Init(Guid.NewGuid().ToString(), trackingAllowed: false);
             TortaRex.Analytics.Instance.OnStart();
 
 
@@ -475,16 +469,16 @@ namespace DravaVo
                 // true. Any other status skips Init.
                 if (e.Permission == CrossATTStatus.Authorized || e.Permission == CrossATTStatus.NotDetermined)
                 {
-                    TortaRex.Analytics.Instance.Init(Guid.NewGuid().ToString(), useValues: false);
+                    TortaRex.Analytics.Instance.Init(Guid.NewGuid().ToString(), trackingAllowed: false);
                 }
                 else if (e.Permission == CrossATTStatus.Denied)
                 {
-                    TortaRex.Analytics.Instance.Init(Guid.NewGuid().ToString(), useValues: false);
+                    TortaRex.Analytics.Instance.Init(Guid.NewGuid().ToString(), trackingAllowed: false);
                 }
                 else if (e.Permission == CrossATTStatus.Unsupported)
                 {
                     string traceKey = DependencyService.Get<IDeviceIdentifierService>().GetIdentifier();
-                    TortaRex.Analytics.Instance.Init(traceKey, useValues: true);
+                    TortaRex.Analytics.Instance.Init(traceKey, trackingAllowed: true);
                 }
 
             }
@@ -502,7 +496,7 @@ namespace DravaVo
             {
                 // The check runs only on iOS 14 and later, where App Tracking Transparency exists.
                 // Other platforms and older iOS versions never trigger a permission check here.
-                if (Device.RuntimePlatform == Device.iOS && (DeviceInfo.Version.Major >= 14))
+                if (Device.RuntimePlatform == Device.iOS && (Xamarin.Essentials.DeviceInfo.Version.Major >= 14))
                 {
                     // One-shot 1000 ms delay. On iOS the check is then marshalled to the main
                     // thread.

@@ -16,6 +16,7 @@ namespace DravaVo
     using System.Collections.Generic;
     using Xamarin.Essentials;
     using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
 
     /// <summary>
     /// AppShell : Shell

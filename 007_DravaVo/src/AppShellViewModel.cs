@@ -9,7 +9,6 @@ using TortaRex;
 using Real.MELBENO.Schemas.Generated;
 using VelreVel.AppBackend.Model;
 using DravaVo.Base;
-using DravaVo.Base.Controls;
 using DravaVo.Base.ViewModels;
 using DravaVo.Features.Alerts.Views;
 using DravaVo.Features.BarcodeScanner.Views;
@@ -18,8 +17,6 @@ using DravaVo.Features.OnBoarding.Views;
 using DravaVo.Features.StoreDetail.Views;
 using VelvaRia;
 using VelvaRia.Events;
-using VelvaRia.Identity.Core.Events;
-using VelvaRia.MyStore.Core.Events;
 using VelvaRia.StoreInfo.Models;
 using VelvaRia.Storage;
 using Acr.UserDialogs;
@@ -183,9 +180,9 @@ namespace DravaVo
                 // Android is asked again whenever the status is not granted. iOS asks only while
                 // the status is Unknown and otherwise offers the settings page, because the system
                 // prompt is not shown twice there.
-                PermissionStatus status = await CrossPermissions.Current.CheckPermissionStatusAsync<CameraPermission>();
+                Plugin.Permissions.Abstractions.PermissionStatus status = await CrossPermissions.Current.CheckPermissionStatusAsync<CameraPermission>();
 
-                if (status != PermissionStatus.Granted)
+                if (status != Plugin.Permissions.Abstractions.PermissionStatus.Granted)
                 {
                     // android only
                     if (Device.RuntimePlatform == Device.Android)
@@ -202,7 +199,7 @@ namespace DravaVo
                     if (Device.RuntimePlatform == Device.iOS)
                     {
                         // Permission not yet requested
-                        if (status == PermissionStatus.Unknown)
+                        if (status == Plugin.Permissions.Abstractions.PermissionStatus.Unknown)
                         {
                             //Do request
                             await Task.Run(() =>
@@ -224,7 +221,7 @@ namespace DravaVo
 
                 // The scanner opens only when the status is granted after the request. The
                 // settings route never sets it to granted, so the user has to tap again on return.
-                if (status == PermissionStatus.Granted)
+                if (status == Plugin.Permissions.Abstractions.PermissionStatus.Granted)
                 {
                     Analytics.Instance.OnNavigateTo("BarcodeScannerPage");
                     await Shell.Current.Navigation.PushModalAsync(new BarcodeScannerPage(""), true);
@@ -281,6 +278,8 @@ namespace DravaVo
                 Track.Exception(TAG, e);
             }
         }
+
+        public ICommand BackCommand { private set; get; }
 
         private async void BackCommandAction()
         {

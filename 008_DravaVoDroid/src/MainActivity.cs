@@ -15,6 +15,7 @@ using VelvaRia;
 using VelvaRia.Events;
 using VelvaRia.Models;
 using Firebase;
+using Sentry;
 using Shiny;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -66,7 +67,7 @@ namespace DravaVo.Droid
             Xamarin.Essentials.Platform.Init(this, savedInstanceState);
             ZXing.Net.Mobile.Forms.Android.Platform.Init();
             
-            Real.MELBENO.UserManager.Init(Real.MELBENO.Profile.ProfileMode.Production, Real.MELBENO.Profile.ProfilePlatform.Android);
+            Real.MELBENO.UserManager.Init(Real.MELBENO.Profile.ProfileMode.Live, Real.MELBENO.Profile.ProfilePlatform.Android);
             Gateway.ProductionMode = ProductionMode.Production;
 
             //Android Apple Sign In Init
@@ -85,7 +86,7 @@ namespace DravaVo.Droid
             LocationRequestFailedSub = MessageBus.Instance.Subscribe<LocationRequestFailedEvent>(OnLocationRequestFailed);
             DownloadPdfEventSub = MessageBus.Instance.Subscribe<DownloadPdfEvent>(OnDownloadPdf);
 
-            Forms.Init(this, savedInstanceState);
+            global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
             
             // Glide is initialised after Forms.Init.
             Android.Glide.Forms.Init(this);

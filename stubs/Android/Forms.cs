@@ -48,12 +48,24 @@ namespace Xamarin.Forms
             }
         }
 
-        /// <summary>An assembly loaded after Init (the app's parts load as they are first used) registers its renderers too.</summary>
+        private static readonly MethodInfo RegisterSingleton = typeof(DependencyService).GetMethod(nameof(DependencyService.RegisterSingleton));
+
+        /// <summary>
+        /// An assembly loaded after Init (the app's parts load as they are first used) registers its renderers too, and
+        /// its DependencyService implementations ([assembly: Dependency]), each one instance for its interfaces.
+        /// </summary>
         private static void RegisterRenderers(Assembly assembly)
         {
             try
             {
                 Registrar.RegisterRenderers(assembly.GetCustomAttributes<ExportRendererAttribute>().ToArray());
+                foreach (var dependency in assembly.GetCustomAttributesData().Where(a => a.AttributeType == typeof(DependencyAttribute)))
+                {
+                    var implementor = (Type)dependency.ConstructorArguments[0].Value;
+                    var instance = Activator.CreateInstance(implementor);
+                    foreach (var service in implementor.GetInterfaces())
+                        RegisterSingleton.MakeGenericMethod(service).Invoke(null, new[] { instance });
+                }
             }
             catch (Exception)
             {

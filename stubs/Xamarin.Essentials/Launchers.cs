@@ -169,4 +169,20 @@ namespace Xamarin.Essentials
         public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
             => Task.FromResult(Status);
     }
+
+    /// <summary>A device feature (such as location) is switched off.</summary>
+    public class FeatureNotEnabledException : InvalidOperationException
+    {
+        public FeatureNotEnabledException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>The app lacks a permission it needs.</summary>
+    public class PermissionException : UnauthorizedAccessException
+    {
+        public PermissionException(string message) : base(message)
+        {
+        }
+    }
 }

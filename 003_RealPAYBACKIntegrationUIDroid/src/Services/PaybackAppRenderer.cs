@@ -6,6 +6,8 @@ using Xamarin.Forms;
 using Android.App;
 using System;
 
+[assembly: Dependency(typeof(Real.PAYBACK.Integration.UI.Droid.Services.PaybackAppRenderer))]
+
 namespace Real.PAYBACK.Integration.UI.Droid.Services
 {
     public class PaybackAppRenderer : IPaybackApp

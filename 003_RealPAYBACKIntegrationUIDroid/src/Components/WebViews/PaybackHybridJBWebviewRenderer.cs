@@ -8,6 +8,8 @@ using Xamarin.Forms.Platform.Android;
 
 using Real.PAYBACK.Integration.UI.Components.WebViews;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(PaybackHybridJBWebView), typeof(Real.PAYBACK.Integration.UI.Droid.Components.WebViews.PaybackHybridJBWebviewRenderer))]
+
 namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
 {
     /// <summary>

@@ -10,6 +10,8 @@ using Xamarin.Forms.Platform.Android;
 
 using Real.PAYBACK.Integration.UI.Components.WebViews;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(PaybackVoucherJBWebView), typeof(Real.PAYBACK.Integration.UI.Droid.Components.WebViews.PaybackVoucherJBWebViewRenderer))]
+
 namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
 {
     /// <summary>

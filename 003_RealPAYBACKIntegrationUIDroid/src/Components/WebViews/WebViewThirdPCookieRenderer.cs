@@ -4,6 +4,8 @@ using Android.Webkit;
 using Xamarin.Forms.Platform.Android;
 using Real.PAYBACK.Integration.UI.Components.WebViews;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(PaybackWebView), typeof(Real.PAYBACK.Integration.UI.Droid.Components.WebViews.WebViewThirdPCookieRenderer))]
+
 namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
 {
     /// <summary>

@@ -40,6 +40,11 @@ namespace Acr.UserDialogs
     {
         public static UserDialogs Instance { get; } = new UserDialogs();
 
+        /// <summary>The sheets are Xamarin.Forms' own here, so the activity needs no keeping.</summary>
+        public static void Init(Android.App.Activity activity)
+        {
+        }
+
         /// <summary>Shows the sheet; the action of the option chosen runs where the answer is given.</summary>
         public void ActionSheet(ActionSheetConfig config)
         {

@@ -47,6 +47,11 @@ namespace Plugin.Permissions
         public Task<PermissionStatus> RequestPermissionAsync<T>() where T : BasePermission, new()
             => Task.FromResult(Status);
 
+        /// <summary>The stand-in answers at once, so no request waits for the system's result.</summary>
+        public void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+        {
+        }
+
         public bool OpenAppSettings()
         {
             Xamarin.Essentials.AppInfo.ShowSettingsUI();

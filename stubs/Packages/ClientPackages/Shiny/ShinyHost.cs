@@ -1,4 +1,5 @@
-// Stand-in for Shiny (not served): the host's service container, set up by the app's ShinyStartup, and the job types.
+// Stand-in for Shiny (not served): the host's service container, set up by the app's ShinyStartup (on Android from the
+// application's OnCreate), and the job types.
 using Microsoft.Extensions.DependencyInjection;
 using Shiny.Jobs;
 using Shiny.Locations;
@@ -55,6 +56,31 @@ namespace Shiny
         public static void UseGps(this IServiceCollection services)
         {
             services.AddSingleton<IGpsManager, GpsManager>();
+        }
+    }
+
+    /// <summary>Android's start-up of Shiny: the application's OnCreate builds the services; the activity's results need no handling here.</summary>
+    public static class AndroidExtensions
+    {
+        private sealed class AndroidPlatform : IPlatform
+        {
+        }
+
+        public static void ShinyOnCreate(this Android.App.Application application, ShinyStartup startup)
+        {
+            ShinyHost.Init(new AndroidPlatform(), startup);
+        }
+
+        public static void ShinyOnRequestPermissionsResult(this Android.App.Activity activity, int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+        {
+        }
+
+        public static void ShinyOnActivityResult(this Android.App.Activity activity, int requestCode, Android.App.Result resultCode, Android.Content.Intent data)
+        {
+        }
+
+        public static void ShinyOnNewIntent(this Android.App.Activity activity, Android.Content.Intent intent)
+        {
         }
     }
 }
