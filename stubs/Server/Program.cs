@@ -41,8 +41,8 @@ namespace StubServer
             app.MapPayback(data);
             app.MapProducts(data);
             app.MapPaybackPages(data);
-            app.MapPromotions(data);
             app.MapLegal(data);
+            app.MapPromotions(data);
             return app;
         }
     }

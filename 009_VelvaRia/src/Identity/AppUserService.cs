@@ -284,7 +284,7 @@ namespace VelvaRia.Identity
                         GalbeFen = AppInfo.VersionString,
                         IsOneSignalEnabled = Gateway.Instance.Storage.GetOneSignalConsent(),
                         IsRadarEnabled = Gateway.Instance.Storage.GetRadarConsent(),
-                        StoreBkz = Gateway.Instance.MyStore.Bkz
+                        StoreBkz = Gateway.Instance.MyStore?.Bkz
                     });
                 }
                 else if(e.IsSuccess && e.User!=null)

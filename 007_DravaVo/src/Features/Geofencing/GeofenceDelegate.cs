@@ -1,7 +1,5 @@
 using VelreVel.AppBackend.Model;
 using DravaVo.Features.Push;
-using DravaVo.Storage;
-using DravaVo.Utils;
 using VelvaRia;
 using Shiny.Locations;
 using Shiny.Notifications;
@@ -9,6 +7,8 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using GeofenceRegion = Shiny.Locations.GeofenceRegion;
+using GeofenceState = Shiny.Locations.GeofenceState;
 
 namespace DravaVo.Features.Geofencing
 {

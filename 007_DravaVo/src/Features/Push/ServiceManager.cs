@@ -27,7 +27,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
-using Shiny.Infrastructure;
 
 
 using System.Collections.Generic;
@@ -542,7 +541,7 @@ namespace DravaVo.Features.Push
                 var lastHourlyTime = local.LoadGeneralItem(androidJobHelper.DailyStorageKey);
 
                 //start off the very first jobs for fresh installed users on a device
-                if (string.IsNullOrEmpty(lastWeeklyTime) && VersionTracking.IsFirstLaunchForCurrentBuild)
+                if (string.IsNullOrEmpty(lastWeeklyTime))
                 {
                     //run the weekly location job here
                     androidJobHelper.RunWeeklyJob();
@@ -645,7 +644,7 @@ namespace DravaVo.Features.Push
 
                         if (Gateway.Instance.AllOffersCategories != null && Gateway.Instance.AllOffersCategories.Any())
                         {
-                            Category foundCategory = Gateway.Instance.AllOffersCategories.Where(c => c.Anchor != null && c.Anchor.Equals(anchor)).FirstOrDefault();
+                            VelvaRia.WeeklyOffers.Models.Category foundCategory = Gateway.Instance.AllOffersCategories.Where(c => c.Anchor != null && c.Anchor.Equals(anchor)).FirstOrDefault();
                             if(foundCategory != null)
                             {
                                 NavigateToDeepLink("offers/" + foundCategory.Id);

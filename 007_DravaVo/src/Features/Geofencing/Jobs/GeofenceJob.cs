@@ -1,7 +1,6 @@
 using VelreVel.AppBackend.Model;
 using DravaVo.Features.Push;
 using VelvaRia;
-using VelvaRia.Extensions;
 using Shiny;
 using Shiny.Locations;
 using System;

@@ -1,4 +1,3 @@
-using DravaVo.Utils;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;

@@ -34,7 +34,7 @@ namespace DravaVo.Features.Payback.Views {
                 SubscribeEvents();
                 // Resize while this page is shown so the keyboard shrinks the web login instead of
                 // covering its fields.
-                Application.Current.On<Android>().UseWindowSoftInputModeAdjust(
+                Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>().UseWindowSoftInputModeAdjust(
                     WindowSoftInputModeAdjust.Resize);
                 Analytics.Instance.OnScreenView(GetType().Name);
             } catch (Exception e) {
@@ -47,7 +47,7 @@ namespace DravaVo.Features.Payback.Views {
             try {
                 UnsubscribeEvents();
                 // Switch back to Pan when leaving this page.
-                Application.Current.On<Android>().UseWindowSoftInputModeAdjust(
+                Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>().UseWindowSoftInputModeAdjust(
                     WindowSoftInputModeAdjust.Pan);
                 Analytics.Instance.OnNavigateFrom(GetType().Name);
             } catch (Exception e) {

@@ -1,8 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using VelreVel.AppBackend.Extensions;
-using VelreVel.AppBackend.User;
-using VelreVel.ServiceManager;
 using DravaVo.Features.Geofencing.Jobs;
 using VelvaRia;
 using Xamarin.Essentials;

@@ -10,9 +10,7 @@ using EventBus.Interfaces;
 using VelreVel.AppBackend.Api;
 using VelreVel.AppBackend.Model;
 using DravaVo.Base;
-using DravaVo.Base.Interfaces;
 using DravaVo.Base.ViewModels;
-using DravaVo.Config;
 using DravaVo.Features.Account.Views;
 using DravaVo.Features.Language;
 using DravaVo.Features.Push;
@@ -24,6 +22,7 @@ using VelvaRia.WeeklyOffers;
 using VelvaRia.WeeklyOffers.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Category = VelvaRia.WeeklyOffers.Models.Category;
 
 namespace DravaVo.Features.WeeklyOffers.ViewModels
 {
@@ -565,6 +564,14 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
 
                 SetCategoryFilterLabelText(SelectedCategory.Title);
 
+                if (Gateway.Instance.AllOffersCategories == null)
+                {
+                    // Storage keeps no categories: they are downloaded, and their
+                    // AllOffersCategoriesLoadedEvent builds this list again.
+                    _ = Gateway.Instance.WeeklyOffers.DownloadAllOfferCategories();
+                    return;
+                }
+
                 var categories = new List<Category>();
                 categories.Add(catAllOffers);
                 categories.AddRange(Gateway.Instance.AllOffersCategories.OrderBy(c => c.Pos));
@@ -769,8 +776,8 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
         }
 
         /// <summary>
-        /// A threshold of -1 turns off the view's remaining-items trigger, so no further pages are
-        /// requested after the first time it fires.
+        /// Loads the offers of the next catalog page. A filtered list (page 0) is not paged; after
+        /// the catalog's last page a threshold of -1 turns off the view's remaining-items trigger.
         /// </summary>
         public ICommand CurrentCatalogProductsTresholdReachedCommand => new Command(CurrentCatalogProductsTresholdReachedAction);
 
@@ -778,11 +785,16 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
         {
             string tag = $"{this}.CurrentCatalogProductsTresholdReachedAction";
 
-            if (IsBusy)
+            if (IsBusy || CurrentCatalogProductsPage <= 0)
             {
                 return;
             }
 
+            if (CurrentCatalogProductsPage < CurrentCatalog.NumberOfPages)
+            {
+                LoadOffersForPage(++CurrentCatalogProductsPage);
+                return;
+            }
             CurrentCatalogProductsTreshold = -1;
         }
 

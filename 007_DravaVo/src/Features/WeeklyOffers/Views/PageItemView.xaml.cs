@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DravaVo.Features.WeeklyOffers.Views
 {
-    [XamlFilePath("Features/WeeklyOffers/Views/PageItemView.xaml")]
     public partial class PageItemView : ContentView
     {
         public PageItemView()

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using VelvaRia;
 using VelvaRia.Events;
-using VelvaRia.Extensions;
 using VelvaRia.WeeklyOffers.Models;
 using EventBus;
 

@@ -1,0 +1,186 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using DravaVo.Features.Payback.ViewModels;
+using DravaVo.Features.Payback.Views;
+using Real.PAYBACK.Integration;
+using Real.PAYBACK.Integration.Events;
+using Real.PAYBACK.Integration.Schemas;
+using Real.PAYBACK.Integration.UI.Components.WebViews;
+using Real.PAYBACK.Integration.UI.Views;
+using Tests.Push;
+using Tests.ShoppingList;
+using VelvaRia;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using VelvaRiaApp = Tests.VelvaRia.App;
+
+namespace Tests.Payback007
+{
+    /// <summary>The PAYBACK screens of the app (007) in a shell with the PAYBACK overview, as AppShell has it.</summary>
+    public class PaybackScreenTests
+    {
+        private static readonly HttpClient Http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        private readonly PaybackManager _payback;
+
+        public PaybackScreenTests()
+        {
+            var shell = Screen.Start();
+            Screen.OnMain(() => shell.Items.Add(new ShellContent { Route = "PaybackOverviewPage", Content = new PaybackOverviewPage() }));
+            foreach (var page in new[] { typeof(PaybackLoginPage), typeof(PaybackRegistrationPage), typeof(PaybackECouponsPage), typeof(PaybackVoucherPage), typeof(PaybackConsentPage) })
+            {
+                Routing.RegisterRoute(page.Name, page);
+            }
+            _payback = PaybackManager.Instance;
+            _payback.OnLogout();
+        }
+
+        /// <summary>A new signed-in user; with a PAYBACK number, whose link is then checked (linked: valid, else expired).</summary>
+        internal static void SignIn(bool number, bool linked = false)
+        {
+            var payback = PaybackManager.Instance;
+            if (Gateway.Instance.Identity.IsLoggedIn)
+            {
+                Gateway.Instance.Identity.Logout();
+            }
+            VelvaRiaApp.SignIn($"pb007{Guid.NewGuid():N}@example.org");
+            if (!number)
+            {
+                return;
+            }
+            payback.ActivatePayback("4711000012");
+            Assert.True(Wait.For(() => payback.IsPbUser));
+            if (linked)
+            {
+                Http.GetAsync(payback.PaybackOAuth).Wait();
+            }
+            payback.VerifyPbTokenStatus();
+            Assert.True(Wait.For(() => linked ? payback.Balance != null : payback.ServiceStatus == ServiceStatusStates.tokenExpire));
+        }
+
+        private static T Current<T>() where T : Page
+        {
+            Assert.True(Wait.For(() => Shell.Current.CurrentPage is T), $"{Shell.Current.CurrentPage} shown");
+            return (T)Shell.Current.CurrentPage;
+        }
+
+        private static PaybackOverviewPageViewModel Overview()
+        {
+            Screen.OnMain(() => Shell.Current.GoToAsync("//PaybackOverviewPage"));
+            return (PaybackOverviewPageViewModel)Current<PaybackOverviewPage>().BindingContext;
+        }
+
+        /// <summary>Submits the page's first form as a tap on its button does; gives the JSON the answer page calls the function with.</summary>
+        private static string Submit(string url, string function)
+        {
+            var action = Regex.Match(Http.GetStringAsync(url).Result, "action=\"([^\"]+)\"").Groups[1].Value;
+            var page = Http.PostAsync(new Uri(new Uri(url), WebUtility.HtmlDecode(action)), null).Result.Content.ReadAsStringAsync().Result;
+            return Regex.Match(page, function + @"\((.*)\);").Groups[1].Value;
+        }
+
+        [Fact]
+        public void ExpiredLinkIsRenewedThroughTheOAuthPageAndTheOverviewShowsThePoints()
+        {
+            SignIn(true);
+            var vm = Overview();
+            Assert.True(vm.IsTokenExpired && !vm.IsActive && !vm.IsSignUpVisible);
+
+            Screen.OnMain(() => vm.RenewCommand.Execute(null));
+            var web = (WebView)((ServicePAYBACKOAuth)Current<PaybackLoginPage>().FrameContent).Content;
+            var redirect = Http.GetAsync(((UrlWebViewSource)web.Source).Url).Result.Headers.Location.ToString();
+            Screen.OnMain(() => ((IWebViewController)web).SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, null, redirect)));
+
+            vm = (PaybackOverviewPageViewModel)Current<PaybackOverviewPage>().BindingContext;
+            Assert.True(Wait.For(() => vm.IsActive && vm.Points == "1250"));
+            var points = Shell.Current.CurrentPage.FindByName<PaybackPointsView>("PointsView").FindByName<Label>("PaybackPointsLabel");
+            Assert.True(Wait.For(() => points.FormattedText.ToString().EndsWith("1250")));
+        }
+
+        [Fact]
+        public void EVoucherActivationReloadsTheBalanceAndECouponsShowTheirPage()
+        {
+            SignIn(true, true);
+            var vm = Overview();
+            Screen.OnMain(() => vm.ECouponsCommand.Execute(null));
+            var coupons = (WebView)((PaybackECouponsView)Current<PaybackECouponsPage>().FrameContent).Content;
+            Assert.Contains("10-fold points", Http.GetStringAsync(((UrlWebViewSource)coupons.Source).Url).Result);
+
+            Screen.OnMain(() => vm.EVouchersCommand.Execute(null));
+            var web = Current<PaybackVoucherPage>().FindByName<PaybackVoucherJBWebView>("VoucherWebView");
+            bool reloaded = false;
+            EventHandler<ObjectEventArgs> onBalance = (s, e) => reloaded = true;
+            PaybackEvents.PaybackBalanceReceived += onBalance;
+            web.InvokeAction(Submit(web.Uri, "OnVoucherActivated"));
+            Assert.True(Wait.For(() => reloaded));
+            PaybackEvents.PaybackBalanceReceived -= onBalance;
+        }
+
+        [Fact]
+        public void NotGrantedConsentShowsItsTextAndAcceptGrantsIt()
+        {
+            SignIn(true, true);
+            var vm = Overview();
+            Screen.OnMain(() => vm.ConsentsCommand.Execute(null));
+            var page = Current<PaybackConsentPage>();
+            var consent = (PaybackConsentViewModel)page.BindingContext;
+            Assert.Equal("PAYBACK Services", page.Title);
+            var web = (WebView)page.FindByName<PaybackConsentView>("ConsentWebView").Content;
+            Assert.True(Wait.For(() => consent.IsButtonVisible && web.Source is HtmlWebViewSource));
+            Assert.Contains("I agree that my PAYBACK points balance", ((HtmlWebViewSource)web.Source).Html);
+
+            Screen.OnMain(() => consent.AcceptConsentCommand.Execute(null));
+            Assert.True(Wait.For(() => !consent.IsButtonVisible));
+        }
+
+        [Fact]
+        public void UserWithoutPaybackRegistersAndIsSentToTheLogin()
+        {
+            SignIn(false);
+            var vm = Overview();
+            Assert.True(vm.IsSignUpVisible && !vm.IsActive && !vm.IsTokenExpired);
+
+            Screen.OnMain(() => vm.SignUpCommand.Execute(null));
+            Assert.True(Wait.For(() => Shell.Current.Navigation.ModalStack.LastOrDefault() is PaybackAccountBindingPage));
+            var binding = (PaybackAccountBindingPage)Shell.Current.Navigation.ModalStack.Last();
+            Screen.OnMain(() => ((IButtonController)binding.FindByName<Button>("PaybackRegisterButton")).SendClicked());
+            var web = (PaybackHybridJBWebView)((ServicePAYBACKRegistrationPage)Current<PaybackRegistrationPage>().FrameContent).Content;
+            web.InvokeAction(Submit(web.Uri, "onRegistrationFinished"));
+            Current<PaybackLoginPage>();
+            Assert.Matches("^4712[0-9]{6}$", _payback.PaybackRegistrationData.paybackNumber);
+        }
+
+        [Fact]
+        public void OfflineOverviewWarnsAndLoadsNoBalance()
+        {
+            SignIn(true, true);
+            StandIn.NetworkAccess = NetworkAccess.None;
+            try
+            {
+                var vm = Overview();
+                Assert.True(vm.IsOffline && vm.IsActive);
+                Assert.Contains("Keine Internetverbindung: Dein Punktestand kann gerade nicht geladen werden.", Screen.Texts(Shell.Current.CurrentPage));
+            }
+            finally
+            {
+                StandIn.NetworkAccess = NetworkAccess.Internet;
+            }
+        }
+    }
+
+    /// <summary>The PAYBACK overview in the app as the phone runs it, with the Android head's PAYBACK app service.</summary>
+    public class PaybackAppTests
+    {
+        [Fact]
+        public void PaybackAppTileOpensTheStorePageWhenTheAppIsNotInstalled()
+        {
+            var phone = Started.InShell();
+            PaybackManager.Instance.OnLogout();
+            PaybackScreenTests.SignIn(true, true);
+            phone.Do("link https://www.markthaus.example/payback/");
+            Assert.Contains("system: open: market://details?id=de.payback.client.android", phone.Do("tap PAYBACK App öffnen"));
+        }
+    }
+}
