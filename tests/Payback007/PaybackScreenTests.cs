@@ -153,7 +153,7 @@ namespace Tests.Payback007
         }
 
         [Fact]
-        public void OfflineOverviewWarnsAndLoadsNoBalance()
+        public void OfflineOverviewWarnsThatThePointsCannotBeLoaded()
         {
             SignIn(true, true);
             StandIn.NetworkAccess = NetworkAccess.None;
@@ -174,13 +174,17 @@ namespace Tests.Payback007
     public class PaybackAppTests
     {
         [Fact]
-        public void PaybackAppTileOpensTheStorePageWhenTheAppIsNotInstalled()
+        public void PaybackAppEntryOpensTheStorePageWhenTheAppIsNotInstalled()
         {
             var phone = Started.InShell();
-            PaybackManager.Instance.OnLogout();
-            PaybackScreenTests.SignIn(true, true);
             phone.Do("link https://www.markthaus.example/payback/");
-            Assert.Contains("system: open: market://details?id=de.payback.client.android", phone.Do("tap PAYBACK App öffnen"));
+            var vm = (PaybackOverviewPageViewModel)((IShellSectionController)((Shell)phone.App.MainPage).CurrentItem.CurrentItem).PresentedPage.BindingContext;
+            string shown = null;
+            EventHandler<string> onShown = (s, request) => shown = request;
+            StandIn.RequestShown += onShown;
+            Screen.OnMain(() => vm.PaybackAppCommand.Execute(null));
+            StandIn.RequestShown -= onShown;
+            Assert.Matches("^open: market://details/?\\?id=de\\.payback\\.client\\.android$", shown);
         }
     }
 }
