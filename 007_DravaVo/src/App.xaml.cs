@@ -464,12 +464,12 @@ namespace DravaVo
                 // was given.
                 StorageService.Instance.SetTrackingSate(true);
 
-                // Authorized, NotDetermined and Denied all start analytics with a random ID and
-                // useValues false. Only Unsupported uses the device identifier with useValues
-                // true. Any other status skips Init.
+                // Authorized, NotDetermined and Denied all start analytics with a random ID; only
+                // Authorized allows tracking. Unsupported uses the device identifier with tracking
+                // allowed. Any other status skips Init.
                 if (e.Permission == CrossATTStatus.Authorized || e.Permission == CrossATTStatus.NotDetermined)
                 {
-                    TortaRex.Analytics.Instance.Init(Guid.NewGuid().ToString(), trackingAllowed: false);
+                    TortaRex.Analytics.Instance.Init(Guid.NewGuid().ToString(), trackingAllowed: e.Permission == CrossATTStatus.Authorized);
                 }
                 else if (e.Permission == CrossATTStatus.Denied)
                 {
