@@ -35,7 +35,8 @@ namespace Tests.App
             var page = new AccountOverviewPage();
 
             var titleView = Assert.IsType<CustomTitleView>(Shell.GetTitleView(page));
-            Assert.Equal("My account", titleView.Title);
+            // The texts of a language switch reach the views on the main thread.
+            Assert.True(Wait.For(() => titleView.Title == "My account"), titleView.Title);
             Assert.Equal("user.svg", titleView.TitleImage);
             Assert.Equal(25, titleView.TitleImageHeight);
             Assert.IsType<Frame>(page.Content);
