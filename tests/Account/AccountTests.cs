@@ -195,7 +195,7 @@ namespace Tests.Account
             Gateway.Instance.Identity.Login(new SocialLoginProviders("apple"), token);
             var page = Current<ProviderRegistrationPage>();
             var vm = (ProviderRegistrationPageViewModel)page.BindingContext;
-            Assert.True(vm.IsFirstNameRequired && vm.IsFamilyNameRequired && !vm.IsEmailRequired);
+            Assert.True(Wait.For(() => vm.IsFirstNameRequired && vm.IsFamilyNameRequired && !vm.IsEmailRequired));
 
             Tap(page, "Registrieren");
             Assert.Equal("Bitte gib deinen Vornamen ein.", vm.FirstNameHeader);
