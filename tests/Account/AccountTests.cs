@@ -10,7 +10,6 @@ using StubServer;
 using Tests.ShoppingList;
 using VelvaRia;
 using VelvaRia.Events;
-using VelvaRia.Identity.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -189,10 +188,14 @@ namespace Tests.Account
         [Fact]
         public void ProviderAccountIsRegisteredWithTheMissingNamesAndSignedIn()
         {
-            Open<LoginPage>("LoginPage");
-            var token = Guid.NewGuid().ToString("N");
-            Gateway.Instance.Identity.SaveProviderData("apple", "apple-user", $"p{token}@example.org", "", token);
-            Gateway.Instance.Identity.Login(new SocialLoginProviders("apple"), token);
+            var login = Open<LoginPage>("LoginPage");
+            Tap(login, "Mit Apple anmelden");
+            Screen.Answer("apple", "Cancel");
+            Screen.Answer("Anmeldung abgebrochen", "OK");
+            var email = $"p{Guid.NewGuid():N}@example.org";
+            Tap(login, "Mit Apple anmelden");
+            Screen.Answer("apple", email);
+            Screen.Answer("apple", "");
             var page = Current<ProviderRegistrationPage>();
             var vm = (ProviderRegistrationPageViewModel)page.BindingContext;
             Assert.True(Wait.For(() => vm.IsFirstNameRequired && vm.IsFamilyNameRequired && !vm.IsEmailRequired));
@@ -207,6 +210,13 @@ namespace Tests.Account
             Tap(page, "Registrieren");
             Assert.True(Wait.For(() => Gateway.Instance.Identity.IsLoggedIn && Shell.Current.Navigation.NavigationStack.Count == 1));
             Assert.True(Wait.For(() => UserManager.Instance.User?.GivenName == "Pia" && UserManager.Instance.User.FamilyName == "Punkt"));
+
+            // The provider account is known now: it signs straight in.
+            Gateway.Instance.Identity.Logout();
+            Tap(Open<LoginPage>("LoginPage"), "Mit Apple anmelden");
+            Screen.Answer("apple", email);
+            Screen.Answer("apple", "Pia Punkt");
+            Assert.True(Wait.For(() => Gateway.Instance.Identity.IsLoggedIn && !(Shell.Current.CurrentPage is LoginPage)));
         }
 
         [Fact]

@@ -4,9 +4,11 @@ using DravaVo.Base;
 using DravaVo.Base.ViewModels;
 using EventBus;
 using EventBus.Interfaces;
+using Real.MELBENO.AppleSignIn;
 using TortaRex;
 using VelvaRia;
 using VelvaRia.Events;
+using VelvaRia.Identity.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Application = Xamarin.Forms.Application;
@@ -14,9 +16,9 @@ using Application = Xamarin.Forms.Application;
 namespace DravaVo.Features.Account.ViewModels
 {
     /// <summary>
-    /// Signs the user in with e-mail and password through the gateway identity, and leads on to the password
-    /// recovery, the registration and the service settings. After the sign-in the login page is left; a page
-    /// that was pushed on top of it (a provider registration) leaves it on its own.
+    /// Signs the user in with e-mail and password, or through a sign-in provider (Apple, Facebook), through the
+    /// gateway identity, and leads on to the password recovery, the registration and the service settings. After the
+    /// sign-in the login page is left; a page that was pushed on top of it (a provider registration) leaves it on its own.
     /// </summary>
     public class LoginPageViewModel : ViewModelBase
     {
@@ -25,6 +27,7 @@ namespace DravaVo.Features.Account.ViewModels
         private ISubscription<RegistrationRequiredEvent> RegistrationRequiredSub;
         private string _email;
         private string _password;
+        private bool _isProviderLogin;
 
         /// <summary>
         /// The route the login was opened from, e.g. "CouponCenterPage" or "PromotionPage?FeedItemId=1".
@@ -44,6 +47,11 @@ namespace DravaVo.Features.Account.ViewModels
         }
 
         public ICommand LoginCommand => new Command(LoginCommandAction);
+
+        /// <summary>
+        /// Signs in through the provider named by the parameter ("apple", "facebook").
+        /// </summary>
+        public ICommand ProviderLoginCommand => new Command<string>(ProviderLoginCommandAction);
 
         public ICommand PasswordForgottenCommand => new Command(() => GoTo("PasswordForgottenPage"));
 
@@ -99,7 +107,31 @@ namespace DravaVo.Features.Account.ViewModels
 
                 // Empty fields go to the server as they are; it refuses them like a wrong password.
                 LoadingDialog.ShowDialog();
+                _isProviderLogin = false;
                 Gateway.Instance.Identity.Login(Email, Password);
+            }
+            catch (Exception e)
+            {
+                Track.Exception(tag, e);
+            }
+        }
+
+        private async void ProviderLoginCommandAction(string provider)
+        {
+            var tag = this + ".ProviderLoginCommandAction";
+            try
+            {
+                var account = await ProviderSignIn.SignInAsync(provider);
+                if (account == null)
+                {
+                    await Application.Current.MainPage.DisplayAlert((string)Application.Current.Resources["ViewsLoginPageFacebookCancelTitle"], (string)Application.Current.Resources["ViewsLoginPageFacebookCancel"], (string)Application.Current.Resources["ViewsBaseDefaultOkButtonText"]);
+                    return;
+                }
+
+                // The provider's data is kept for a registration the provider account may still need.
+                _isProviderLogin = true;
+                Gateway.Instance.Identity.SaveProviderData(provider, account.UserId, account.Email, account.Name, account.Token);
+                Gateway.Instance.Identity.Login(new SocialLoginProviders(provider), account.Token);
             }
             catch (Exception e)
             {
@@ -113,7 +145,9 @@ namespace DravaVo.Features.Account.ViewModels
             try
             {
                 LoadingDialog.HideDialog();
-                await Application.Current.MainPage.DisplayAlert((string)Application.Current.Resources["ViewsLoginPageLoginFailedAlertTitle"], (string)Application.Current.Resources["ViewsLoginPageLoginFailedAlertMessage"], (string)Application.Current.Resources["ViewsBaseDefaultOkButtonText"]);
+                var title = _isProviderLogin ? "ViewsLoginPageFacebookRapErrorTitle" : "ViewsLoginPageLoginFailedAlertTitle";
+                var message = _isProviderLogin ? "ViewsLoginPageFacebookRapErrorMessage" : "ViewsLoginPageLoginFailedAlertMessage";
+                await Application.Current.MainPage.DisplayAlert((string)Application.Current.Resources[title], (string)Application.Current.Resources[message], (string)Application.Current.Resources["ViewsBaseDefaultOkButtonText"]);
             }
             catch (Exception e)
             {
