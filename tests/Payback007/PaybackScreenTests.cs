@@ -3,6 +3,10 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using DravaVo.Base.Hybrid;
+using DravaVo.Features.Advertisements.Views;
+using DravaVo.Features.Dashboard.ViewModels;
+using DravaVo.Features.Dashboard.Views;
 using DravaVo.Features.Payback.ViewModels;
 using DravaVo.Features.Payback.Views;
 using Real.PAYBACK.Integration;
@@ -167,6 +171,34 @@ namespace Tests.Payback007
             {
                 StandIn.NetworkAccess = NetworkAccess.Internet;
             }
+        }
+
+        [Fact]
+        public void PaybackAdTileOpensTheWebGameForTheSignedInCustomer()
+        {
+            Routing.RegisterRoute("PromotionPage", typeof(PromotionPage));
+            SignIn(false);
+            Assert.True(Wait.For(() => Gateway.Instance.CurrentPaybackAdvertisements != null));
+            var vm = Overview();
+            Assert.True(Wait.For(() => vm.Ads?.Count == 1));
+            AdvertisementView tile = null;
+            Screen.OnMain(() => tile = Screen.All(Shell.Current.CurrentPage).OfType<AdvertisementView>().Single());
+            var title = tile.FindByName<Label>("TitleLabel");
+            Assert.Equal(("Punkte sammeln", "PaybackRegular"), (title.Text, title.FontFamily));
+            Screen.OnMain(() => ((TapGestureRecognizer)tile.GestureRecognizers[0]).SendTapped(tile));
+            var promotion = Current<PromotionPage>();
+            var model = Assert.IsType<PromotionPageViewModel>(promotion.BindingContext);
+            Assert.True(Wait.For(() => model.WebViewURL != null));
+            Assert.StartsWith(TestServer.Root + "/backend/promotions/a2?token=", model.WebViewURL);
+            Assert.True(model.IsIntroVisible && !model.IsPlayoutVisible);
+
+            Assert.Contains("Take part", Http.GetStringAsync(model.WebViewURL).Result);
+            Assert.Equal(HttpStatusCode.OK, Http.PostAsync(model.WebViewURL, null).Result.StatusCode);
+            Assert.Equal(HttpStatusCode.Conflict, Http.PostAsync(model.WebViewURL, null).Result.StatusCode);
+
+            var web = Screen.All(promotion).OfType<HybridView>().Single();
+            Screen.OnMain(() => ((IWebViewController)web).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, model.WebViewURL, WebNavigationResult.Success)));
+            Assert.True(model.IsPlayoutVisible && !model.IsIntroVisible);
         }
     }
 

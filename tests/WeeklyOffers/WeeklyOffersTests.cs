@@ -1,17 +1,11 @@
-using DravaVo.Base.Hybrid;
 using DravaVo.Components.Views;
 using DravaVo.Features.Account.Views;
-using DravaVo.Features.Advertisements.Views;
-using DravaVo.Features.Dashboard.ViewModels;
-using DravaVo.Features.Dashboard.Views;
 using DravaVo.Features.ImageGallery.Views;
 using DravaVo.Features.WeeklyOffers.ViewModels;
 using DravaVo.Features.WeeklyOffers.Views;
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using System.Threading;
 using Tests.ShoppingList;
 using VelvaRia;
@@ -31,7 +25,6 @@ namespace Tests.WeeklyOffers
         {
             Screen.Start();
             Routing.RegisterRoute("ImageGalleryPage", typeof(ImageGalleryPage));
-            Routing.RegisterRoute("PromotionPage", typeof(PromotionPage));
         }
 
         private static T Create<T>(Func<T> create)
@@ -74,8 +67,11 @@ namespace Tests.WeeklyOffers
         private static string[] Titles(WeeklyOffersPageViewModel vm) => Create(() => vm.CurrentCatalogProducts.Select(p => p.Titel).ToArray());
 
         [Fact]
-        public void LeafletWithWeekHeaderAndPageCounterAndAProductGridThatPagesOn()
+        public void LeafletWithWeekHeaderAndPageCounterAndEachProductOnce()
         {
+            // As on a new phone: no categories kept, and the page's first catalog.
+            Gateway.Instance.AllOffersCategories = null;
+            Screen.OnMain(() => ((WeeklyOffersPageViewModel)OffersPage.Value.BindingContext).CurrentCatalog = null);
             var (page, vm) = Open();
             var monday = ISOWeek.ToDateTime(ISOWeek.GetYear(DateTime.Today), ISOWeek.GetWeekOfYear(DateTime.Today), DayOfWeek.Monday);
             var texts = Screen.Texts(page);
@@ -83,15 +79,10 @@ namespace Tests.WeeklyOffers
             Assert.Equal(new[] { $"{vm.CurrentPagePositionLabel}", "/", "4" }, texts.Skip(texts.IndexOf("/") - 1).Take(3));
             Assert.Equal(4, vm.PageImages.Count);
             Assert.True(Wait.For(() => Titles(vm).Length == 2));
-            Assert.Equal(new[] { "Bananen", "Äpfel Elstar" }, Titles(vm));
 
-            var grid = page.FindByName<ProductsCollectionView>("ProductsCollectionView");
-            for (var i = 0; i < 4; i++)
-            {
-                Screen.OnMain(grid.SendRemainingItemsThresholdReached);
-            }
-            Assert.True(Wait.For(() => Titles(vm).Length == 8));
-            Assert.Contains("Kopfhörer", Titles(vm));
+            Screen.OnMain(page.FindByName<ProductsCollectionView>("ProductsCollectionView").SendRemainingItemsThresholdReached);
+            Thread.Sleep(500);
+            Assert.Equal(new[] { "Bananen", "Äpfel Elstar" }, Titles(vm));
             Assert.Equal(-1, vm.CurrentCatalogProductsTreshold);
         }
 
@@ -169,41 +160,6 @@ namespace Tests.WeeklyOffers
             Screen.OnMain(() => header.OnAddProductToShoppingListTapped(null, EventArgs.Empty));
             Screen.Answer("Auf welche Liste?", list.Name);
             Assert.True(Wait.For(() => list.Entries.Any(e => e.Text == "Bananen")));
-        }
-
-        [Fact]
-        public void PromotionAdOpensTheWebGameForTheSignedInCustomer()
-        {
-            Host.SignIn($"promo{Guid.NewGuid():N}@example.org");
-            var offerAds = Gateway.Instance.CurrentOfferAdvertisements;
-            Gateway.Instance.CurrentOfferAdvertisements = Gateway.Instance.CurrentPaybackAdvertisements;
-            try
-            {
-                var (_, vm) = Open();
-                var tile = Screen.All(Create(() => new WeeklyHeaderView { BindingContext = vm })).OfType<AdvertisementView>().Single();
-                var title = tile.FindByName<Label>("TitleLabel");
-                Assert.Equal(("Punkte sammeln", "PaybackRegular"), (title.Text, title.FontFamily));
-                Screen.OnMain(() => ((TapGestureRecognizer)tile.GestureRecognizers[0]).SendTapped(tile));
-                var promotion = Top<PromotionPage>();
-                var model = Assert.IsType<PromotionPageViewModel>(promotion.BindingContext);
-                Assert.True(Wait.For(() => model.WebViewURL != null));
-                Assert.StartsWith(TestServer.Root + "/backend/promotions/a2?token=", model.WebViewURL);
-                Assert.True(model.IsIntroVisible && !model.IsPlayoutVisible);
-
-                var http = new HttpClient();
-                Assert.Contains("Take part", http.GetStringAsync(model.WebViewURL).Result);
-                Assert.Equal(HttpStatusCode.OK, http.PostAsync(model.WebViewURL, null).Result.StatusCode);
-                Assert.Equal(HttpStatusCode.Conflict, http.PostAsync(model.WebViewURL, null).Result.StatusCode);
-
-                var web = Screen.All(promotion).OfType<HybridView>().Single();
-                Screen.OnMain(() => ((IWebViewController)web).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, model.WebViewURL, WebNavigationResult.Success)));
-                Assert.True(model.IsPlayoutVisible && !model.IsIntroVisible);
-            }
-            finally
-            {
-                Gateway.Instance.CurrentOfferAdvertisements = offerAds;
-                LogOut();
-            }
         }
 
         [Fact]

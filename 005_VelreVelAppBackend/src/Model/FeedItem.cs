@@ -44,7 +44,7 @@ namespace VelreVel.AppBackend.Model
         Default = Standard,
         Overlay,
         TextOverlay = Overlay,
-        Banner
+        Banner = Standard
     }
 
     public enum FeedItemType

@@ -1,13 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using DravaVo.Base.ViewModels;
 using DravaVo.Features.Payback.Views;
+using DravaVo.Features.WeeklyOffers.ViewModels;
 using Real.PAYBACK.Integration;
 using Real.PAYBACK.Integration.Events;
 using Real.PAYBACK.Integration.Schemas;
 using Real.PAYBACK.Integration.UI.Services;
 using TortaRex;
+using VelreVel.AppBackend.Model;
 using VelvaRia;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -16,7 +19,8 @@ namespace DravaVo.Features.Payback.ViewModels
 {
     /// <summary>
     /// The PAYBACK overview: sign-up for a user without a linked PAYBACK account, renewal of an expired link, and
-    /// for a linked account the points balance with the entries to e-coupons, e-vouchers, consents and the PAYBACK app.
+    /// for a linked account the points balance with the entries to e-coupons, e-vouchers, consents and the PAYBACK app;
+    /// the ads of the PAYBACK position, tapped as on the offers page.
     /// </summary>
     public class PaybackOverviewPageViewModel : ViewModelBase
     {
@@ -25,6 +29,7 @@ namespace DravaVo.Features.Payback.ViewModels
         private bool _isTokenExpired;
         private bool _isSignUpVisible;
         private bool _isOffline;
+        private IList<AdvertisementModel> _ads;
 
         public string Points
         {
@@ -56,6 +61,13 @@ namespace DravaVo.Features.Payback.ViewModels
             set => SetProperty(ref _isOffline, value);
         }
 
+        public IList<AdvertisementModel> Ads
+        {
+            get => _ads;
+            set => SetProperty(ref _ads, value);
+        }
+
+        public ICommand AdTappedCommand { get; } = new Command<AdvertisementModel>(WeeklyOffersPageViewModel.OnAdsItemTappedAction);
         public ICommand SignUpCommand { get; }
         public ICommand RenewCommand { get; }
         public ICommand ECouponsCommand { get; }
@@ -114,6 +126,7 @@ namespace DravaVo.Features.Payback.ViewModels
             IsTokenExpired = manager.IsPbUser && manager.ServiceStatus == ServiceStatusStates.tokenExpire;
             IsActive = manager.IsPbUser && manager.ServiceStatus == ServiceStatusStates.active;
             Points = manager.Balance?.AvailablePointsAmount;
+            Ads = Gateway.Instance.CurrentPaybackAdvertisements?.Items;
         }
 
         private void OnPaybackChanged(object sender, ObjectEventArgs e)

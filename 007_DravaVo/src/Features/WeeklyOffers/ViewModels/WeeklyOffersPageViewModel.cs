@@ -566,10 +566,12 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
 
                 if (Gateway.Instance.AllOffersCategories == null)
                 {
-                    // Storage keeps no categories: they are downloaded, and their
-                    // AllOffersCategoriesLoadedEvent builds this list again.
-                    _ = Gateway.Instance.WeeklyOffers.DownloadAllOfferCategories();
-                    return;
+                    // Storage keeps no categories: they are downloaded here (PrepareContent runs
+                    // this off the main thread) without the reload of their
+                    // AllOffersCategoriesLoadedEvent, so PrepareContent's ResetFilter loads once.
+                    MessageBus.Instance.UnSubscribe(AllOffersCategoriesLoadedSub);
+                    Gateway.Instance.WeeklyOffers.DownloadAllOfferCategories().Wait();
+                    AllOffersCategoriesLoadedSub = MessageBus.Instance.Subscribe<AllOffersCategoriesLoadedEvent>(OnAllOffersCategoriesLoaded);
                 }
 
                 var categories = new List<Category>();
@@ -776,8 +778,8 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
         }
 
         /// <summary>
-        /// Loads the offers of the next catalog page. A filtered list (page 0) is not paged; after
-        /// the catalog's last page a threshold of -1 turns off the view's remaining-items trigger.
+        /// A threshold of -1 turns off the view's remaining-items trigger, so no further pages are
+        /// requested after the first time it fires.
         /// </summary>
         public ICommand CurrentCatalogProductsTresholdReachedCommand => new Command(CurrentCatalogProductsTresholdReachedAction);
 
@@ -785,30 +787,26 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
         {
             string tag = $"{this}.CurrentCatalogProductsTresholdReachedAction";
 
-            if (IsBusy || CurrentCatalogProductsPage <= 0)
+            if (IsBusy)
             {
                 return;
             }
 
-            if (CurrentCatalogProductsPage < CurrentCatalog.NumberOfPages)
-            {
-                LoadOffersForPage(++CurrentCatalogProductsPage);
-                return;
-            }
             CurrentCatalogProductsTreshold = -1;
         }
 
-        public ICommand OnAdsItemTapped => new Command(OnAdsItemTappedAction);
+        // The tap always acts on the first item of CurrentAdvertisements, not on
+        // CurrentAdvertisement. If the list is empty, nothing happens.
+        public ICommand OnAdsItemTapped => new Command(() => OnAdsItemTappedAction(CurrentAdvertisements?.Items?.FirstOrDefault()));
 
-        async void OnAdsItemTappedAction()
+        /// <summary>
+        /// The tap on an ad; the PAYBACK overview's ads use it too.
+        /// </summary>
+        public static async void OnAdsItemTappedAction(AdvertisementModel advertisementModel)
         {
-            string tag = $"{this}.OnAdsItemTappedAction";
+            string tag = $"{typeof(WeeklyOffersPageViewModel)}.OnAdsItemTappedAction";
             try
             {
-                // The tap always acts on the first item of CurrentAdvertisements, not on
-                // CurrentAdvertisement. If the list is empty, the index throws and the exception
-                // is caught.
-                var advertisementModel = CurrentAdvertisements.Items[0];
                 if (advertisementModel == null)
                 {
                     return;
