@@ -58,7 +58,6 @@ namespace StandInDevice
             {
                 StandIn.RequestShown += (s, request) => _current.Notice("system: " + request);
                 Android.Widget.Toast.Shown += (s, text) => _current.Notice("toast: " + text);
-                Trace.Listeners.Add(new ToastListener());
                 if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DEVICE_LOG")))
                     Trace.Listeners.Add(new TextWriterTraceListener(Environment.GetEnvironmentVariable("DEVICE_LOG")));
                 Trace.AutoFlush = true;
@@ -124,7 +123,8 @@ namespace StandInDevice
                         break;
                     case "type":
                         var (field, text) = Split(rest);
-                        OnMain(() => Pick(Look().Fields, field, f => f.Name).Type(text));
+                        var nth = Regex.Match(field, "^(.+)#(\\d+)$");
+                        OnMain(() => Pick(Look().Fields, nth.Success ? nth.Groups[1].Value : field, f => f.Name, nth.Success ? int.Parse(nth.Groups[2].Value) - 1 : 0).Type(text));
                         break;
                     case "answer":
                         OnMain(() =>
@@ -224,15 +224,15 @@ namespace StandInDevice
 
         private static bool Same(string a, string b) => string.Equals(a?.Trim(), b?.Trim(), StringComparison.OrdinalIgnoreCase);
 
-        /// <summary>The one whose text is the given text, else the first that contains it.</summary>
-        private static T Pick<T>(IList<T> choices, string text, Func<T, string> textOf)
+        /// <summary>The one whose text is the given text, else the first that contains it (the nth where several do).</summary>
+        private static T Pick<T>(IList<T> choices, string text, Func<T, string> textOf, int nth = 0)
         {
             var found = choices.Where(c => Same(textOf(c), text)).ToList();
             if (found.Count == 0)
                 found = choices.Where(c => textOf(c)?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
-            if (found.Count == 0 || string.IsNullOrWhiteSpace(text))
+            if (found.Count <= nth || string.IsNullOrWhiteSpace(text))
                 throw new ArgumentException($"nothing on the screen reads '{text}'");
-            return found[0];
+            return found[nth];
         }
 
         private static IEnumerable<T> Views<T>(Element element) where T : Element
@@ -337,21 +337,6 @@ namespace StandInDevice
                 var text = string.Concat(_notices.Select(n => "* " + n + Environment.NewLine));
                 _notices.Clear();
                 return text;
-            }
-        }
-
-        /// <summary>The app's toasts are written to its log (tag Toast); the phone shows them.</summary>
-        private sealed class ToastListener : TraceListener
-        {
-            public override void Write(string message)
-            {
-            }
-
-            public override void WriteLine(string message)
-            {
-                var match = Regex.Match(message ?? string.Empty, @"\] Toast(\.Warning)?: (.*)$");
-                if (match.Success)
-                    _current.Notice("toast: " + match.Groups[2].Value);
             }
         }
     }

@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -50,7 +51,8 @@ namespace StandInDevice
             var popups = PopupManager.Open;
             _blocked = popups.Count > 0;
             _title = Page.Title;
-            Line("== " + (string.IsNullOrEmpty(_title) ? Page.GetType().Name : _title) + " ==" + (Page.IsBusy || main.IsBusy ? " (loading)" : string.Empty));
+            var theme = app.Resources?.GetType().Name.Replace("Theme", string.Empty).ToLowerInvariant();
+            Line("== " + (string.IsNullOrEmpty(_title) ? Page.GetType().Name : _title) + " == (" + theme + ")" + (Page.IsBusy || main.IsBusy ? " (loading)" : string.Empty));
             var bar = new List<string>();
             if (top is Shell shell)
                 bar.Add(Touch("Menu", () => shell.FlyoutIsPresented = true));
@@ -244,6 +246,11 @@ namespace StandInDevice
                 case ItemsView items:
                     Items(items);
                     return;
+                case Mapsui.UI.Forms.MapView map:
+                    Line("map:");
+                    foreach (var pin in map.Pins)
+                        Line(string.Format(CultureInfo.InvariantCulture, "  pin: {0} at {1:0.#####},{2:0.#####}", (pin.Label + " " + pin.Address).Trim(), pin.Position.Latitude, pin.Position.Longitude));
+                    return;
                 case ListView list:
                     List(list);
                     return;
@@ -293,7 +300,7 @@ namespace StandInDevice
         private void Input(InputView input, string placeholder, bool password)
         {
             var name = Name(input, placeholder);
-            Line(name + ": [" + (password ? new string('*', input.Text?.Length ?? 0) : input.Text) + "]");
+            Line(name + ": [" + (password ? new string('•', input.Text?.Length ?? 0) : input.Text) + "]");
             if (!input.IsEnabled || input.IsReadOnly || _blocked)
                 return;
             Fields.Add((name, value =>

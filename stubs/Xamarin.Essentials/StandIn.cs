@@ -55,7 +55,7 @@ namespace Xamarin.Essentials
         /// <summary>Raised with a line that says what the app asked of the system (open a page, dial, mail, map).</summary>
         public static event EventHandler<string> RequestShown;
 
-        internal static void Show(string request)
+        public static void Show(string request)
         {
             RequestShown?.Invoke(null, request);
         }

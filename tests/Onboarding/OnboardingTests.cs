@@ -76,7 +76,8 @@ namespace Tests.Onboarding
             Environment.SetEnvironmentVariable("DEVICE_PERMISSIONS", "denied");
             try
             {
-                var list = Allow();
+                // Push is refused too, so the location is not asked.
+                var list = _phone.Do("tap Erlauben");
                 Assert.Contains("Standort benötigt", list);
                 Assert.Contains("Heerdter Landstraße 120", list);
                 Assert.DoesNotContain("Invalidenstraße", list);

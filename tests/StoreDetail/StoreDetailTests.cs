@@ -57,14 +57,15 @@ namespace Tests.StoreDetail
         {
             var shown = new List<string>();
             StandIn.RequestShown += (s, request) => shown.Add(request);
+            Android.Widget.Toast.Shown += (s, toast) => shown.Add("toast: " + toast);
             AppSetup.SwitchTo("en", "ViewsStoreDetailPageChangeStoreButtonText", "Change store");
             Screen.OnMain(() => _vm.CallStoreCommand.Execute(null));
             Screen.Answer(null, "+49 211 12345 call");
             Screen.OnMain(() => _vm.CallStoreCommand.Execute(null));
             Screen.Answer(null, "Copy number");
             Screen.OnMain(() => _vm.NavigateToStoreCommand.Execute(null));
-            Assert.True(Wait.For(() => shown.Count == 3));
-            Assert.Equal(new[] { "dial: +4921112345", "copied: +4921112345", "map: mein Markt Düsseldorf at 51.2372,6.7214" }, shown);
+            Assert.True(Wait.For(() => shown.Count == 4));
+            Assert.Equal(new[] { "dial: +4921112345", "copied: +4921112345", "toast: Phone number copied", "map: mein Markt Düsseldorf at 51.2372,6.7214" }, shown);
         }
 
         [Fact]

@@ -1,11 +1,11 @@
 using System;
+using Acr.UserDialogs;
 using VelvaRia;
 
 namespace DravaVo.Base
 {
     /// <summary>
-    /// Short notices that go away by themselves. The dialog stand-in has no toast yet, so the notice is written
-    /// to the app's log (tag "Toast") with its duration.
+    /// Short notices that go away by themselves, shown by the dialog package's toast.
     /// </summary>
     public static class Toast
     {
@@ -31,7 +31,7 @@ namespace DravaVo.Base
         {
             try
             {
-                Track.Info(tag, $"{text} ({seconds} s)");
+                UserDialogs.Instance.Toast(text, TimeSpan.FromSeconds(seconds));
             }
             catch (Exception ex)
             {

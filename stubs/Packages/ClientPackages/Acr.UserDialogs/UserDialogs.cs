@@ -1,8 +1,9 @@
 // Stand-in for Acr.UserDialogs (not served): action sheets are shown through Xamarin.Forms' DisplayActionSheet, which
-// the host shows and answers like any other.
+// the host shows and answers like any other; toasts are Android's toasts, which the host shows.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Disposables;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -53,6 +54,14 @@ namespace Acr.UserDialogs
                 var chosen = config.Options.FirstOrDefault(o => o.Text == t.Result) ?? (t.Result == config.Cancel?.Text ? config.Cancel : null);
                 chosen?.Action?.Invoke();
             }, TaskContinuationOptions.OnlyOnRanToCompletion | TaskContinuationOptions.ExecuteSynchronously);
+        }
+
+        /// <summary>Shows the toast; it goes away by itself.</summary>
+        public IDisposable Toast(string title, TimeSpan? dismissTimer = null)
+        {
+            var length = dismissTimer > TimeSpan.FromSeconds(2) ? Android.Widget.ToastLength.Long : Android.Widget.ToastLength.Short;
+            Android.Widget.Toast.MakeText(Android.App.Application.Context, title, length).Show();
+            return Disposable.Empty;
         }
 
         public Task<string> ActionSheetAsync(string title, string cancel, string destructive, CancellationToken? cancelToken = null, params string[] buttons)

@@ -1,7 +1,8 @@
-// Stand-in for Microsoft.AppCenter (not served): it records what the app hands to it.
+// Stand-in for Microsoft.AppCenter (not served): it records what the app hands to it; the host shows it switched on or off.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Xamarin.Essentials;
 
 namespace Microsoft.AppCenter
 {
@@ -33,6 +34,7 @@ namespace Microsoft.AppCenter.Analytics
         public static Task SetEnabledAsync(bool enabled)
         {
             Enabled = enabled;
+            StandIn.Show("App Center analytics " + (enabled ? "on" : "off"));
             return Task.CompletedTask;
         }
 

@@ -61,7 +61,7 @@ namespace OneSignalSDK.Xamarin
 
         public PushSubscriptionState PushSubscriptionState { get; private set; } = new PushSubscriptionState();
 
-        /// <summary>The answer the user gives to the push prompt (the host may change it).</summary>
+        /// <summary>The answer the user gives to the push prompt (the host may change it; DEVICE_PERMISSIONS=denied refuses).</summary>
         public NotificationPermission Permission { get; set; } = NotificationPermission.Authorized;
 
         public Dictionary<string, string> Tags { get; } = new Dictionary<string, string>();
@@ -84,7 +84,7 @@ namespace OneSignalSDK.Xamarin
 
         public Task<NotificationPermission> PromptForPushNotificationsWithUserResponse()
         {
-            return Task.FromResult(Permission);
+            return Task.FromResult(Environment.GetEnvironmentVariable("DEVICE_PERMISSIONS") == "denied" ? NotificationPermission.Denied : Permission);
         }
 
         public Task SendTag(string key, string value)

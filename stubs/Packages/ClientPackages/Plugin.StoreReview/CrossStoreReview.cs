@@ -1,5 +1,6 @@
-// Stand-in for Plugin.StoreReview (not served): it records the requests, in order.
+// Stand-in for Plugin.StoreReview (not served): it records the requests, in order, and the host shows them.
 using System.Collections.Generic;
+using Xamarin.Essentials;
 
 namespace Plugin.StoreReview
 {
@@ -17,12 +18,14 @@ namespace Plugin.StoreReview
         {
             lock (Requests)
                 Requests.Add("RequestReview");
+            StandIn.Show("store review: requested");
         }
 
         public void OpenStoreListing(string appId)
         {
             lock (Requests)
                 Requests.Add("OpenStoreListing " + appId);
+            StandIn.Show("store: listing of " + appId);
         }
     }
 }
