@@ -58,6 +58,7 @@ namespace StandInDevice
             {
                 StandIn.RequestShown += (s, request) => _current.Notice("system: " + request);
                 Android.Widget.Toast.Shown += (s, text) => _current.Notice("toast: " + text);
+                Shiny.Locations.GeofenceManager.Told += (s, text) => _current.Notice("geofence: " + text);
                 if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DEVICE_LOG")))
                     Trace.Listeners.Add(new TextWriterTraceListener(Environment.GetEnvironmentVariable("DEVICE_LOG")));
                 Trace.AutoFlush = true;
@@ -188,6 +189,9 @@ namespace StandInDevice
                     case "offline":
                         OnMain(() => StandIn.NetworkAccess = command == "online" ? NetworkAccess.Internet : NetworkAccess.None);
                         break;
+                    case "move":
+                        StandIn.Position = StandIn.ParsePosition(rest);
+                        break;
                     case "theme":
                         OnMain(() =>
                         {
@@ -196,10 +200,10 @@ namespace StandInDevice
                         });
                         break;
                     default:
-                        return "Commands: show, tap TEXT, type FIELD TEXT, answer TEXT, back, scan IMAGEFILE, link URI, web URL, js NAME ARGS, sleep, resume, online, offline, theme light|dark, quit" + Environment.NewLine;
+                        return "Commands: show, tap TEXT, type FIELD TEXT, answer TEXT, back, scan IMAGEFILE, link URI, web URL, js NAME ARGS, sleep, resume, online, offline, move LAT,LNG, theme light|dark, quit" + Environment.NewLine;
                 }
             }
-            catch (Exception ex) when (ex is InvalidOperationException || ex is ArgumentException)
+            catch (Exception ex) when (ex is InvalidOperationException || ex is ArgumentException || ex is FormatException || ex is IndexOutOfRangeException)
             {
                 return "(" + ex.Message + ")" + Environment.NewLine;
             }
@@ -244,7 +248,7 @@ namespace StandInDevice
                     yield return view;
         }
 
-        /// <summary>Draws the screen; a page that comes into view appears (the one it covers disappears) and its web views load.</summary>
+        /// <summary>Draws the screen; a page that comes into view appears (the one it covers disappears) and its web views load, hidden ones too, as on Android.</summary>
         private Screen Look()
         {
             _screen = new Screen(App);
@@ -254,7 +258,7 @@ namespace StandInDevice
                 _shown = _screen.Page;
                 _shown?.SendAppearing();
             }
-            foreach (var webView in _screen.WebViews.OfType<WebView>())
+            foreach (var webView in _screen.WebViews.OfType<WebView>().Union(Views<WebView>(_screen.Page)))
             {
                 var url = (webView.Source as UrlWebViewSource)?.Url;
                 if (url != null && (!_loaded.TryGetValue(webView, out var last) || last != url))

@@ -1,5 +1,5 @@
 // Stand-in for the phone's screen and touch: what Android would draw of the shown page is written as text (title,
-// labels, fields, buttons, switches, list items, the flyout and the open dialogs), and what can be touched or typed
+// labels, fields, buttons, switches, list items, drawn canvases, the flyout and the open dialogs), and what can be touched or typed
 // into is kept with the text it shows. It is made on the main thread, as Android draws there.
 using System;
 using System.Collections;
@@ -10,9 +10,13 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
+using ZXing;
+using ZXing.Common;
 
 namespace StandInDevice
 {
@@ -20,6 +24,7 @@ namespace StandInDevice
     {
         private static readonly ConditionalWeakTable<Element, Dictionary<object, object>> ItemViews = new ConditionalWeakTable<Element, Dictionary<object, object>>();
         private static readonly ConditionalWeakTable<VisualElement, object> Shown = new ConditionalWeakTable<VisualElement, object>();
+        private static readonly ConditionalWeakTable<SKCanvasView, string> Drawn = new ConditionalWeakTable<SKCanvasView, string>();
         private static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement)
             .GetField("IsFocusedPropertyKey", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
@@ -239,6 +244,9 @@ namespace StandInDevice
                     foreach (var pageLine in Wrap(page))
                         Line("  " + pageLine);
                     return;
+                case SKCanvasView canvas:
+                    Canvas(canvas);
+                    return;
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning)
                         Line("(loading)");
@@ -270,6 +278,35 @@ namespace StandInDevice
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
                 Walk(child);
+        }
+
+        /// <summary>A canvas gets its requested size (else the display's) and paints; its line is what it drew: a barcode is read back with ZXing.Net.</summary>
+        private void Canvas(SKCanvasView canvas)
+        {
+            if (!Drawn.TryGetValue(canvas, out _))
+            {
+                Drawn.Add(canvas, null);
+                canvas.PaintSurface += (s, e) =>
+                {
+                    using (var image = e.Surface.Snapshot())
+                    using (var bitmap = new SKBitmap(e.Info.Width, e.Info.Height, SKColorType.Bgra8888, SKAlphaType.Premul))
+                    using (var paper = new SKCanvas(bitmap))
+                    {
+                        paper.Clear(SKColors.White);
+                        paper.DrawImage(image, 0, 0);
+                        var source = new RGBLuminanceSource(bitmap.Bytes, bitmap.Width, bitmap.Height, RGBLuminanceSource.BitmapFormat.BGRA32);
+                        var barcode = new BarcodeReaderGeneric { Options = new DecodingOptions { TryHarder = true } }.Decode(source);
+                        Drawn.AddOrUpdate(canvas, barcode == null ? "(drawing)" : "barcode: " + barcode.Text);
+                    }
+                };
+            }
+            if (canvas.Width <= 0 || canvas.Height <= 0)
+            {
+                var display = Xamarin.Essentials.DeviceDisplay.MainDisplayInfo;
+                canvas.Layout(new Rectangle(0, 0, canvas.WidthRequest > 0 ? canvas.WidthRequest : display.Width / display.Density, canvas.HeightRequest > 0 ? canvas.HeightRequest : display.Height / display.Density));
+            }
+            if (Drawn.TryGetValue(canvas, out var drawn) && drawn != null)
+                Line(drawn);
         }
 
         private static string Name(VisualElement element, string label)

@@ -60,7 +60,8 @@ namespace Xamarin.Essentials
             RequestShown?.Invoke(null, request);
         }
 
-        private static Location ParsePosition(string value)
+        /// <summary>The position that "lat,lng" names (the default position for null).</summary>
+        public static Location ParsePosition(string value)
         {
             var parts = (value ?? "51.2368,6.7205").Split(',');
             return new Location(double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture),

@@ -4,6 +4,7 @@ using DravaVo.Features.Account.Views;
 using DravaVo.Features.CouponCenter.Views;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
+using Tests.Push;
 using Tests.ShoppingList;
 using VelreVel.AppBackend.Api;
 using VelvaRia;
@@ -95,6 +96,21 @@ namespace Tests.Coupons
             Assert.Equal(new[] { "Zurzeit sind keine Coupons für Sie verfügbar.", "Coupons aktivieren" }, Screen.Texts(page));
             Screen.OnMain(() => ((IButtonController)Screen.All(page).OfType<Button>().Single()).SendClicked());
             Assert.True(Wait.For(() => Shell.Current.Navigation.NavigationStack.Last() is LoginPage));
+        }
+    }
+
+    /// <summary>The coupon center as the phone shows it (the device's app user has the seed coupons).</summary>
+    public class CouponPhoneTests
+    {
+        [Fact]
+        public void PhoneShowsTheCouponsBarcodeReadBackFromItsCanvas()
+        {
+            var phone = Started.InShell();
+            Assert.True(Wait.For(() => phone.Now().Contains("Coupons ansehen")));
+            phone.Do("tap Coupons ansehen");
+            var details = phone.Do("tap Barcode anzeigen");
+            Assert.Contains("barcode: 910010001", details);
+            Assert.DoesNotContain("(loading)", details);
         }
     }
 }

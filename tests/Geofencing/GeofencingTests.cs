@@ -22,7 +22,7 @@ namespace Tests.Geofencing
         [Fact]
         public void WeeklyJobMonitorsTheNearGeofencesAndEnteringAndLeavingAreReported()
         {
-            Started.InShell();
+            var phone = Started.InShell();
             Assert.True(Wait.For(() => Gateway.Instance.AppUser.Data != null));
             var here = Xamarin.Essentials.StandIn.Position;
             try
@@ -31,7 +31,7 @@ namespace Tests.Geofencing
                 Assert.True(Wait.For(() => Monitored().SequenceEqual(new[] { "Markt Düsseldorf-Bilk", "Markt Düsseldorf-Heerdt", "Markt Neuss" })));
                 Assert.True(Wait.For(() => Reported("g1001", "Entered")));
 
-                Xamarin.Essentials.StandIn.Position = new Xamarin.Essentials.Location(51.2101, 6.6789);
+                phone.Do("move 51.2101,6.6789");
                 Assert.True(Wait.For(() => Reported("g1001", "Exited") && Reported("g1002", "Entered")));
             }
             finally

@@ -1,5 +1,6 @@
 // Stand-in for Shiny.Locations (not served): the device's position comes from the Essentials stand-in; monitored
-// geofences are checked against it every second, and entering or leaving one is told to the app's geofence delegate.
+// geofences are checked against it every second, and entering or leaving one is told to the app's geofence delegate
+// (and to the host, which shows it).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -90,8 +91,11 @@ namespace Shiny.Locations
         IObservable<IGpsReading> GetCurrentPosition();
     }
 
-    internal class GeofenceManager : IGeofenceManager
+    public class GeofenceManager : IGeofenceManager
     {
+        /// <summary>For the host: each change told to the app's delegate ("Exited IDENTIFIER").</summary>
+        public static event EventHandler<string> Told;
+
         private readonly IGeofenceDelegate _delegate;
         private readonly Dictionary<string, (GeofenceRegion Region, GeofenceState State)> _regions = new Dictionary<string, (GeofenceRegion, GeofenceState)>();
         private readonly Timer _timer;
@@ -153,7 +157,10 @@ namespace Shiny.Locations
                     }
                 }
                 foreach (var (region, state) in changes)
+                {
+                    Told?.Invoke(this, state + " " + region.Identifier);
                     _delegate.OnStatusChanged(state, region).Wait();
+                }
             }
             catch (Exception)
             {
