@@ -34,7 +34,7 @@ namespace Tests.Coupons
         }
 
         /// <summary>A new account signs in, and its app user is loaded from the backend.</summary>
-        private static void SignIn()
+        internal static void SignIn()
         {
             LogOut();
             var user = VelvaRiaApp.SignIn($"coupons{Guid.NewGuid():N}@example.org");
@@ -99,15 +99,15 @@ namespace Tests.Coupons
         }
     }
 
-    /// <summary>The coupon center as the phone shows it (the device's app user has the seed coupons).</summary>
+    /// <summary>The coupon center of a signed-in user as the phone shows it.</summary>
     public class CouponPhoneTests
     {
         [Fact]
         public void PhoneShowsTheCouponsBarcodeReadBackFromItsCanvas()
         {
             var phone = Started.InShell();
-            Assert.True(Wait.For(() => phone.Now().Contains("Coupons ansehen")));
-            phone.Do("tap Coupons ansehen");
+            CouponCenterTests.SignIn();
+            phone.Do("link https://www.markthaus.example/coupons/");
             var details = phone.Do("tap Barcode anzeigen");
             Assert.Contains("barcode: 910010001", details);
             Assert.DoesNotContain("(loading)", details);
