@@ -245,7 +245,7 @@ namespace Real.MELBENO.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0}/v1/users/referrer/{1}?token={2}.
+        ///   Looks up a localized string similar to /v1/users/referrer/{0}?token={1}.
         /// </summary>
         internal static string TokenLinkTemplateUrl {
             get {

@@ -48,7 +48,7 @@ namespace StubServer
                     ["rossoBaseRossoUrl"] = accounts,
                     ["rossoFallbackRossoUrl"] = accounts,
                     ["rossoRecoveryUrl"] = accounts,
-                    ["rossoTokenLinkTemplateUrl"] = "{0}/v1/users/referrer/{1}?token={2}",
+                    ["rossoTokenLinkTemplateUrl"] = "/v1/users/referrer/{0}?token={1}",
                     ["rossoTokenURL"] = accounts,
                     ["rossoUserMeURL"] = accounts,
                     ["rossoUsersURL"] = accounts,

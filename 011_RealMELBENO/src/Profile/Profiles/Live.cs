@@ -27,7 +27,7 @@ namespace Real.MELBENO.Profile.Profiles
                     _basePlatformUrl = String.Format(Services.BasePlattformUrl, "android");
                     // Arguments to string.Format are inserted as-is and not parsed again, so
                     // "{{TOKEN}}" reaches the result with its braces doubled.
-                    _tokenLinkTemplateUrl = string.Format(Services.TokenLinkTemplateUrl, _fallbackRossoUrl,
+                    _tokenLinkTemplateUrl = _fallbackRossoUrl + string.Format(Services.TokenLinkTemplateUrl,
                                                 "5d19e826cd810e70d0e2e911",
                                                 "{{TOKEN}}"); //Android ID.
                     break;
@@ -36,7 +36,7 @@ namespace Real.MELBENO.Profile.Profiles
                     _clientSecret = Services.RossoClientSecretiOS;
                     _baseProviderAuthUrl = String.Format(Services.BaseProviderAuthUrl, "ios");
                     _basePlatformUrl = String.Format(Services.BasePlattformUrl, "ios");
-                    _tokenLinkTemplateUrl = string.Format(Services.TokenLinkTemplateUrl, _fallbackRossoUrl,
+                    _tokenLinkTemplateUrl = _fallbackRossoUrl + string.Format(Services.TokenLinkTemplateUrl,
                                                 "5d19e7e8cd810e70d0e2e910",
                                                 "{{TOKEN}}"); //IOS ID.
                     break;
@@ -82,14 +82,14 @@ namespace Real.MELBENO.Profile.Profiles
                     // partly updated, since the base and fallback URLs are already replaced.
                     _baseProviderAuthUrl = String.Format(p.RossoBaseProviderAuthUrl, "android");
                     _basePlatformUrl = String.Format(p.RossoBasePlatformUrl, "android");
-                    _tokenLinkTemplateUrl = string.Format(p.RossoTokenLinkTemplateUrl, _fallbackRossoUrl,
+                    _tokenLinkTemplateUrl = _fallbackRossoUrl + string.Format(p.RossoTokenLinkTemplateUrl,
                                                     "5d19e826cd810e70d0e2e911",
                                                     "{{TOKEN}}"); //Android ID.
                     break;
                 case ProfilePlatform.iOS:
                     _baseProviderAuthUrl = String.Format(p.RossoBaseProviderAuthUrl, "ios");
                     _basePlatformUrl = String.Format(p.RossoBasePlatformUrl, "ios");
-                    _tokenLinkTemplateUrl = string.Format(p.RossoTokenLinkTemplateUrl, _fallbackRossoUrl,
+                    _tokenLinkTemplateUrl = _fallbackRossoUrl + string.Format(p.RossoTokenLinkTemplateUrl,
                                                     "5d19e7e8cd810e70d0e2e910",
                                                     "{{TOKEN}}"); //IOS ID.
                     break;

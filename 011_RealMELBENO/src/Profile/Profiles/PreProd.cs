@@ -29,12 +29,12 @@ namespace Real.MELBENO.Profile.Profiles
                     // "{{TOKEN}}" is an escaped brace pair, so string.Format leaves the literal
                     // text {TOKEN} in the template for a later substitution. The result is the
                     // fallback base URL followed by the formatted path.
-                    _tokenLinkTemplateUrl = string.Format(Services.TokenLinkTemplateUrl, _fallbackRossoUrl, "<ANDROID_APP_ID_PREPROD>", "{{TOKEN}}");
+                    _tokenLinkTemplateUrl = _fallbackRossoUrl + string.Format(Services.TokenLinkTemplateUrl, "<ANDROID_APP_ID_PREPROD>", "{{TOKEN}}");
                     break;
                 case ProfilePlatform.iOS:
                     _baseProviderAuthUrl = string.Format(Services.BaseProviderAuthPreProdUrl, "ios");
                     _basePlatformUrl = string.Format(Services.BasePlattformUrlPreProd, "ios");
-                    _tokenLinkTemplateUrl = string.Format(Services.TokenLinkTemplateUrl, _fallbackRossoUrl, "<IOS_APP_ID_PREPROD>", "{{TOKEN}}");
+                    _tokenLinkTemplateUrl = _fallbackRossoUrl + string.Format(Services.TokenLinkTemplateUrl, "<IOS_APP_ID_PREPROD>", "{{TOKEN}}");
                     break;
                 case ProfilePlatform.Other:
                     _baseProviderAuthUrl = "";
@@ -73,12 +73,12 @@ namespace Real.MELBENO.Profile.Profiles
                     // Reads _fallbackRossoUrl after it was overwritten above, so the override
                     // fallback URL becomes the prefix. Swapping these lines would mix the old
                     // prefix with the new template.
-                    _tokenLinkTemplateUrl = string.Format(p.RossoTokenLinkTemplateUrl, _fallbackRossoUrl, "<ANDROID_APP_ID_OVERRIDE>", "{{TOKEN}}");
+                    _tokenLinkTemplateUrl = _fallbackRossoUrl + string.Format(p.RossoTokenLinkTemplateUrl, "<ANDROID_APP_ID_OVERRIDE>", "{{TOKEN}}");
                     break;
                 case ProfilePlatform.iOS:
                     _baseProviderAuthUrl = string.Format(p.RossoBaseProviderAuthUrl, "ios");
                     _basePlatformUrl = string.Format(p.RossoBasePlatformUrl, "ios");
-                    _tokenLinkTemplateUrl = string.Format(p.RossoTokenLinkTemplateUrl, _fallbackRossoUrl, "<IOS_APP_ID_OVERRIDE>", "{{TOKEN}}");
+                    _tokenLinkTemplateUrl = _fallbackRossoUrl + string.Format(p.RossoTokenLinkTemplateUrl, "<IOS_APP_ID_OVERRIDE>", "{{TOKEN}}");
                     break;
                 // For Other, the override platform URL is used as given, without formatting.
                 case ProfilePlatform.Other:

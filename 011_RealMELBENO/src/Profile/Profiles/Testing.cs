@@ -27,12 +27,12 @@ namespace Real.MELBENO.Profile.Profiles
                     _basePlatformUrl = string.Format(Services.BasePlattformUrlTesting, "android");
                     // "{{TOKEN}}" formats to the literal {TOKEN}, which is left in the link for
                     // later substitution, prefixed by the Testing fallback URL.
-                    _tokenLinkTemplateUrl = string.Format(Services.TokenLinkTemplateUrl, _fallbackRossoUrl, "<ANDROID_APP_ID_TESTING>", "{{TOKEN}}");
+                    _tokenLinkTemplateUrl = _fallbackRossoUrl + string.Format(Services.TokenLinkTemplateUrl, "<ANDROID_APP_ID_TESTING>", "{{TOKEN}}");
                     break;
                 case ProfilePlatform.iOS:
                     _baseProviderAuthUrl = string.Format(Services.BaseProviderAuthTestingUrl, "ios");
                     _basePlatformUrl = string.Format(Services.BasePlattformUrlTesting, "ios");
-                    _tokenLinkTemplateUrl = string.Format(Services.TokenLinkTemplateUrl, _fallbackRossoUrl, "<IOS_APP_ID_TESTING>", "{{TOKEN}}");
+                    _tokenLinkTemplateUrl = _fallbackRossoUrl + string.Format(Services.TokenLinkTemplateUrl, "<IOS_APP_ID_TESTING>", "{{TOKEN}}");
                     break;
                 case ProfilePlatform.Other:
                     _baseProviderAuthUrl = "";
@@ -70,12 +70,12 @@ namespace Real.MELBENO.Profile.Profiles
                     _basePlatformUrl = string.Format(p.RossoBasePlatformUrl, "android");
                     // Uses the fallback URL assigned just above, so that assignment must come
                     // first.
-                    _tokenLinkTemplateUrl = string.Format(p.RossoTokenLinkTemplateUrl, _fallbackRossoUrl, "<ANDROID_APP_ID_OVERRIDE>", "{{TOKEN}}");
+                    _tokenLinkTemplateUrl = _fallbackRossoUrl + string.Format(p.RossoTokenLinkTemplateUrl, "<ANDROID_APP_ID_OVERRIDE>", "{{TOKEN}}");
                     break;
                 case ProfilePlatform.iOS:
                     _baseProviderAuthUrl = string.Format(p.RossoBaseProviderAuthUrl, "ios");
                     _basePlatformUrl = string.Format(p.RossoBasePlatformUrl, "ios");
-                    _tokenLinkTemplateUrl = string.Format(p.RossoTokenLinkTemplateUrl, _fallbackRossoUrl, "<IOS_APP_ID_OVERRIDE>", "{{TOKEN}}");
+                    _tokenLinkTemplateUrl = _fallbackRossoUrl + string.Format(p.RossoTokenLinkTemplateUrl, "<IOS_APP_ID_OVERRIDE>", "{{TOKEN}}");
                     break;
                 case ProfilePlatform.Other:
                     _baseProviderAuthUrl = "";
