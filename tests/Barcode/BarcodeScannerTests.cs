@@ -24,11 +24,10 @@ namespace Tests.Barcode
             Screen.Start();
         }
 
-        /// <summary>Holds a picture of the code in front of the scanner's camera. The seed EANs carry no valid
-        /// EAN-13 check digit, so the picture shows them as Code 128.</summary>
+        /// <summary>Holds a picture of the code, drawn as EAN-13, in front of the scanner's camera.</summary>
         private static void Scan(BarcodeScannerPage page, string code)
         {
-            var matrix = new BarcodeWriterGeneric { Format = BarcodeFormat.CODE_128, Options = new EncodingOptions { Width = 400, Height = 120, Margin = 20 } }.Encode(code);
+            var matrix = new BarcodeWriterGeneric { Format = BarcodeFormat.EAN_13, Options = new EncodingOptions { Width = 400, Height = 120, Margin = 20 } }.Encode(code);
             var file = Path.Combine(Path.GetTempPath(), code + ".png");
             using (var bitmap = new SKBitmap(matrix.Width, matrix.Height))
             {
@@ -54,7 +53,7 @@ namespace Tests.Barcode
             var scanner = (BarcodeScannerPage)Shell.Current.Navigation.ModalStack.Last();
             Assert.Equal(_name, ((BarcodeScannerPageViewModel)scanner.BindingContext).ShoppingListName);
 
-            Scan(scanner, "4001234500048");
+            Scan(scanner, "4001234500041");
             Screen.Answer("Kaffee Crema\r\nPreis: € 9,99", "Auf die Einkaufsliste");
             Assert.True(Wait.For(() => list.Entries.Count == 1 && Closed()));
             Assert.Equal("Kaffee Crema\r\nPreis: € 9,99", list.Entries[0].Text);
@@ -64,7 +63,7 @@ namespace Tests.Barcode
         public void ProductOnlyInTheGtinDatabaseIsNamedFromThere()
         {
             var scanner = Screen.Show(new BarcodeScannerPage());
-            Scan(scanner, "4001234500031");
+            Scan(scanner, "4001234500034");
             Screen.Answer("Müsli Nuss-Mix", "Abbrechen");
             Assert.True(Wait.For(Closed));
         }
@@ -73,7 +72,7 @@ namespace Tests.Barcode
         public void UnknownCodeSaysNoProductWasFound()
         {
             var scanner = Screen.Show(new BarcodeScannerPage());
-            Scan(scanner, "4001234599990");
+            Scan(scanner, "4001234599991");
             Screen.Answer("Zu diesem Barcode wurde kein Produkt gefunden.", "OK");
             Assert.True(Wait.For(Closed));
         }

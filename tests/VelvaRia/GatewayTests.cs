@@ -200,7 +200,7 @@ namespace Tests.VelvaRia
         [Fact]
         public void BarcodeFoundAtTheRetailer()
         {
-            var (code, result) = Lookup("4001234500048");
+            var (code, result) = Lookup("4001234500041");
             Assert.Equal(HttpStatusCode.OK, code);
             var product = Assert.Single(Assert.IsType<AaaSResultJSON>(result).Products);
             Assert.Equal(("Kaffee Crema", "9.99"), (product.Titel, product.Preis));
@@ -209,7 +209,7 @@ namespace Tests.VelvaRia
         [Fact]
         public void BarcodeNotAtTheRetailerIsFoundInTheGtinDatabase()
         {
-            var (code, result) = Lookup("4001234500031");
+            var (code, result) = Lookup("4001234500034");
             Assert.Equal(HttpStatusCode.OK, code);
             var product = Assert.IsType<GTINResultJSON>(result);
             Assert.Equal(("Müsli Nuss-Mix", "Kornfeld", "Österreich"), (product.Name, product.Vendor, product.Origin));
@@ -227,7 +227,7 @@ namespace Tests.VelvaRia
             StandIn.NetworkAccess = NetworkAccess.None;
             try
             {
-                Assert.Equal((HttpStatusCode.BadRequest, null), Lookup("4001234500048"));
+                Assert.Equal((HttpStatusCode.BadRequest, null), Lookup("4001234500041"));
             }
             finally
             {
