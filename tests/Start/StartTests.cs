@@ -29,7 +29,7 @@ namespace Tests.Start
         private static string Tap(Phone phone, string key) => phone.Do("tap " + (phone.App.Resources.TryGetValue(key, out var text) ? text : key));
 
         /// <summary>Starts the phone; without a saved store it goes through onboarding to the shell.</summary>
-        private static Phone StartInShell()
+        private static Phone StartInShell(string store = "Heerdter Landstraße 120", string place = null)
         {
             var phone = Phone.Start();
             phone.Show();
@@ -37,7 +37,12 @@ namespace Tests.Start
             {
                 Tap(phone, "ViewsPermissionsPagePermissionsAllowButtonText");
                 Tap(phone, "ViewsPermissionsPageActionSheetLocationAlwaysOptionAlways");
-                phone.Do("tap Heerdter Landstraße 120");
+                if (place != null)
+                {
+                    phone.Do("tap magnifier");
+                    phone.Do("type \"Nach Ort oder PLZ suchen\" " + place);
+                }
+                phone.Do("tap " + store);
             }
             for (var look = 0; look < 2; look++, phone.Show())
                 while (PopupManager.Open.Any())
@@ -97,6 +102,25 @@ namespace Tests.Start
             phone.Do("back");
             phone.Do("tap Menu");
             Assert.Contains("browser: https://jobs.shop.example/", Tap(phone, "AppShellFlyoutMenuItemJobs"));
+        }
+
+        /// <summary>J22: a start whose store states come after the saved store is loaded (the process runs on from
+        /// an earlier start) shows no offers entry for a store without offers.</summary>
+        [Fact]
+        public void StoreWithoutOffersHasNoOffersEntry()
+        {
+            Preferences.Remove("currentStore");
+            try
+            {
+                StartInShell("Invalidenstraße 50", "Berlin");
+                var again = Phone.Start();
+                again.Show();
+                Assert.DoesNotContain((string)again.App.Resources["AppShellFlyoutMenuItemOffers"], again.Do("tap Menu").Split(Environment.NewLine));
+            }
+            finally
+            {
+                Preferences.Remove("currentStore");
+            }
         }
 
         [Fact]
