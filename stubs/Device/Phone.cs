@@ -267,10 +267,11 @@ namespace StandInDevice
             return _screen;
         }
 
-        /// <summary>The browser: asks the app whether to go (Navigating), follows redirects, and tells it the page has loaded.</summary>
-        private async void Load(WebView webView, string url)
+        /// <summary>The browser: asks the app whether to go (Navigating), gets the page (or sends a form to it), follows redirects, and tells it the page has loaded.</summary>
+        private async void Load(WebView webView, string url, HttpContent form = null)
         {
-            _loaded[webView] = url;
+            if (form == null)
+                _loaded[webView] = url;
             var controller = (IWebViewController)webView;
             for (var hop = 0; hop < 5 && url != null; hop++)
             {
@@ -283,12 +284,16 @@ namespace StandInDevice
                 var result = WebNavigationResult.Success;
                 try
                 {
-                    using (var response = await Http.GetAsync(url))
+                    using (var response = await (form == null ? Http.GetAsync(url) : Http.PostAsync(url, form)))
                     {
                         if ((int)response.StatusCode >= 300 && (int)response.StatusCode < 400 && response.Headers.Location != null)
                             next = new Uri(new Uri(url), response.Headers.Location).ToString();
                         else
-                            Screen.PageTexts.AddOrUpdate(webView, Regex.Replace(await response.Content.ReadAsStringAsync(), "(?s)<(script|style|head).*?</\\1>|<[^>]*>", " "));
+                        {
+                            var html = await response.Content.ReadAsStringAsync();
+                            Screen.PageTexts.AddOrUpdate(webView, Regex.Replace(html, "(?s)<(script|style|head).*?</\\1>|<[^>]*>", " "));
+                            WebForm.Loaded.AddOrUpdate(webView, WebForm.Read(url, html, (action, content) => Load(webView, action, content)));
+                        }
                     }
                 }
                 catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
@@ -298,6 +303,7 @@ namespace StandInDevice
                 if (next == null)
                     controller.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, result));
                 url = next;
+                form = null;
             }
         }
 

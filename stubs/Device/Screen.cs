@@ -243,6 +243,8 @@ namespace StandInDevice
                     var page = webView.Source is HtmlWebViewSource html ? Regex.Replace(html.Html ?? string.Empty, "<[^>]*>", " ") : PageTexts.TryGetValue(webView, out var loaded) ? loaded : null;
                     foreach (var pageLine in Wrap(page))
                         Line("  " + pageLine);
+                    if (WebForm.Loaded.TryGetValue(webView, out var forms))
+                        forms.ForEach(form => form.Draw(text => Line("  " + text), Touch, Fields));
                     return;
                 case SKCanvasView canvas:
                     Canvas(canvas);

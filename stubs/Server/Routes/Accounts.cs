@@ -233,6 +233,21 @@ namespace StubServer
             }
         }
 
+        /// <summary>Links a PAYBACK number to the user of a valid access token (its paybackNumber and PAYBACK permission), as the PAYBACK backend does; gives the user's id, else null.</summary>
+        public static string LinkPayback(string token, string number)
+        {
+            lock (Sync)
+            {
+                var uuid = UuidForToken(token ?? "");
+                if (uuid != null)
+                {
+                    Users[uuid]["paybackNumber"] = number;
+                    Users[uuid]["sitePermissions"]["payback"] = true;
+                }
+                return uuid;
+            }
+        }
+
         private static string UuidForToken(string token)
         {
             if (!AccessTokens.TryGetValue(token, out var entry) || entry.Expires < DateTime.UtcNow || !Users.ContainsKey(entry.Uuid))

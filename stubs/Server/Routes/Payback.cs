@@ -1,12 +1,14 @@
 // Stand-in server: the routes of PAYBACK (001), the PAYBACK integration backend. Every call but the OAuth page
 // and the teaser carries the app's Basic auth and X-Payback-Bearer, an access token of accounts (011). State per
 // account user, in memory: the OAuth link (valid until it expires or is unlinked), the cached balance and the
-// granted consents. The points and cards of a PAYBACK number come from data/payback.json.
+// granted consents. The PAYBACK members (number, password, points, cards) come from data/payback.json.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Text.Json.Nodes;
 
@@ -27,9 +29,13 @@ namespace StubServer
         private static readonly ConcurrentDictionary<string, JsonObject> _accounts = new ConcurrentDictionary<string, JsonObject>();
         private static JsonNode _seed;
 
+        /// <summary>Lifetime of an OAuth link in seconds: the setting PaybackLinkSeconds, else the seed's linkDays.</summary>
+        public static int LinkSeconds { get; set; }
+
         public static void MapPayback(this WebApplication app, SeedData data)
         {
             _seed = data.Load("payback");
+            LinkSeconds = app.Configuration.GetValue("PaybackLinkSeconds", (int)_seed["linkDays"] * 86400);
 
             app.MapGet("/payback/users/me", (HttpRequest request) =>
             {
@@ -125,19 +131,26 @@ namespace StubServer
                 return Results.NoContent();
             }));
 
-            // The OAuth page the app's web view opens: links the PAYBACK account of the signed-in user and goes back
-            // to the app's redirect address.
-            app.MapGet("/payback/oauth", (string redirect_uri, string bearer) =>
+            // The OAuth page the app's web view opens for the signed-in user (bearer): a PAYBACK member signs in with
+            // number and password, which links the member to the account; then it goes back to the app's redirect
+            // address.
+            app.MapGet("/payback/oauth", (string redirect_uri, string bearer) => OAuthPage(redirect_uri, bearer, ""));
+
+            app.MapPost("/payback/oauth", async (HttpRequest request, string redirect_uri, string bearer) =>
             {
-                var user = AccountsRoutes.UserForToken(bearer);
-                if (user == null || string.IsNullOrEmpty(redirect_uri))
+                var form = request.HasFormContentType ? await request.ReadFormAsync() : FormCollection.Empty;
+                string number = form["number"];
+                var member = string.IsNullOrEmpty(number) ? null : _seed["members"][number];
+                string id = member == null || (string)member["password"] != form["password"] ? null : AccountsRoutes.LinkPayback(bearer, number);
+                if (id == null || string.IsNullOrEmpty(redirect_uri))
                 {
-                    return Results.Unauthorized();
+                    return OAuthPage(redirect_uri, bearer, "<p>Wrong PAYBACK number or password.</p>");
                 }
-                var link = _links.GetOrAdd((string)user["uuid"], id => new Link { UserId = id });
+                var link = _links.GetOrAdd(id, uuid => new Link { UserId = uuid });
                 lock (link)
                 {
-                    link.ExpiresAt = DateTime.UtcNow.AddDays((int)_seed["linkDays"]);
+                    link.ExpiresAt = DateTime.UtcNow.AddSeconds(LinkSeconds);
+                    link.Balance = null;
                 }
                 return Results.Redirect(redirect_uri);
             });
@@ -155,6 +168,18 @@ namespace StubServer
                 place["generated"] = now;
                 return Results.Json(place);
             });
+        }
+
+        /// <summary>The OAuth sign-in form for the user of the bearer (401 without one or without a redirect address).</summary>
+        private static IResult OAuthPage(string redirect_uri, string bearer, string error)
+        {
+            if (AccountsRoutes.UserForToken(bearer) == null || string.IsNullOrEmpty(redirect_uri))
+            {
+                return Results.Unauthorized();
+            }
+            string action = WebUtility.HtmlEncode($"oauth?redirect_uri={Uri.EscapeDataString(redirect_uri)}&bearer={Uri.EscapeDataString(bearer)}");
+            return PaybackPagesRoutes.Html(200, "PAYBACK sign-in", error + $"<form method=\"post\" action=\"{action}\"><input name=\"number\" placeholder=\"PAYBACK number\">"
+                + "<input name=\"password\" type=\"password\" placeholder=\"Password\"><button type=\"submit\">Sign in</button></form>");
         }
 
         /// <summary>The account user of a request with the app's Basic auth and a valid X-Payback-Bearer, else null.</summary>
@@ -190,7 +215,7 @@ namespace StubServer
 
         private static JsonObject Account(string number)
         {
-            return _accounts.GetOrAdd(number, n => _seed["accounts"][n]?.DeepClone() as JsonObject ?? new JsonObject { ["available"] = 0, ["blocked"] = 0 });
+            return _accounts.GetOrAdd(number, n => _seed["members"][n]?.DeepClone() as JsonObject ?? new JsonObject { ["available"] = 0, ["blocked"] = 0 });
         }
 
         private static JsonObject Card(string paybackNumber, bool main, bool blocked)

@@ -112,7 +112,7 @@ namespace StubServer
             return $"<form method=\"post\" action=\"{WebUtility.HtmlEncode(action)}\"><button type=\"submit\">{text}</button></form>";
         }
 
-        private static IResult Html(int status, string title, string body)
+        internal static IResult Html(int status, string title, string body)
         {
             return Results.Content($"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{title}</title></head><body><h1>{title}</h1>{body}</body></html>", "text/html", Encoding.UTF8, status);
         }

@@ -79,6 +79,8 @@ namespace VelvaRia.Identity.Models
                     return;
 
                 Gateway.Instance.Storage.SaveUser(user);
+                // The device's app user (backend profile) carries the signed-in account.
+                Gateway.Instance.AppUser.GetViaRossoAccountNumber(user.AccountNumber);
                 MessageBus.Instance.Publish(new UserStateChangedEvent(user, true, true));
                 MessageBus.Instance.Publish(new DataReceivedEvent("", user, true));
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using DravaVo.Base.ViewModels;
+using DravaVo.Features.Account.Views;
 using DravaVo.Features.Payback.Views;
 using DravaVo.Features.WeeklyOffers.ViewModels;
 using Real.PAYBACK.Integration;
@@ -77,7 +78,10 @@ namespace DravaVo.Features.Payback.ViewModels
 
         public PaybackOverviewPageViewModel()
         {
-            SignUpCommand = new Command(async () => await Navigate("PaybackAccountBindingPage", () => Shell.Current.Navigation.PushModalAsync(new PaybackAccountBindingPage("PaybackOverviewPage"))));
+            // A guest signs in first; the login page goes back to this page then.
+            SignUpCommand = new Command(async () => await (Gateway.Instance.Identity.IsLoggedIn
+                ? Navigate("PaybackAccountBindingPage", () => Shell.Current.Navigation.PushModalAsync(new PaybackAccountBindingPage("PaybackOverviewPage")))
+                : Navigate("LoginPage", () => Shell.Current.Navigation.PushAsync(new LoginPage("PaybackOverviewPage")))));
             RenewCommand = new Command(async () => await Navigate("PaybackLoginPage", () => Shell.Current.GoToAsync("PaybackLoginPage")));
             ECouponsCommand = new Command(async () => await Navigate("PaybackECouponsPage", () => Shell.Current.GoToAsync("PaybackECouponsPage")));
             EVouchersCommand = new Command(async () => await Navigate("PaybackVoucherPage", () => Shell.Current.GoToAsync("PaybackVoucherPage")));
@@ -99,7 +103,8 @@ namespace DravaVo.Features.Payback.ViewModels
         }
 
         /// <summary>
-        /// Shows the state the PAYBACK manager holds; online, a linked account's balance is loaded again.
+        /// Shows the state the PAYBACK manager holds; online, a PAYBACK user's link is checked again (it may have
+        /// expired since), and a valid link loads the balance.
         /// </summary>
         public void OnAppearing()
         {
@@ -107,9 +112,9 @@ namespace DravaVo.Features.Payback.ViewModels
             try
             {
                 Refresh();
-                if (IsActive && !IsOffline)
+                if (PaybackManager.Instance.IsPbUser && !IsOffline)
                 {
-                    PaybackManager.Instance.VerifyUser();
+                    PaybackManager.Instance.VerifyPbTokenStatus();
                 }
             }
             catch (Exception ex)
