@@ -1,6 +1,8 @@
 using StubServer;
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net.Http;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -35,5 +37,9 @@ namespace Tests
 
         /// <summary>The server's root URL, starting it first if needed.</summary>
         public static string Root => _root.Value;
+
+        /// <summary>The seeded PAYBACK member signs in on the OAuth page (its form sent), which links the member to the page's account.</summary>
+        public static HttpResponseMessage PaybackSignIn(string oauthPage) =>
+            new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }).PostAsync(oauthPage, new FormUrlEncodedContent(new Dictionary<string, string> { ["number"] = "4711000012", ["password"] = "punkte12" })).Result;
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
 using DravaVo.Features.Account.ViewModels;
 using DravaVo.Features.Account.Views;
 using DravaVo.Features.OnBoarding.Views;
@@ -38,7 +37,7 @@ namespace Tests.Account
             Assert.True(Wait.For(() => UserManager.Instance.User.SitePermissions.Payback));
             if (linked)
             {
-                new HttpClient().GetAsync(PaybackManager.Instance.PaybackOAuth).Wait();
+                TestServer.PaybackSignIn(PaybackManager.Instance.PaybackOAuth);
             }
             else
             {

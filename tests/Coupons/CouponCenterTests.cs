@@ -33,14 +33,12 @@ namespace Tests.Coupons
                 VelvaRiaApp.Next<LogoutEvent>(Gateway.Instance.Identity.Logout);
         }
 
-        /// <summary>A new account signs in, and its app user is loaded from the backend.</summary>
+        /// <summary>A new account signs in, and the sign-in loads its app user from the backend.</summary>
         internal static void SignIn()
         {
             LogOut();
             var user = VelvaRiaApp.SignIn($"coupons{Guid.NewGuid():N}@example.org");
-            Gateway.Instance.AppUser.Data = null;
-            Gateway.Instance.AppUser.GetViaRossoAccountNumber(user.AccountNumber);
-            Assert.True(Wait.For(() => Gateway.Instance.AppUser.Data != null));
+            Assert.True(Wait.For(() => Gateway.Instance.AppUser.Data?.AccountNumber == user.AccountNumber));
         }
 
         /// <summary>Opens the coupon center as the dashboard tile does and waits for this many cards.</summary>

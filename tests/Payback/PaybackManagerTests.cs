@@ -8,7 +8,6 @@ using Real.PAYBACK.Integration.Events;
 using Real.PAYBACK.Integration.Schemas;
 using System;
 using System.Collections.Generic;
-using System.Net.Http;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -59,8 +58,7 @@ namespace Tests.Payback
             Assert.True(Wait.For(() => _users.User.SitePermissions.Payback));
             if (linked)
             {
-                using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-                var answer = client.GetAsync(_payback.PaybackOAuth).Result;
+                var answer = TestServer.PaybackSignIn(_payback.PaybackOAuth);
                 Assert.Equal(_payback.OAuthRedirectURL, answer.Headers.Location.ToString());
             }
             Login();

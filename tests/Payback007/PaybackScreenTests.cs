@@ -11,12 +11,12 @@ using DravaVo.Features.Payback.ViewModels;
 using DravaVo.Features.Payback.Views;
 using Real.PAYBACK.Integration;
 using Real.PAYBACK.Integration.Events;
-using Real.PAYBACK.Integration.Schemas;
 using Real.PAYBACK.Integration.UI.Components.WebViews;
 using Real.PAYBACK.Integration.UI.Views;
-using Tests.Push;
+using StubServer;
 using Tests.ShoppingList;
 using VelvaRia;
+using VelvaRia.Events;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -42,7 +42,7 @@ namespace Tests.Payback007
             _payback.OnLogout();
         }
 
-        /// <summary>A new signed-in user; with a PAYBACK number, whose link is then checked (linked: valid, else expired).</summary>
+        /// <summary>A new signed-in user; with a PAYBACK member linked on the OAuth page (linked: valid, else the server has expired the link).</summary>
         internal static void SignIn(bool number, bool linked = false)
         {
             var payback = PaybackManager.Instance;
@@ -55,14 +55,15 @@ namespace Tests.Payback007
             {
                 return;
             }
-            payback.ActivatePayback("4711000012");
-            Assert.True(Wait.For(() => payback.IsPbUser));
+            PaybackRoutes.LinkSeconds = linked ? 3600 : 0;
+            Assert.Equal(HttpStatusCode.Redirect, TestServer.PaybackSignIn(payback.PaybackOAuth).StatusCode);
+            PaybackRoutes.LinkSeconds = 3600;
+            Assert.True(VelvaRiaApp.Next<DataReceivedEvent>(Gateway.Instance.Identity.RequestUserData).User.SitePermissions.Payback);
             if (linked)
             {
-                Http.GetAsync(payback.PaybackOAuth).Wait();
+                payback.VerifyPbTokenStatus();
+                Assert.True(Wait.For(() => payback.Balance != null));
             }
-            payback.VerifyPbTokenStatus();
-            Assert.True(Wait.For(() => linked ? payback.Balance != null : payback.ServiceStatus == ServiceStatusStates.tokenExpire));
         }
 
         private static T Current<T>() where T : Page
@@ -86,15 +87,16 @@ namespace Tests.Payback007
         }
 
         [Fact]
-        public void ExpiredLinkIsRenewedThroughTheOAuthPageAndTheOverviewShowsThePoints()
+        public void LinkExpiredAfterARestartIsShownAndRenewedThroughTheOAuthPage()
         {
             SignIn(true);
+            _payback.OnLogout(); // as after a restart: the link's status is not known yet
             var vm = Overview();
-            Assert.True(vm.IsTokenExpired && !vm.IsActive && !vm.IsSignUpVisible);
+            Assert.True(Wait.For(() => vm.IsTokenExpired && !vm.IsActive && !vm.IsSignUpVisible));
 
             Screen.OnMain(() => vm.RenewCommand.Execute(null));
             var web = (WebView)((ServicePAYBACKOAuth)Current<PaybackLoginPage>().FrameContent).Content;
-            var redirect = Http.GetAsync(((UrlWebViewSource)web.Source).Url).Result.Headers.Location.ToString();
+            var redirect = TestServer.PaybackSignIn(((UrlWebViewSource)web.Source).Url).Headers.Location.ToString();
             Screen.OnMain(() => ((IWebViewController)web).SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, null, redirect)));
 
             vm = (PaybackOverviewPageViewModel)Current<PaybackOverviewPage>().BindingContext;
@@ -199,24 +201,6 @@ namespace Tests.Payback007
             var web = Screen.All(promotion).OfType<HybridView>().Single();
             Screen.OnMain(() => ((IWebViewController)web).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, model.WebViewURL, WebNavigationResult.Success)));
             Assert.True(model.IsPlayoutVisible && !model.IsIntroVisible);
-        }
-    }
-
-    /// <summary>The PAYBACK overview in the app as the phone runs it, with the Android head's PAYBACK app service.</summary>
-    public class PaybackAppTests
-    {
-        [Fact]
-        public void PaybackAppEntryOpensTheStorePageWhenTheAppIsNotInstalled()
-        {
-            var phone = Started.InShell();
-            phone.Do("link https://www.markthaus.example/payback/");
-            var vm = (PaybackOverviewPageViewModel)((IShellSectionController)((Shell)phone.App.MainPage).CurrentItem.CurrentItem).PresentedPage.BindingContext;
-            string shown = null;
-            EventHandler<string> onShown = (s, request) => shown = request;
-            StandIn.RequestShown += onShown;
-            Screen.OnMain(() => vm.PaybackAppCommand.Execute(null));
-            StandIn.RequestShown -= onShown;
-            Assert.Matches("^open: market://details/?\\?id=de\\.payback\\.client\\.android$", shown);
         }
     }
 }

@@ -70,7 +70,7 @@ namespace Tests.PaybackUI
             Assert.True(Wait.For(() => _users.User.SitePermissions.Payback));
             if (linked)
             {
-                Http.GetAsync(_payback.PaybackOAuth).Wait();
+                TestServer.PaybackSignIn(_payback.PaybackOAuth);
             }
             Login();
             Assert.True(Wait.For(() => linked ? _payback.Balance != null : _payback.ServiceStatus == ServiceStatusStates.tokenExpire));
@@ -108,7 +108,7 @@ namespace Tests.PaybackUI
             Navigate(web, page);
             Assert.False(_closed);
 
-            Navigate(web, Http.GetAsync(page).Result.Headers.Location.ToString());
+            Navigate(web, TestServer.PaybackSignIn(page).Headers.Location.ToString());
             Assert.True(_closed);
             Assert.True(Wait.For(() => _payback.ServiceStatus == ServiceStatusStates.active && _payback.Balance != null));
         }

@@ -239,9 +239,7 @@ namespace Tests.VelvaRia
         public void CouponsOfASignedInUser()
         {
             var user = App.SignIn(_email);
-            Gateway.Instance.AppUser.Data = null;
-            Gateway.Instance.AppUser.GetViaRossoAccountNumber(user.AccountNumber);
-            Assert.True(Wait.For(() => Gateway.Instance.AppUser.Data != null));
+            Assert.True(Wait.For(() => Gateway.Instance.AppUser.Data?.AccountNumber == user.AccountNumber));
 
             var received = App.Next<CouponsReceivedEvent>(Gateway.Instance.CouponCenter.GetCoupons);
             Assert.True(received.IsSuccess);
