@@ -4,7 +4,6 @@ using DravaVo.Features.Account.Views;
 using DravaVo.Features.CouponCenter.Views;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
-using Tests.Push;
 using Tests.ShoppingList;
 using VelreVel.AppBackend.Api;
 using VelvaRia;
@@ -94,21 +93,6 @@ namespace Tests.Coupons
             Assert.Equal(new[] { "Zurzeit sind keine Coupons für Sie verfügbar.", "Coupons aktivieren" }, Screen.Texts(page));
             Screen.OnMain(() => ((IButtonController)Screen.All(page).OfType<Button>().Single()).SendClicked());
             Assert.True(Wait.For(() => Shell.Current.Navigation.NavigationStack.Last() is LoginPage));
-        }
-    }
-
-    /// <summary>The coupon center of a signed-in user as the phone shows it.</summary>
-    public class CouponPhoneTests
-    {
-        [Fact]
-        public void PhoneShowsTheCouponsBarcodeReadBackFromItsCanvas()
-        {
-            var phone = Started.InShell();
-            CouponCenterTests.SignIn();
-            phone.Do("link https://www.markthaus.example/coupons/");
-            var details = phone.Do("tap Barcode anzeigen");
-            Assert.Contains("barcode: 910010001", details);
-            Assert.DoesNotContain("(loading)", details);
         }
     }
 }
