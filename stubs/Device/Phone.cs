@@ -260,7 +260,7 @@ namespace StandInDevice
             }
             foreach (var webView in _screen.WebViews.OfType<WebView>().Union(Views<WebView>(_screen.Page)))
             {
-                var url = (webView.Source as UrlWebViewSource)?.Url;
+                var url = Screen.Url(webView);
                 if (url != null && (!_loaded.TryGetValue(webView, out var last) || last != url))
                     Load(webView, url);
             }

@@ -239,7 +239,7 @@ namespace StandInDevice
                     return;
                 case WebView webView:
                     WebViews.Add(webView);
-                    Line("web: " + ((webView.Source as UrlWebViewSource)?.Url ?? "(page)"));
+                    Line("web: " + (Url(webView) ?? "(page)"));
                     var page = webView.Source is HtmlWebViewSource html ? Regex.Replace(html.Html ?? string.Empty, "<[^>]*>", " ") : PageTexts.TryGetValue(webView, out var loaded) ? loaded : null;
                     foreach (var pageLine in Wrap(page))
                         Line("  " + pageLine);
@@ -281,6 +281,9 @@ namespace StandInDevice
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
                 Walk(child);
         }
+
+        /// <summary>The address a web view shows: its source's, else the one its native renderer loaded (LoadUrl).</summary>
+        public static string Url(WebView webView) => (webView.Source as UrlWebViewSource)?.Url ?? (Platform.GetRenderer(webView)?.View as Android.Webkit.WebView)?.Url;
 
         /// <summary>A canvas gets its requested size (else the display's) and paints; its line is what it drew: a barcode is read back with ZXing.Net.</summary>
         private void Canvas(SKCanvasView canvas)

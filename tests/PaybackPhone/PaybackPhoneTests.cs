@@ -31,6 +31,7 @@ namespace Tests.PaybackPhone
             phone.Do("type Password punkte12");
             Assert.Contains("Punkte1250", phone.Do("tap Sign in"));
             Assert.Matches("system: open: market://details/?\\?id=de\\.payback\\.client\\.android", phone.Do("tap PAYBACK App öffnen"));
+            Assert.Contains("Welcome e-voucher", phone.Do("tap Einkaufsgutscheine"));
         }
     }
 }
