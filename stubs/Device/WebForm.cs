@@ -49,7 +49,7 @@ namespace StandInDevice
                     continue;
                 var label = Attribute(input.Value, "placeholder");
                 label = label.Length > 0 ? label : name;
-                line(label + ": [" + (type == "password" ? new string('*', _values[name].Length) : _values[name]) + "]");
+                line(label + ": [" + (type == "password" ? new string('•', _values[name].Length) : _values[name]) + "]");
                 fields.Add((label, value => _values[name] = value));
             }
             foreach (Match button in Regex.Matches(_body, "(?is)<button[^>]*>(.*?)</button>"))
