@@ -32,6 +32,11 @@ namespace Tests.ShoppingList
 
         public static Shell Start()
         {
+            // The screen of the test before is left, so its pages disappear and drop their handlers (they would act on this one).
+            if (Shell.Current != null)
+            {
+                OnMain(() => Shell.Current.Navigation.PopToRootAsync(false));
+            }
             var app = AppSetup.NewApplication();
             VelvaRiaApp.Start();
             TortaRex.Analytics.Instance.Init(Guid.NewGuid().ToString(), trackingAllowed: false);
@@ -61,9 +66,15 @@ namespace Tests.ShoppingList
             PopupManager.Open.First(p => p.Title == title).Answer(answer);
         }
 
-        /// <summary>The elements below this one, depth first.</summary>
+        /// <summary>The elements below this one, depth first, read on the main thread (which adds and removes them).</summary>
         public static IEnumerable<Element> All(Element element)
         {
+            if (Device.IsInvokeRequired)
+            {
+                List<Element> all = null;
+                OnMain(() => all = All(element).ToList());
+                return all;
+            }
             return ((IElementController)element).LogicalChildren.SelectMany(c => new[] { c }.Concat(All(c)));
         }
 
@@ -82,9 +93,12 @@ namespace Tests.ShoppingList
             return List(name);
         }
 
+        /// <summary>The list of this name, read on the main thread (which changes the lists).</summary>
         public static ShoppingListModel List(string name)
         {
-            return Gateway.Instance.ShoppingList.ShoppingListCollection.SingleOrDefault(l => l.Name == name);
+            ShoppingListModel list = null;
+            OnMain(() => list = Gateway.Instance.ShoppingList.ShoppingListCollection.SingleOrDefault(l => l.Name == name));
+            return list;
         }
 
         /// <summary>Types the text into the entry as a user does: focus, text, leave.</summary>

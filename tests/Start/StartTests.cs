@@ -58,6 +58,8 @@ namespace Tests.Start
         {
             Preferences.Remove("currentStore");
             var phone = Phone.Start();
+            // The phone looks at the screen at once, as it does on its start, so the splash appears before it is left.
+            phone.Now();
             Assert.IsType<StartPage>(phone.App.MainPage);
             phone.Show();
             Assert.IsType<PermissionsPage>(((NavigationPage)phone.App.MainPage).CurrentPage);
