@@ -189,19 +189,5 @@ namespace DravaVo.Features.Account.ViewModels
             // A provider account without an account here: its registration is completed on its own page.
             GoTo($"ProviderRegistrationPage?previousPage={Uri.EscapeDataString(PreviousPage ?? "")}");
         }
-
-        private async void GoTo(string route)
-        {
-            var tag = this + ".GoTo";
-            try
-            {
-                Analytics.Instance.OnNavigateTo(route);
-                await Shell.Current.GoToAsync(route);
-            }
-            catch (Exception e)
-            {
-                Track.Exception(tag, e);
-            }
-        }
     }
 }

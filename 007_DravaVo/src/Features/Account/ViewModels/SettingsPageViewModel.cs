@@ -280,19 +280,5 @@ namespace DravaVo.Features.Account.ViewModels
         {
             MarketingLabelText = (string)Application.Current.Resources[IsMarketingConsentsAccepted ? "ViewsSettingsPageMarketingLabel2Text" : "ViewsSettingsPageMarketingLabel1Text"];
         }
-
-        private async void GoTo(string route)
-        {
-            var tag = this + ".GoTo";
-            try
-            {
-                Analytics.Instance.OnNavigateTo(route);
-                await Shell.Current.GoToAsync(route);
-            }
-            catch (Exception e)
-            {
-                Track.Exception(tag, e);
-            }
-        }
     }
 }
