@@ -1,8 +1,11 @@
 // Stand-in for Shiny.Locations (not served): the device's position comes from the Essentials stand-in; monitored
 // geofences are checked against it every second, and entering or leaving one is told to the app's geofence delegate
-// (and to the host, which shows it).
+// (and to the host, which shows it). As on the device, the monitored regions and their states outlive the app's
+// process: they are kept in the phone's data folder until the app stops monitoring them.
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading;
@@ -99,10 +102,19 @@ namespace Shiny.Locations
         private readonly IGeofenceDelegate _delegate;
         private readonly Dictionary<string, (GeofenceRegion Region, GeofenceState State)> _regions = new Dictionary<string, (GeofenceRegion, GeofenceState)>();
         private readonly Timer _timer;
+        private readonly string _path = Path.Combine(StandIn.DataFolder, "geofences.json");
 
         public GeofenceManager(IGeofenceDelegate geofenceDelegate)
         {
             _delegate = geofenceDelegate;
+            if (File.Exists(_path))
+                foreach (var kept in JsonConvert.DeserializeObject<List<KeptRegion>>(File.ReadAllText(_path)))
+                    _regions[kept.Identifier] = (new GeofenceRegion(kept.Identifier, new Position(kept.Latitude, kept.Longitude), new Distance(kept.RadiusKilometers))
+                    {
+                        NotifyOnEntry = kept.NotifyOnEntry,
+                        NotifyOnExit = kept.NotifyOnExit,
+                        SingleUse = kept.SingleUse
+                    }, kept.State);
             _timer = new Timer(_ => Check(), null, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
         }
 
@@ -121,15 +133,37 @@ namespace Shiny.Locations
         public Task StartMonitoring(GeofenceRegion region)
         {
             lock (_regions)
+            {
                 _regions[region.Identifier] = (region, GeofenceState.Unknown);
+                Save();
+            }
             return Task.CompletedTask;
         }
 
         public Task StopAllMonitoring()
         {
             lock (_regions)
+            {
                 _regions.Clear();
+                Save();
+            }
             return Task.CompletedTask;
+        }
+
+        /// <summary>Writes the regions with their states to the data folder (called under the lock).</summary>
+        private void Save()
+        {
+            File.WriteAllText(_path, JsonConvert.SerializeObject(_regions.Values.Select(r => new KeptRegion
+            {
+                Identifier = r.Region.Identifier,
+                Latitude = r.Region.Center.Latitude,
+                Longitude = r.Region.Center.Longitude,
+                RadiusKilometers = r.Region.Radius.TotalKilometers,
+                NotifyOnEntry = r.Region.NotifyOnEntry,
+                NotifyOnExit = r.Region.NotifyOnExit,
+                SingleUse = r.Region.SingleUse,
+                State = r.State
+            })));
         }
 
         /// <summary>Compares the position with each region; a region entered (also at the start) or left is told.</summary>
@@ -155,6 +189,8 @@ namespace Shiny.Locations
                         if (region.SingleUse)
                             _regions.Remove(region.Identifier);
                     }
+                    if (changes.Count > 0)
+                        Save();
                 }
                 foreach (var (region, state) in changes)
                 {
@@ -170,6 +206,25 @@ namespace Shiny.Locations
             {
                 Monitor.Exit(_timer);
             }
+        }
+
+        private class KeptRegion
+        {
+            public string Identifier { get; set; }
+
+            public double Latitude { get; set; }
+
+            public double Longitude { get; set; }
+
+            public double RadiusKilometers { get; set; }
+
+            public bool NotifyOnEntry { get; set; }
+
+            public bool NotifyOnExit { get; set; }
+
+            public bool SingleUse { get; set; }
+
+            public GeofenceState State { get; set; }
         }
     }
 
