@@ -36,9 +36,9 @@ namespace Shiny.Locations
 
     public class Distance
     {
-        public Distance(double kilometers)
+        public Distance(double totalKilometers)
         {
-            TotalKilometers = kilometers;
+            TotalKilometers = totalKilometers;
         }
 
         public double TotalKilometers { get; }
@@ -108,13 +108,8 @@ namespace Shiny.Locations
         {
             _delegate = geofenceDelegate;
             if (File.Exists(_path))
-                foreach (var kept in JsonConvert.DeserializeObject<List<KeptRegion>>(File.ReadAllText(_path)))
-                    _regions[kept.Identifier] = (new GeofenceRegion(kept.Identifier, new Position(kept.Latitude, kept.Longitude), new Distance(kept.RadiusKilometers))
-                    {
-                        NotifyOnEntry = kept.NotifyOnEntry,
-                        NotifyOnExit = kept.NotifyOnExit,
-                        SingleUse = kept.SingleUse
-                    }, kept.State);
+                foreach (var kept in JsonConvert.DeserializeObject<List<(GeofenceRegion Region, GeofenceState State)>>(File.ReadAllText(_path)))
+                    _regions[kept.Region.Identifier] = kept;
             _timer = new Timer(_ => Check(), null, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
         }
 
@@ -153,17 +148,7 @@ namespace Shiny.Locations
         /// <summary>Writes the regions with their states to the data folder (called under the lock).</summary>
         private void Save()
         {
-            File.WriteAllText(_path, JsonConvert.SerializeObject(_regions.Values.Select(r => new KeptRegion
-            {
-                Identifier = r.Region.Identifier,
-                Latitude = r.Region.Center.Latitude,
-                Longitude = r.Region.Center.Longitude,
-                RadiusKilometers = r.Region.Radius.TotalKilometers,
-                NotifyOnEntry = r.Region.NotifyOnEntry,
-                NotifyOnExit = r.Region.NotifyOnExit,
-                SingleUse = r.Region.SingleUse,
-                State = r.State
-            })));
+            File.WriteAllText(_path, JsonConvert.SerializeObject(_regions.Values));
         }
 
         /// <summary>Compares the position with each region; a region entered (also at the start) or left is told.</summary>
@@ -206,25 +191,6 @@ namespace Shiny.Locations
             {
                 Monitor.Exit(_timer);
             }
-        }
-
-        private class KeptRegion
-        {
-            public string Identifier { get; set; }
-
-            public double Latitude { get; set; }
-
-            public double Longitude { get; set; }
-
-            public double RadiusKilometers { get; set; }
-
-            public bool NotifyOnEntry { get; set; }
-
-            public bool NotifyOnExit { get; set; }
-
-            public bool SingleUse { get; set; }
-
-            public GeofenceState State { get; set; }
         }
     }
 
