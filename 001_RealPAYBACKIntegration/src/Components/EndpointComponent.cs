@@ -179,7 +179,7 @@ namespace Real.PAYBACK.Integration.Components
 
                 // For these DELETE and PUT calls, the server's own status code is passed back
                 // unchanged to the caller, which then decides on success.
-                if(response.Result != null)
+                if(response.Result != null && response.Result.StatusCode != HttpStatusCode.Unauthorized)
                 {
                     return (response.Result.StatusCode.Value, null);
                 }
@@ -233,7 +233,7 @@ namespace Real.PAYBACK.Integration.Components
                     )
                 );
 
-                if (response.Result != null)
+                if (response.Result != null && response.Result.StatusCode != HttpStatusCode.Unauthorized)
                 {
                     return (response.Result.StatusCode.Value, null);
                 }
@@ -355,7 +355,7 @@ namespace Real.PAYBACK.Integration.Components
 
                 // The PUT response body is ignored. The caller acts only on the returned status
                 // code.
-                if (response.Result != null)
+                if (response.Result != null && response.Result.StatusCode != HttpStatusCode.Unauthorized)
                 {
                     return (response.Result.StatusCode.Value, null);
                 }
