@@ -145,9 +145,13 @@ namespace Real.PAYBACK.Integration
 			get
 			{
 				string endpoint = Services.EndpointRegistration;
-				// Unlike the voucher and coupon addresses, this reads Token without a null check
-				// and has no service-status guard, so it throws when no token is held.
-				string token = UserManager.Instance.Token.AccessToken;
+				// Unlike the voucher and coupon addresses, this has no service-status guard.
+				string token = "";
+
+				if (UserManager.Instance.Token != null)
+				{
+					token = UserManager.Instance.Token.AccessToken;
+				}
 
 				string url = _baseUrl + "/" + endpoint + token;
 				return url;
@@ -869,6 +873,7 @@ namespace Real.PAYBACK.Integration
 			PaybackEvents.PaybackDisconnectSuccess -= OnDisconnectSuccess;
 
 			//delete pbuser
+			_userManager.UpdateUserProperty("/paybackNumber", null, null);
 			_userManager.UpdateUserProperty("/sitePermissions/payback", false, null);
 		}
 
