@@ -20,9 +20,18 @@ namespace Android.Webkit
         public bool JavaScriptEnabled { get; set; }
     }
 
+    /// <summary>Told when the web view has loaded a page.</summary>
+    public class WebViewClient : Java.Lang.Object
+    {
+        public virtual void OnPageFinished(WebView view, string url)
+        {
+        }
+    }
+
     public class WebView : Android.Views.View
     {
         private readonly Dictionary<string, Java.Lang.Object> _interfaces = new Dictionary<string, Java.Lang.Object>();
+        private WebViewClient _client;
 
         public WebView(Context context) : base(context)
         {
@@ -37,10 +46,18 @@ namespace Android.Webkit
         {
         }
 
+        public void SetWebViewClient(WebViewClient client)
+        {
+            _client = client;
+        }
+
+        /// <summary>A page address is loaded at once: the client is told it has finished.</summary>
         public void LoadUrl(string url)
         {
-            if (!url.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase))
-                Url = url;
+            if (url.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase))
+                return;
+            Url = url;
+            _client?.OnPageFinished(this, url);
         }
 
         public void AddJavascriptInterface(Java.Lang.Object obj, string interfaceName)

@@ -77,8 +77,28 @@ namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
                 // Registered before LoadUrl because interfaces appear in JavaScript only after the
                 // next page load.
                 Control.AddJavascriptInterface(new JSBridge(this), "jsBridge");
+                Control.SetWebViewClient(new InjectingWebViewClient(this));
                 Control.LoadUrl(Element.Uri);
-                InjectJS(JavaScriptFunction);
+            }
+        }
+
+        private class InjectingWebViewClient : WebViewClient
+        {
+            readonly WeakReference<PaybackHybridJBWebviewRenderer> renderer;
+
+            public InjectingWebViewClient(PaybackHybridJBWebviewRenderer renderer)
+            {
+                this.renderer = new WeakReference<PaybackHybridJBWebviewRenderer>(renderer);
+            }
+
+            public override void OnPageFinished(WebView view, string url)
+            {
+                base.OnPageFinished(view, url);
+                PaybackHybridJBWebviewRenderer target;
+                if (renderer.TryGetTarget(out target))
+                {
+                    target.InjectJS(JavaScriptFunction);
+                }
             }
         }
 
