@@ -55,6 +55,7 @@ namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
                     Android.Webkit.CookieManager.Instance.SetAcceptThirdPartyCookies(webView, true);
                 }
 
+                webView.SetWebViewClient(new VoucherWebViewClient());
                 SetNativeControl(webView);
             }
             // The bridge is removed from the old element before the new one binds, so the name
@@ -83,6 +84,18 @@ namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
             if (Control != null)
             {
                 Control.LoadUrl(string.Format("javascript: {0}", script));
+            }
+        }
+
+        /// <summary>
+        /// Defines the page function once each page has finished loading.
+        /// </summary>
+        private class VoucherWebViewClient : WebViewClient
+        {
+            public override void OnPageFinished(WebView view, string url)
+            {
+                base.OnPageFinished(view, url);
+                view.LoadUrl(string.Format("javascript: {0}", JavaScriptFunction));
             }
         }
 
