@@ -43,6 +43,7 @@ namespace Real.PAYBACK.Integration.UI.Droid.Services
             }
             else
             {
+                intent.AddFlags(ActivityFlags.NewTask);
                 intent.SetData(Android.Net.Uri.Parse("market://details?id=de.payback.client.android"));
 
             }
