@@ -99,7 +99,7 @@ namespace VelreVel.AppBackend.Api
 
         /// <summary>
         /// This is async void, so the caller cannot await it or see whether the event was
-        /// delivered. Failures after the token check are only reported to Sentry.
+        /// delivered. Failures, including a missing token, are only reported to Sentry.
         /// </summary>
         public async void SendGeofenceEvent(string appUserId, string geofenceId, GeofenceState state)
         {
@@ -109,7 +109,8 @@ namespace VelreVel.AppBackend.Api
             {
                 if (string.IsNullOrEmpty(_authToken))
                 {
-                    throw new InvalidOperationException("A authentication token is required, please call VersionApi.Setup first.");
+                    SentrySdk.CaptureException(new InvalidOperationException("A authentication token is required, please call VersionApi.Setup first."));
+                    return;
                 }
 
                 try
