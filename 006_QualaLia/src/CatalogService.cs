@@ -84,8 +84,9 @@ namespace QualaLia
         public void LoadCatalogData(string bkz, int year, int weekOfYear) {
             try {
                 // Subscribed before the request so the event cannot be missed; a failed or offline
-                // request never raises it, leaving the handler attached and a later call adding a
-                // second one.
+                // request never raises it, so a handler left attached by an earlier call is removed
+                // first to keep exactly one.
+                StoreCatalogService.Instance.StoreCatalogReceived -= OnStoreCatalogReceived;
                 StoreCatalogService.Instance.StoreCatalogReceived += OnStoreCatalogReceived;
                 // ask for actual week, or a defined week
                 if (year == DateTime.Now.Year && weekOfYear == _currentWeekOfYear) {
