@@ -61,8 +61,8 @@ namespace DravaVo.Features.Dashboard.Views
         public void UpdateView()
         {
             // The tile hides itself when the shopper has no coupons.
-            IsVisible = CouponStatus.HasCoupons;
-            CouponNumberString = $"{CouponStatus.CouponsAvailable}";
+            IsVisible = CouponStatus?.HasCoupons == true;
+            CouponNumberString = $"{CouponStatus?.CouponsAvailable}";
             // The label and the number span bind to this value. With the default PromoFontSize of
             // 12 it is 18.
             UpdatedPromoFontSize = PromoFontSize * 1.5;
