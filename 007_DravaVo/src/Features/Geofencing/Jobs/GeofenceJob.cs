@@ -21,6 +21,7 @@ namespace DravaVo.Features.Geofencing.Jobs
 	public abstract class GeofenceJob
 	{
         IGpsManager gpsManager;
+        static Location lastSortLocation; // Position at which the monitored regions were last selected.
         protected readonly double UserRadiusInKilometers = 50.0; // Only geofences within this radius around the user are monitored.
 
 		protected GeofenceJob() =>
@@ -58,6 +59,7 @@ namespace DravaVo.Features.Geofencing.Jobs
                 var latitude = location.Position.Latitude;
                 var longitude = location.Position.Longitude;
                 var currentLocation = new Location(latitude, longitude);
+                lastSortLocation = currentLocation;
 
                 // Loop through all given geofences.
 				foreach (var entry in newGeofences)
@@ -116,7 +118,7 @@ namespace DravaVo.Features.Geofencing.Jobs
 					currentGpsReading == null)
 					return;
 
-                var lt = new Location(lastKnownGpsReading.Position.Latitude, lastKnownGpsReading.Position.Longitude);
+                var lt = lastSortLocation ?? new Location(lastKnownGpsReading.Position.Latitude, lastKnownGpsReading.Position.Longitude);
                 // Compare the distance from the last entry. If lower than 30 km nothing is changed.
                 var toLastLocationDistance = Location.CalculateDistance(new Location(currentGpsReading.Position.Latitude,
                     currentGpsReading.Position.Longitude), lt, DistanceUnits.Kilometers);
