@@ -94,6 +94,7 @@ namespace DravaVo.Features.Language
           {
             TrackLangChangeEvent(CustomEvents.NewLanguageGerman);
             DynamicResourcesLoader.CurrentCulture = nativeLang;
+            langCode = nativeLang.TwoLetterISOLanguageName;
             // The fallback is saved, so on the next start Init takes the SwitchLanguage path
             // instead of checking the device culture again.
             Gateway.Instance.Storage.LocalDrive.SaveGeneralItem("language", "de");
@@ -115,7 +116,7 @@ namespace DravaVo.Features.Language
 
             if (Gateway.Instance.IsOnline)
             {
-              // The hosted file name is built from the two-letter code read above. For example,
+              // The hosted file name is built from the two-letter code chosen above. For example,
               // "fr" gives "Translations.fr.resx". When offline, only the bundled static strings
               // from the line above are applied.
               await DynamicResourcesLoader.LoadCrowdinStrings($"Translations.{langCode}.resx", Application.Current.Resources);
