@@ -130,9 +130,8 @@ namespace DravaVo.Features.OnBoarding.ViewModels
 										}
 									}
 
-								// Geofence access is requested synchronously on a worker thread
-								// and its result is not used.
-								var result = Task.Run(() => { return geofenceManager.RequestAccess(); }).Result;
+								// Geofence access is awaited and its result is not used.
+								var result = await geofenceManager.RequestAccess();
 							}
 							else if (selectedOption.Equals(option2))
 							{
@@ -178,7 +177,7 @@ namespace DravaVo.Features.OnBoarding.ViewModels
 									}
 								}
 
-							var result = Task.Run(() => { return geofenceManager.RequestAccess(); }).Result;
+							var result = await geofenceManager.RequestAccess();
 						}
 
 						Track.Info(tag, $"Location Permission: {status}");
