@@ -585,10 +585,13 @@ namespace DravaVo.Features.OnBoarding.Views
             try
             {
                 //delete old pins
-                if (MyMapView.Pins.Count > 0)
+                Device.BeginInvokeOnMainThread(() =>
                 {
-                    MyMapView.Pins.Clear();
-                }
+                    if (MyMapView.Pins.Count > 0)
+                    {
+                        MyMapView.Pins.Clear();
+                    }
+                });
                 // Each pin's Address holds its store's index in viewModel.Stores, which
                 // OnPinClicked reads back to scroll the list. The pins are built in list order, so
                 // the indexes line up only while Stores is unchanged.
@@ -621,7 +624,7 @@ namespace DravaVo.Features.OnBoarding.Views
                             Label = "",
                             Address = indexStore.ToString(),
                             Position = new Position(double.Parse(store.Latitude, System.Globalization.CultureInfo.InvariantCulture), double.Parse(store.Longitude, System.Globalization.CultureInfo.InvariantCulture)),
-                            Type = PinType.Svg,
+                            Type = PinType.Icon,
                             Color = new Color(255, 0, 0),
                             Transparency = 0.0f,
                             Scale = 0.1f,
