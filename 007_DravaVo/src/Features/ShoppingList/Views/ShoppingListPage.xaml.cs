@@ -47,9 +47,11 @@ namespace DravaVo.Features.ShoppingList.Views
 				Device.StartTimer(TimeSpan.FromMilliseconds(100), ()=> {
 
 					// The list is looked up again by name so the view model shows the current
-					// collection entry; if no name matches, the next line throws inside the timer
-					// callback, outside this try block.
-					_viewModel.ShoppingList = Gateway.Instance.ShoppingList.ShoppingListCollection.Where(x => x.Name.Equals(_shoppingList.Name)).FirstOrDefault();
+					// collection entry; if no name matches, the callback stops without changing
+					// the view model.
+					var currentShoppingList = Gateway.Instance.ShoppingList.ShoppingListCollection.Where(x => x.Name.Equals(_shoppingList.Name)).FirstOrDefault();
+					if (currentShoppingList == null) { return false; }
+					_viewModel.ShoppingList = currentShoppingList;
 
 					_viewModel.IsAnyProductCompleted = _viewModel.ShoppingList.CompletedEntries?.Count > 0 ? true : false;
 
