@@ -371,36 +371,44 @@ namespace DravaVo.Features.StoreDetail.ViewModels
         /// </summary>
         public async void NavigateToStoreAction()
         {
-            Location store = null;
-
-            if (!string.IsNullOrEmpty(MyStore.Latitude) && !string.IsNullOrEmpty(MyStore.Longitude))
-            {
-                // Each dot becomes a comma and is parsed with de-DE, so "51.33" turns into "51,33"
-                // and parses to 51.33. A value that already uses a comma parses the same way.
-                var latitude = MyStore.Latitude.Replace(".", ",");
-                var longitude = MyStore.Longitude.Replace(".", ",");
-                var germanCulture = new CultureInfo("de-DE");
-                store = new Location(double.Parse(latitude, germanCulture), double.Parse(longitude, germanCulture));
-            }
-            else
-            {
-                // Returns the first geocoding hit, or null if there are none.
-                store = (await Geocoding.GetLocationsAsync(
-
-                    MyStore.Street + ", " + MyStore.LocationLabel + ", Deutschland")).FirstOrDefault();
-            }
-
-            var options = new MapLaunchOptions { Name = MyStore.NameLabel };
-
+            var tag = ToString() + ".NavigateToStoreAction";
             try
             {
-                // Failures from the map launch are swallowed. Exceptions raised earlier in this
-                // method, such as from parsing or geocoding, are not caught here.
-                await Map.OpenAsync(store, options);
+                Location store = null;
+
+                if (!string.IsNullOrEmpty(MyStore.Latitude) && !string.IsNullOrEmpty(MyStore.Longitude))
+                {
+                    // Each dot becomes a comma and is parsed with de-DE, so "51.33" turns into "51,33"
+                    // and parses to 51.33. A value that already uses a comma parses the same way.
+                    var latitude = MyStore.Latitude.Replace(".", ",");
+                    var longitude = MyStore.Longitude.Replace(".", ",");
+                    var germanCulture = new CultureInfo("de-DE");
+                    store = new Location(double.Parse(latitude, germanCulture), double.Parse(longitude, germanCulture));
+                }
+                else
+                {
+                    // Returns the first geocoding hit, or null if there are none.
+                    store = (await Geocoding.GetLocationsAsync(
+
+                        MyStore.Street + ", " + MyStore.LocationLabel + ", Deutschland")).FirstOrDefault();
+                }
+
+                var options = new MapLaunchOptions { Name = MyStore.NameLabel };
+
+                try
+                {
+                    // Failures from the map launch are swallowed. Exceptions raised earlier in this
+                    // method, such as from parsing or geocoding, reach the outer catch.
+                    await Map.OpenAsync(store, options);
+                }
+                catch (Exception)
+                {
+                    // No map application available to open
+                }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // No map application available to open
+                Track.Exception(tag, e);
             }
         }
 
@@ -583,9 +591,13 @@ namespace DravaVo.Features.StoreDetail.ViewModels
 
         private DateTime GetDateFromWeekNumberAndDayOfWeek(int weekNumber, int dayOfWeek)
         {
-            // The year comes from today's date, not from the week. Near the turn of the year, a
-            // week that belongs to the neighbouring year is resolved against the current year.
-            DateTime firstDayOfWeek = FirstDateOfWeekISO8601(DateTime.Now.Year, weekNumber);
+            // The year comes from today's date. A week 52 or 53 seen in January belongs to the
+            // previous year and is resolved against that year.
+            var now = DateTime.Now;
+            var year = now.Year;
+            if (weekNumber >= 52 && now.Month == 1)
+                year -= 1;
+            DateTime firstDayOfWeek = FirstDateOfWeekISO8601(year, weekNumber);
 
             return firstDayOfWeek.AddDays(dayOfWeek);
         }
