@@ -917,15 +917,14 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
             }
         }
 
-        public async void OnAdsReceived(AdsReceivedEvent obj)
+        public void OnAdsReceived(AdsReceivedEvent obj)
         {
             string tag = $"{this}.{nameof(OnAdsReceived)}";
             try
             {
                 _ = obj.AdsReceivedData;
 
-                TortaRex.Analytics.Instance.OnNavigateTo($"GoBack", null);
-                await Shell.Current.Navigation.PopAsync();
+                InitializeAdvertisements();
             }
             catch (Exception ex)
             {
