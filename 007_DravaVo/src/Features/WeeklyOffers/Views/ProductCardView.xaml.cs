@@ -72,12 +72,12 @@ namespace DravaVo.Features.WeeklyOffers.Views
             if (product == null)
                 return;
             
-            // A Preis such as "12.99" gives units "12" and cents "99". A Preis without "." makes
-            // price[1] throw, and a null Preis throws too. The exception reaches the catch in
+            // A Preis such as "12.99" gives units "12" and cents "99". A Preis without "." leaves
+            // the cents empty, and a null Preis throws. The exception reaches the catch in
             // OnBindingContextChanged.
             var price = product.Preis.Split(".");
             var priceInUnits = price[0];
-            var priceInCents = price[1];
+            var priceInCents = price.Length > 1 ? price[1] : string.Empty;
 
             PriceInUnits.Text = priceInUnits;
             PriceInCents.Text = priceInCents;
