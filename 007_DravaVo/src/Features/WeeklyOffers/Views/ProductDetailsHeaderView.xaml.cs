@@ -92,12 +92,11 @@ namespace DravaVo.Features.WeeklyOffers.Views
                 }
 
                 // Takes the part before the first dot as whole units and the second part as cents,
-                // e.g. "2.49" gives "2" and "49". A price with no dot throws on the index, and the
-                // catch leaves both labels unchanged.
+                // e.g. "2.49" gives "2" and "49". A price with no dot gives an empty cents part.
                 var splitPrice = product.Preis.Split(".");
 
                 var priceInUnits = splitPrice[0];
-                var priceInCents = splitPrice[1];
+                var priceInCents = splitPrice.Length > 1 ? splitPrice[1] : "";
 
                 PriceInUnits.Text = priceInUnits;
                 PriceInCents.Text = priceInCents;
