@@ -39,6 +39,7 @@ namespace DravaVo.Features.WeeklyOffers.Views
                 if (_hasAppeared)
                 {
                     viewModel.SetOffersCategoryById(CategoryId);
+                    _categoryId = null;
                 }
             }
         }
@@ -129,6 +130,7 @@ namespace DravaVo.Features.WeeklyOffers.Views
                 if (!string.IsNullOrEmpty(this.CategoryId))
                 {
                     this.viewModel.SetOffersCategoryById(this.CategoryId);
+                    this._categoryId = null;
                 }
                 else if (!string.IsNullOrEmpty(this.PageNumber))
                 {
@@ -244,9 +246,11 @@ namespace DravaVo.Features.WeeklyOffers.Views
                 {
                     Track.Info(tag, $"Setting Catalog Page to: {this.PageNumber}");
                     var pageNumber = 0;
+                    var pageText = this.PageNumber;
+                    this._pageNumber = null;
                     // A page number that is non-numeric, zero or negative is ignored, so nothing
                     // is published and no timer starts.
-                    if (Int32.TryParse(this.PageNumber, out pageNumber) && pageNumber > 0)
+                    if (Int32.TryParse(pageText, out pageNumber) && pageNumber > 0)
                     {
                         Device.StartTimer(TimeSpan.FromMilliseconds(100), () =>
                         {
