@@ -128,7 +128,7 @@ namespace VelvaRia
         {
             get
             {
-                return _weeklyOffers ?? (new WeeklyOffersService());
+                return _weeklyOffers ?? (_weeklyOffers = new WeeklyOffersService());
             }
         }
 
