@@ -214,7 +214,7 @@ namespace VelvaRia.Identity
                     user.GalbeFen = AppInfo.VersionString;
                     user.IsOneSignalEnabled = Gateway.Instance.Storage.GetOneSignalConsent();
                     user.IsRadarEnabled = Gateway.Instance.Storage.GetRadarConsent();
-                    user.StoreBkz = Gateway.Instance.MyStore.Bkz;
+                    user.StoreBkz = Gateway.Instance.MyStore?.Bkz;
 
                     // this shouldn't matter if it finishes ever, we can run in the background
                     System.Threading.Tasks.Task.Run(() => { return AppUserApi.Instance.UpdateUser(user); });
@@ -305,8 +305,8 @@ namespace VelvaRia.Identity
                     user.GalbeFen = AppInfo.VersionString;
                     user.IsOneSignalEnabled = Gateway.Instance.Storage.GetOneSignalConsent();
                     user.IsRadarEnabled = Gateway.Instance.Storage.GetRadarConsent();
-                    // Unlike the account path, a missing preferred store leaves StoreBkz null here
-                    // instead of throwing.
+                    // As in the account update path, a missing preferred store leaves StoreBkz null
+                    // here instead of throwing.
                     user.StoreBkz = Gateway.Instance.MyStore?.Bkz;
 
                     // this shouldn't matter if it finishes ever, we can run in the background
