@@ -223,6 +223,12 @@ namespace VelvaRia.Identity
                     User.FamilyName = lastName;
                     RequestIDList.Add(UserManager.Instance.ChangeFamilyName(User.FamilyName));
                 }
+
+                if (!RequestIDList.Any())
+                {
+                    UserManager.Instance.UpdateCompleted -= OnUserUpdateCompleted;
+                    MessageBus.Instance.Publish(new UpdateUserCompletedEvent(false));
+                }
             }
             catch (Exception e)
             {
@@ -334,11 +340,11 @@ namespace VelvaRia.Identity
                     accessData.IdentityProviderRefreshToken ?? string.Empty,
                     accessData.IdentityProviderExpires ?? string.Empty);
                 // Storage writes run on the thread pool so the event handler is not blocked. They
-                // save State.Access, not the returned accessData, so the caller must move the
-                // tokens into State afterwards.
+                // save the returned accessData, so they do not depend on when the caller moves the
+                // tokens into State.
                 var saveAccessDataTask = new Task(() =>
                 {
-                    Gateway.Instance.Storage.SaveIdentityTokens(State.Access);
+                    Gateway.Instance.Storage.SaveIdentityTokens(accessData);
                     Gateway.Instance.Storage.SaveUser(User);
                 });
 
@@ -434,9 +440,9 @@ namespace VelvaRia.Identity
                     UserManager.Instance.TokenRefreshed += OnTokenRefreshed;
                     UserManager.Instance.RefreshToken();
                 }
-                else if (!IsLoggedIn && Gateway.Instance.IsOnline)
+                else if ((State == null || !IsLoggedIn) && Gateway.Instance.IsOnline)
                 {
-                    State = State.RequestLogin(obj?.accessData);
+                    State = (State ?? new AnonymousState()).RequestLogin(obj?.accessData);
                 }
             }
             catch (Exception e)
@@ -496,8 +502,8 @@ namespace VelvaRia.Identity
             try
             {
                 // Each completion removes its own id. The user is saved and the event published
-                // once the last pending change is done. If no field changed, the list stays empty
-                // and no completion comes, so the handler stays attached.
+                // once the last pending change is done. If no field changed, UpdateUser detaches
+                // the handler and publishes the event itself.
                 // Completions arrive on several threads at once, so the list is changed under a lock.
                 bool isLast;
                 lock (RequestIDList)
@@ -524,9 +530,9 @@ namespace VelvaRia.Identity
             try
             {
                 UserManager.Instance.OperationCompleted -= OnPasswordRecoveryCompleted;
-                // Only OperationCompleteEventArgs counts as success. Any other args type is
-                // ignored without publishing.
-                var succeed = e is OperationCompleteEventArgs;
+                // Only OperationCompleteEventArgs with a 2xx status counts as success. Anything
+                // else is ignored without publishing.
+                var succeed = e is OperationCompleteEventArgs args && args.StatusCode >= 200 && args.StatusCode < 300;
                 if (!succeed)
                 {
                     return;
