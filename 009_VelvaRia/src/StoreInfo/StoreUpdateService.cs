@@ -19,6 +19,7 @@ namespace VelvaRia.StoreInfo
         private static StoreUpdateService _instance;
         private static object _syncroot = new object();
         private List<StoreInfoModel> _stores;
+        private int _pendingRequests;
 
         public static StoreUpdateService Instance
         {
@@ -55,10 +56,12 @@ namespace VelvaRia.StoreInfo
             string logMsg = $"{this}.LoadUpdates";
             try
             {
-                // The handler is removed on the first RequestComplete, so overlapping LoadUpdates
-                // and GetUpdateForStore calls can have one reply handled twice and the other not
-                // at all.
-                ApiEvents.Instance.Stores.RequestComplete += OnStoresApiRequestComplete;
+                // The handler is attached once and stays attached until every pending request
+                // has received its reply.
+                lock (_syncroot)
+                {
+                    if (_pendingRequests++ == 0) ApiEvents.Instance.Stores.RequestComplete += OnStoresApiRequestComplete;
+                }
                 StoresApi.Instance.GetAllStores();
             }
             catch (Exception e)
@@ -72,7 +75,10 @@ namespace VelvaRia.StoreInfo
             string logMsg = $"{this}.GetUpdateForStore";
             try
             {
-                ApiEvents.Instance.Stores.RequestComplete += OnStoresApiRequestComplete;
+                lock (_syncroot)
+                {
+                    if (_pendingRequests++ == 0) ApiEvents.Instance.Stores.RequestComplete += OnStoresApiRequestComplete;
+                }
                 StoresApi.Instance.GetStore(bkz);
             }
             catch (Exception e)
@@ -136,7 +142,10 @@ namespace VelvaRia.StoreInfo
             string logMsg = $"{this}.OnStoresApiRequestComplete";
             try
             {
-                ApiEvents.Instance.Stores.RequestComplete -= OnStoresApiRequestComplete;
+                lock (_syncroot)
+                {
+                    if (_pendingRequests > 0 && --_pendingRequests == 0) ApiEvents.Instance.Stores.RequestComplete -= OnStoresApiRequestComplete;
+                }
                 // A full list is only taken when Bkz is "all" in any casing, it succeeded, it is
                 // non-empty and a store is selected; otherwise the reply falls through to the
                 // single-store branch.
