@@ -51,7 +51,7 @@ namespace Real.StoreInfo
         private StoreConfig()
         {
             _infoBaseUrl = "https://www.store-portal.example";
-            _searchBaseUrl = "http://webservices.store-portal.example";
+            _searchBaseUrl = "https://webservices.store-portal.example";
         }
 
         /// <summary>
