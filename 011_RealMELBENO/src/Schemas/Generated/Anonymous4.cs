@@ -165,6 +165,7 @@ namespace Real.MELBENO.Schemas.Generated
         }
         
         [Newtonsoft.Json.JsonPropertyAttribute("gender", Required = Newtonsoft.Json.Required.Always, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
         public Gender Gender
         {
             get
