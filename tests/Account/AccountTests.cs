@@ -168,6 +168,10 @@ namespace Tests.Account
             Tap(page, "Link anfordern");
             Assert.False(((PasswordForgottenPageViewModel)page.BindingContext).Email.IsValid);
 
+            // An address without an account gets no link and no "sent" message.
+            Type(page, "EmailEntry", "nobody" + email);
+            Assert.Null(VelvaRiaApp.Next<PasswordRecoverySuccessfulEvent>(() => Tap(page, "Link anfordern"), 3));
+
             Type(page, "EmailEntry", email);
             StandIn.NetworkAccess = NetworkAccess.None;
             try

@@ -115,10 +115,14 @@ namespace Tests.Payback
             Assert.NotNull(Await<PaybackAccountBalance>(ref PaybackEvents.PaybackBalanceReceived, _payback.DeletePbCache));
 
             _payback.DeactivatePayback();
-            Assert.True(Wait.For(() => !_users.User.SitePermissions.Payback));
+            Assert.True(Wait.For(() => !_users.User.SitePermissions.Payback && _users.User.PaybackNumber == null));
             Assert.False(_payback.IsPbUser);
             _payback.VerifyUser();
             Assert.True(Wait.For(() => _payback.Balance == null));
+
+            // The number can be linked again.
+            _payback.ActivatePayback(Number);
+            Assert.True(Wait.For(() => _users.User.SitePermissions.Payback));
         }
 
         [Fact]
@@ -144,6 +148,12 @@ namespace Tests.Payback
             Assert.True(Wait.For(() => _users.Token.RefreshToken != refresh));
             Assert.NotEqual("unknown", _users.Token.AccessToken);
             Assert.True(Wait.For(() => _payback.Balance == null));
+
+            // A consents update answered 401 refreshes the token too.
+            refresh = _users.Token.RefreshToken;
+            _users.Token = new RossoToken("unknown", refresh, "4102444800");
+            _payback.UpdateConsents(ConsentsType.INTEGRATION_MARKETING, ActionType.grant);
+            Assert.True(Wait.For(() => _users.Token.RefreshToken != refresh));
         }
 
         [Fact]
