@@ -1,5 +1,5 @@
 // Stand-in for the phone: it does what Android does with the app and no more. It creates the app's Application
-// (008 MainApplication) and calls OnCreate, creates MainActivity and drives its lifecycle (Android's Instrumentation),
+// (DravaVo.Droid MainApplication) and calls OnCreate, creates MainActivity and drives its lifecycle (Android's Instrumentation),
 // runs the main thread (the host's Looper), and is the screen and the touch: each command acts on what is shown and
 // gives back the screen once the app has settled. Its web views load their pages from the network as a browser
 // would; what the app hands to the system (browser, phone, mail, toasts) is listed under the screen.

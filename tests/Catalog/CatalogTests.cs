@@ -59,7 +59,7 @@ namespace Tests.Catalog
         public void CatalogDataHasPagesWithTheirOffers()
         {
             var ready = new ManualResetEventSlim();
-            // 009 raises the same event for its own copy of the catalog, without page offers: wait for 006's.
+            // VelvaRia raises the same event for its own copy of the catalog, without page offers: wait for QualaLia's.
             EventHandler<EventArgs> handler = (s, e) => { if (s == CatalogService.Instance) ready.Set(); };
             CatalogService.Instance.CatalogDataReady += handler;
             try

@@ -18,7 +18,7 @@ using Xunit;
 
 namespace Tests.PaybackUI
 {
-    /// <summary>The PAYBACK views (002) as 007's pages host them, against the server's PAYBACK pages.</summary>
+    /// <summary>The PAYBACK views (Real.PAYBACK.Integration.UI) as DravaVo's pages host them, against the server's PAYBACK pages.</summary>
     public class PaybackUITests
     {
         private static readonly HttpClient Http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
@@ -83,7 +83,7 @@ namespace Tests.PaybackUI
             return Http.PostAsync(new Uri(new Uri(url), WebUtility.HtmlDecode(action)), null).Result.Content.ReadAsStringAsync().Result;
         }
 
-        /// <summary>The JSON with which the page calls the function (what the 003 bridge hands to InvokeAction).</summary>
+        /// <summary>The JSON with which the page calls the function (what the Real.PAYBACK.Integration.UI.Droid bridge hands to InvokeAction).</summary>
         private static string Argument(string page, string function) => Regex.Match(page, function + @"\((.*)\);").Groups[1].Value;
 
         private static void Navigate(WebView web, string url)

@@ -18,7 +18,7 @@ using Host = Tests.VelvaRia.App;
 
 namespace Tests.WeeklyOffers
 {
-    /// <summary>The weekly offers screens (007) in a shell, on the host's main thread, against the server.</summary>
+    /// <summary>The weekly offers screens (DravaVo) in a shell, on the host's main thread, against the server.</summary>
     public class WeeklyOffersTests
     {
         public WeeklyOffersTests()

@@ -1,4 +1,4 @@
-// Stand-in server: the routes of accounts (011), the identity service. Users sign up (form, Basic client auth) or
+// Stand-in server: the routes of accounts (Real.MELBENO), the identity service. Users sign up (form, Basic client auth) or
 // through a provider (the provider's token stands for the provider account), sign in with the OAuth2 password
 // grant, refresh their tokens, read and change themselves (JSON Patch, PUT), keep addresses and delete
 // themselves. Users, passwords, tokens (random, expiring) and addresses live in memory. Errors carry the body

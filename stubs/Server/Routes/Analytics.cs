@@ -1,4 +1,4 @@
-// Stand-in server: the routes of analytics (004). Posted events (with the X-API-Authorization header) are kept
+// Stand-in server: the routes of analytics (TortaRex). Posted events (with the X-API-Authorization header) are kept
 // in memory; GET lists them, those of one device with ?deviceId=.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;

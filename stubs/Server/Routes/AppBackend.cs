@@ -1,8 +1,8 @@
-// Stand-in server: the routes of the app backend (005) under /backend. Every call needs "Authorization: Bearer
+// Stand-in server: the routes of the app backend (VelreVel.AppBackend) under /backend. Every call needs "Authorization: Bearer
 // base64(key)" (setting AppBackendKey, default the app's YOUR_API_KEY). Config hands out base URLs on this server;
 // app users, push users, coupon activations and views, geofence events, devices and sent pushes are kept in
 // memory; coupons, feed, ads, geofences, store states, versions and notices come from data/backend.json (texts
-// given per language are picked by langCode, "de" else), offers and categories from 006's offers.json and
+// given per language are picked by langCode, "de" else), offers and categories from QualaLia's offers.json and
 // categories.json, stores from stores.json.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;

@@ -1,4 +1,4 @@
-// Stand-in server: the routes of leaflet, offers and categories (006). The leaflet of data/leaflet.json is
+// Stand-in server: the routes of leaflet, offers and categories (QualaLia). The leaflet of data/leaflet.json is
 // given to each known store for the asked ISO week (week=W-YYYY, else the current one), valid Monday to
 // Sunday; offers of data/offers.json are filtered by page or category and carry the current week;
 // categories of data/categories.json are listed by type with their counted offers.

@@ -1,4 +1,4 @@
-// Stand-in server: the legal documents the app's web view page opens (007 LegalUrls: terms, privacy statement,
+// Stand-in server: the legal documents the app's web view page opens (DravaVo LegalUrls: terms, privacy statement,
 // imprint), as HTML pages from data/legal.json; an unknown document gives 404.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;

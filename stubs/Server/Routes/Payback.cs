@@ -1,5 +1,5 @@
-// Stand-in server: the routes of PAYBACK (001), the PAYBACK integration backend. Every call but the OAuth page
-// and the teaser carries the app's Basic auth and X-Payback-Bearer, an access token of accounts (011). State per
+// Stand-in server: the routes of PAYBACK (Real.PAYBACK.Integration), the PAYBACK integration backend. Every call but the OAuth page
+// and the teaser carries the app's Basic auth and X-Payback-Bearer, an access token of accounts (Real.MELBENO). State per
 // account user, in memory: the OAuth link (valid until it expires or is unlinked), the cached balance and the
 // granted consents. The PAYBACK members (number, password, points, cards) come from data/payback.json.
 using Microsoft.AspNetCore.Builder;

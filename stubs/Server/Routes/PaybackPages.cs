@@ -1,5 +1,5 @@
-// Stand-in server: the PAYBACK web pages that the app's web views (002) load under /payback, plain HTML. A page is
-// shown to the account user (011) of its token. Registration gives the user a new PAYBACK number and calls the
+// Stand-in server: the PAYBACK web pages that the app's web views (Real.PAYBACK.Integration.UI) load under /payback, plain HTML. A page is
+// shown to the account user (Real.MELBENO) of its token. Registration gives the user a new PAYBACK number and calls the
 // page's callback with it; e-coupons and e-vouchers (data/paybackpages.json) need a PAYBACK number and are
 // activated once per user, and an activated e-voucher page calls OnVoucherActivated. The OAuth page is in
 // Payback.cs. State in memory.

@@ -1,4 +1,4 @@
-// Stand-in server: the routes of product lookup by EAN (009). /products is the retailer's search: the products of
+// Stand-in server: the routes of product lookup by EAN (VelvaRia). /products is the retailer's search: the products of
 // data/products.json that the given store lists, by EAN or by a part of the name. /gtin is the public GTIN
 // database: every product by EAN, answered in key=value lines ("error=0" found, "error=1" unknown).
 using Microsoft.AspNetCore.Builder;

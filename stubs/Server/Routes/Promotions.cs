@@ -1,6 +1,6 @@
 // Stand-in server: the web game (prize draw) of a DiscountRedeemable ad of data/backend.json, the page that the
-// app's promotion page (007) loads under /backend/promotions, plain HTML for the web view, so without the backend's
-// key. It is shown to the account user (011) of its token, who takes part once per promotion. State in memory.
+// app's promotion page (DravaVo) loads under /backend/promotions, plain HTML for the web view, so without the backend's
+// key. It is shown to the account user (Real.MELBENO) of its token, who takes part once per promotion. State in memory.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using System.Collections.Concurrent;

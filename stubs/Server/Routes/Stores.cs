@@ -1,4 +1,4 @@
-// Stand-in server: the routes of store search and store information (010). Store search lists the stores of
+// Stand-in server: the routes of store search and store information (Real.StoreInfo). Store search lists the stores of
 // data/stores.json, or those within a radius (km) of a point sorted by distance; a special opening's "day"
 // (0 = Monday) becomes starttime/endtime (Unix seconds) in the current week. Store information joins the store
 // with its details in data/storeinfo.json.

@@ -1,4 +1,4 @@
-// Stand-in for TinyIoC's container (a source package; 007_DravaVo/src/TinyIoC keeps only its option enums): registrations,
+// Stand-in for TinyIoC's container (a source package; DravaVo/src/TinyIoC keeps only its option enums): registrations,
 // singletons, and unregistered concrete types built through the constructor whose parameters it can resolve.
 using System;
 using System.Collections.Generic;

@@ -22,9 +22,9 @@ using Xamarin.Forms;
 using Xunit;
 using VelvaRiaApp = Tests.VelvaRia.App;
 
-namespace Tests.Payback007
+namespace Tests.PaybackScreens
 {
-    /// <summary>The PAYBACK screens of the app (007) in a shell with the PAYBACK overview, as AppShell has it.</summary>
+    /// <summary>The PAYBACK screens of the app (DravaVo) in a shell with the PAYBACK overview, as AppShell has it.</summary>
     public class PaybackScreenTests
     {
         private static readonly HttpClient Http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
