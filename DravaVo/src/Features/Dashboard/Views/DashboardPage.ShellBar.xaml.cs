@@ -11,7 +11,7 @@ namespace DravaVo.Features.Dashboard.Views
         /// <summary>
         /// Sets only this page's shell bar background.
         /// </summary>
-        void aie()
+        void SetShellBarBackground()
         {
             // Throws KeyNotFoundException if the app's resources lack "OffWhiteColor", and an
             // invalid cast if that entry is not a Color.

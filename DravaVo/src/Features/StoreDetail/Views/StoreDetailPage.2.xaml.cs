@@ -1,6 +1,0 @@
-namespace DravaVo.Features.StoreDetail.Views
-{
-    public partial class StoreDetailPage
-    {
-    }
-}
