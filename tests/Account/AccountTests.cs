@@ -17,7 +17,7 @@ using VelvaRiaApp = Tests.VelvaRia.App;
 
 namespace Tests.Account
 {
-    /// <summary>The account screens (J10) in a shell with AppShell's routes, against the accounts server.</summary>
+    /// <summary>The account screens in a shell with AppShell's routes, against the accounts server.</summary>
     public class AccountTests
     {
         public AccountTests()

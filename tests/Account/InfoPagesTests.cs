@@ -18,7 +18,7 @@ using VelvaRiaApp = Tests.VelvaRia.App;
 
 namespace Tests.Account
 {
-    /// <summary>The language picker (J13), customer service and legal pages (J14) and the update page (J15).</summary>
+    /// <summary>The language picker, customer service and legal pages and the update page.</summary>
     public class InfoPagesTests : IDisposable
     {
         private readonly List<string> _requests = new List<string>();

@@ -18,7 +18,7 @@ using VelvaRiaApp = Tests.VelvaRia.App;
 
 namespace Tests.Account
 {
-    /// <summary>Manage services (J11): the settings page for guests, in the onboarding and for a PAYBACK user.</summary>
+    /// <summary>Manage services: the settings page for guests, in the onboarding and for a PAYBACK user.</summary>
     public class SettingsTests
     {
         public SettingsTests()

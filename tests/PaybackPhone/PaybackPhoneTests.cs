@@ -7,7 +7,7 @@ using VelvaRiaApp = Tests.VelvaRia.App;
 
 namespace Tests.PaybackPhone
 {
-    /// <summary>PAYBACK on the phone (J12), in a process of its own: the phone starts the app once, as Android does.</summary>
+    /// <summary>PAYBACK on the phone, in a process of its own: the phone starts the app once, as Android does.</summary>
     public class PaybackPhoneTests
     {
         [Fact]

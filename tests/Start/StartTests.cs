@@ -106,7 +106,7 @@ namespace Tests.Start
             Assert.Contains("browser: https://jobs.shop.example/", Tap(phone, "AppShellFlyoutMenuItemJobs"));
         }
 
-        /// <summary>J22: a start whose store states come after the saved store is loaded (the process runs on from
+        /// <summary>A start whose store states come after the saved store is loaded (the process runs on from
         /// an earlier start) shows no offers entry for a store without offers.</summary>
         [Fact]
         public void StoreWithoutOffersHasNoOffersEntry()
