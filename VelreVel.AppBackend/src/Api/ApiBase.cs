@@ -17,13 +17,13 @@ namespace VelreVel.AppBackend.Api
         {
             // A new HttpClient for every call, with logging wrapped around Sentry tracing, and
             // Sentry wrapped around the validating handler, in that order.
-            var getHttpClient = new HttpClient(new HttpLoggingHandler(new SentryHttpMessageHandler(SslValidator.GetValidatingHandler())))
+            var httpClient = new HttpClient(new HttpLoggingHandler(new SentryHttpMessageHandler(SslValidator.GetValidatingHandler())))
             {
                 // A malformed baseUrl throws UriFormatException here, which the callers catch.
                 BaseAddress = new Uri(baseUrl)
             };
 
-            var restService = RestService.For<T>(getHttpClient, new RefitSettings(new NewtonsoftJsonContentSerializer()));
+            var restService = RestService.For<T>(httpClient, new RefitSettings(new NewtonsoftJsonContentSerializer()));
 
             return restService;
         }

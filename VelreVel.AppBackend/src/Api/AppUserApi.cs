@@ -210,7 +210,7 @@ namespace VelreVel.AppBackend.Api
                 
                 DateTime requestedAt = DateTime.Now;
 
-                var result = await UserByNumberGET(_authToken, reqBody);              
+                var result = await UserByNumberPOST(_authToken, reqBody);              
                 if (result.response != null && result.status == HttpStatusCode.OK)
                 {
                     ApiEvents.Instance.AppUser.RaiseRequestCompleteEvent(
@@ -243,7 +243,7 @@ namespace VelreVel.AppBackend.Api
             }
         }
 
-        private async Task<(HttpStatusCode status, AppUser response)> UserByNumberGET(string authToken, AppUserByRossoRequest body)
+        private async Task<(HttpStatusCode status, AppUser response)> UserByNumberPOST(string authToken, AppUserByRossoRequest body)
         {
             var caller = $@"{this}.UserByIdGET";
 
@@ -361,7 +361,7 @@ namespace VelreVel.AppBackend.Api
         }
 
         /// <summary>
-        /// Same status mapping as UserByNumberGET, so a missing user on this request also reports
+        /// Same status mapping as UserByNumberPOST, so a missing user on this request also reports
         /// NotFound.
         /// </summary>
         private async Task<(HttpStatusCode status, AppUser response)> RequestUserPOST(string authToken, AppUserRequest body)

@@ -390,7 +390,7 @@ namespace VelreVel.AppBackend.Api
                     hashedAppUserId = Base64Encode(appUserId);
                 }
 
-                var response = await SActivateCouponPOST(_authToken, new CouponActivationRequest
+                var response = await ActivateCouponPOST(_authToken, new CouponActivationRequest
                 {
                     AppUserId = hashedAppUserId,
                     CouponCampaign = campaignId
@@ -402,9 +402,9 @@ namespace VelreVel.AppBackend.Api
             }
         }
 
-        private async Task<(HttpStatusCode, bool)> SActivateCouponPOST(string authToken, CouponActivationRequest data)
+        private async Task<(HttpStatusCode, bool)> ActivateCouponPOST(string authToken, CouponActivationRequest data)
         {
-            var dbg = $"{this.ToString()}.SActivateCouponPOST";
+            var dbg = $"{this.ToString()}.ActivateCouponPOST";
 
             try
             {

@@ -77,12 +77,12 @@ namespace VelreVel.AppBackend.Api
 
                 try
                 {
-                    var api = await GeofencesGET(_authToken);
-                    if (api.GeofencesResponse != null)
+                    var result = await GeofencesGET(_authToken);
+                    if (result.GeofencesResponse != null)
                     {
-                        if (api.statusCode == HttpStatusCode.OK)
+                        if (result.statusCode == HttpStatusCode.OK)
                         {
-                            return api.GeofencesResponse;
+                            return result.GeofencesResponse;
                         }
                     }
                 }
@@ -141,13 +141,13 @@ namespace VelreVel.AppBackend.Api
                 // ExecuteAndCaptureAsync keeps exceptions in the result instead of throwing them.
                 // When the call fails, Result is default, so reading .Content throws and the
                 // general catch labels the result InternalServerError.
-                var waitAndRetryPolicy = await Policy
+                var policyResult = await Policy
                    .ExecuteAndCaptureAsync(async () => await apiResponse.GetGeofences(authToken));
 
-                if (waitAndRetryPolicy.Result.Content != null)
+                if (policyResult.Result.Content != null)
                 {
 
-                    ApiResponse<IEnumerable<GeofenceRegion>> content = waitAndRetryPolicy.Result;
+                    ApiResponse<IEnumerable<GeofenceRegion>> content = policyResult.Result;
                     result = (HttpStatusCode.OK, content.Content);
 
                 }
@@ -184,12 +184,12 @@ namespace VelreVel.AppBackend.Api
             {
                 var apiResponse = GetRestService<IGeofenceApi>(Config.BaseUri);
 
-                var waitAndRetryPolicy = await Policy
+                var policyResult = await Policy
                    .ExecuteAndCaptureAsync(async () => { await apiResponse.SubmitGeofenceEvent(body, authToken); });
 
                 // Success here depends only on the captured outcome, because this call returns no
                 // body to check.
-                if (waitAndRetryPolicy.Outcome == OutcomeType.Successful)
+                if (policyResult.Outcome == OutcomeType.Successful)
                 {
 
                     result = (HttpStatusCode.OK, null);

@@ -72,13 +72,13 @@ namespace VelreVel.AppBackend.Api
 					// This is captured before the request, so the event carries the time the
 					// request started rather than when the reply came back.
 					var requestedAt = DateTime.Now;
-					var api = await NoticeGET(_authToken, appId, platform);
+					var result = await NoticeGET(_authToken, appId, platform);
 
-					if (api.Response != null)
+					if (result.Response != null)
 					{
-						if (api.statusCode == HttpStatusCode.OK)
+						if (result.statusCode == HttpStatusCode.OK)
 						{
-							ApiEvents.Instance.AppNotice.RaiseRequestCompleteEvent(this, new AppNoticeEventArgs(available: true, api.Response, requestedAt));
+							ApiEvents.Instance.AppNotice.RaiseRequestCompleteEvent(this, new AppNoticeEventArgs(available: true, result.Response, requestedAt));
 							return;
 						}
 						else
@@ -110,13 +110,13 @@ namespace VelreVel.AppBackend.Api
 			{
 				var apiResponse = GetRestService<INoticeApi>(Config.BaseUri);
 
-				var waitAndRetryPolicy = await Policy
+				var policyResult = await Policy
 				   .ExecuteAndCaptureAsync(async () => await apiResponse.GetNotice(authToken, appId, platform));
 
-				if (waitAndRetryPolicy.Result.Content != null)
+				if (policyResult.Result.Content != null)
 				{
 
-					ApiResponse<AppNoticeModel> content = waitAndRetryPolicy.Result;
+					ApiResponse<AppNoticeModel> content = policyResult.Result;
 					result = (HttpStatusCode.OK, content.Content);
 
 				}

@@ -75,13 +75,13 @@ namespace VelreVel.AppBackend.Api
                 try
                 {
                     var requestedAt = DateTime.Now;
-                    var api = await OffersGET(_authToken, bkz, page, langCode);
+                    var result = await OffersGET(_authToken, bkz, page, langCode);
 
-                    if (api.Response != null)
+                    if (result.Response != null)
                     {
-                        if (api.statusCode == HttpStatusCode.OK)
+                        if (result.statusCode == HttpStatusCode.OK)
                         {
-                            return api.Response;
+                            return result.Response;
                         }
                     }
                 }
@@ -107,13 +107,13 @@ namespace VelreVel.AppBackend.Api
 
                 // Exceptions inside the delegate are captured, not thrown. On failure Result is
                 // default, so the .Content check below throws and ends in the general catch.
-                var waitAndRetryPolicy = await Policy
+                var policyResult = await Policy
                    .ExecuteAndCaptureAsync(async () => await apiResponse.GetOffers(authToken, bkz, page, langCode));
 
-                if (waitAndRetryPolicy.Result.Content != null)
+                if (policyResult.Result.Content != null)
                 {
 
-                    ApiResponse<OffersSchema> content = waitAndRetryPolicy.Result;
+                    ApiResponse<OffersSchema> content = policyResult.Result;
                     result = (HttpStatusCode.OK, content.Content);
 
                 }
@@ -171,13 +171,13 @@ namespace VelreVel.AppBackend.Api
                     }
 
                     var requestedAt = DateTime.Now;
-                    var api = await CategoriesGET(_authToken, bkz, param, langCode);
+                    var result = await CategoriesGET(_authToken, bkz, param, langCode);
 
-                    if (api.Response != null)
+                    if (result.Response != null)
                     {
-                        if (api.statusCode == HttpStatusCode.OK)
+                        if (result.statusCode == HttpStatusCode.OK)
                         {
-                            return api.Response;
+                            return result.Response;
                         }
                     }
                 }
@@ -198,13 +198,13 @@ namespace VelreVel.AppBackend.Api
             {
                 var apiResponse = RestService.For<IOffersApi>(Config.BaseUri, new RefitSettings(new NewtonsoftJsonContentSerializer()));
 
-                var waitAndRetryPolicy = await Policy
+                var policyResult = await Policy
                    .ExecuteAndCaptureAsync(async () => await apiResponse.GetCategories(authToken, type, bkz, langCode));
 
-                if (waitAndRetryPolicy.Result.Content != null)
+                if (policyResult.Result.Content != null)
                 {
 
-                    ApiResponse<CategorySchemaModel> content = waitAndRetryPolicy.Result;
+                    ApiResponse<CategorySchemaModel> content = policyResult.Result;
                     result = (HttpStatusCode.OK, content.Content);
 
                 }
@@ -251,13 +251,13 @@ namespace VelreVel.AppBackend.Api
                     var requestedAt = DateTime.Now;
                     // bkz comes before categoryId here. This order differs from the public
                     // signature and from the interface call below.
-                    var api = await OffersByCategoryGET(_authToken, bkz, categoryId, langCode);
+                    var result = await OffersByCategoryGET(_authToken, bkz, categoryId, langCode);
 
-                    if (api.Response != null)
+                    if (result.Response != null)
                     {
-                        if (api.statusCode == HttpStatusCode.OK)
+                        if (result.statusCode == HttpStatusCode.OK)
                         {
-                            return api.Response;
+                            return result.Response;
                         }
                     }
                 }
@@ -279,13 +279,13 @@ namespace VelreVel.AppBackend.Api
             {
                 var apiResponse = RestService.For<IOffersApi>(Config.BaseUri, new RefitSettings(new NewtonsoftJsonContentSerializer()));
 
-                var waitAndRetryPolicy = await Policy
+                var policyResult = await Policy
                    .ExecuteAndCaptureAsync(async () => await apiResponse.GetOffersByCategory(authToken, categoryId, bkz, langCode));
 
-                if (waitAndRetryPolicy.Result.Content != null)
+                if (policyResult.Result.Content != null)
                 {
 
-                    ApiResponse<OffersSchema> content = waitAndRetryPolicy.Result;
+                    ApiResponse<OffersSchema> content = policyResult.Result;
                     result = (HttpStatusCode.OK, content.Content);
 
                 }
