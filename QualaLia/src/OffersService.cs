@@ -100,7 +100,6 @@ namespace QualaLia
         /// not taken from the HTTP response.
         /// </summary>
         private async Task<(HttpStatusCode, OffersSchema)> GETStoreOffersPage(string bkz, int page) {
-            string indentifier = $"{this?.ToString()}.GETStoreOffersPage";
             try {
                 var filters = new OfferFilter(page);
                 IOffersService apiResponse = GetRestService<IOffersService>(CatalogConfig.Instance.OffersBaseUrl);
@@ -135,8 +134,6 @@ namespace QualaLia
             }
         }
         private async Task<(HttpStatusCode, OffersSchema)> GETStoreOffersCategory(string bkz, string categoryId, string regionVr) {
-            string indentifier = $"{this?.ToString()}.GETStoreOffersCategory";
-
             try {
                 IOffersService apiResponse = GetRestService<IOffersService>(CatalogConfig.Instance.OffersBaseUrl);
                 var response = await Policy
@@ -167,8 +164,6 @@ namespace QualaLia
         }
 
         private async Task<(HttpStatusCode, CategorySchema)> GETCategories(string bkz, OfferCategoryType type) {
-            string indentifier = $"{this?.ToString()}.GETStoreOffersCategory";
-
             try {
                 var kind = "";
                 if (type == OfferCategoryType.Food) {

@@ -89,7 +89,6 @@ namespace QualaLia
         #endregion
         #region private methods
         private async Task<(HttpStatusCode, StoreCatalogSchema)> GET(string bkz) {
-            string indentifier = $"{this?.ToString()}.ServerCartRequestAsync";
             try {
                 IStoreCatalogService apiResponse = GetRestService<IStoreCatalogService>(CatalogConfig.Instance.CatalogBaseUrl);
                 var response = await Policy
@@ -121,7 +120,6 @@ namespace QualaLia
         }
 
         private async Task<(HttpStatusCode, StoreCatalogSchema)> GETforWeek(string bkz, int year, int weekOfYear) {
-            string indentifier = $"{this?.ToString()}.ServerCartRequestAsync";
             try {
                 IStoreCatalogService apiResponse = GetRestService<IStoreCatalogService>(CatalogConfig.Instance.CatalogBaseUrl);
                 // week first, separated by -

@@ -80,7 +80,6 @@ namespace TortaRex.Api
         /// </summary>
         private async Task<(HttpStatusCode response, string content)> EventPOST(AnalyticsDataModel payload)
         {
-            string method = $"{this}.EventPOST";
             try
             {
                 IAnalyticsApi apiResponse = GetRestService<IAnalyticsApi>(Environment.GetEnvironmentVariable("ANALYTICS_BASE_URL") ?? BASE_URL);

@@ -88,7 +88,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task GetAdsForPosition(string bkz, string position, string langCode, string packageName)
         {
-            var dbgMessage = $"{this}.GetAdsForPosition";
             if (!IsOnline)
             {
                 ApiEvents.Instance.Advertisements.RaiseRequestCompleteEvent(
@@ -180,7 +179,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         private async Task<(HttpStatusCode, List<AdvertisementModel>)> RequestAdsPOST(string authToken, AdRequest body)
         {
-            var dbgMessage = $"{this}.FeedGET";
             try
             {
                 var apiResponse = GetRestService<IAdvertisements>(Config.BaseUri);

@@ -65,7 +65,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task<AppConfigModel> GetConfig(string appId, string platform)
         {
-            var dbgMessage = $"{this}.GetConfig";
             if (!IsOnline)
             {
                 return null;
@@ -80,7 +79,6 @@ namespace VelreVel.AppBackend.Api
 
             try
             {
-                var startCall = DateTime.Now;
                 var response = await ConfigGET(_authToken, appId, platform);
 
                 // Null is returned for any status other than OK or for empty content; an exception
@@ -105,7 +103,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         private async Task<(HttpStatusCode, AppConfigModel)> ConfigGET(string authToken, string appId, string platform)
         {
-            var dbgMessage = $"{this}.ConfigGET";
             try
             {
                 var apiResponse = GetRestService<IAppConfigApi>(Config.BaseUri);

@@ -73,8 +73,6 @@ namespace VelreVel.AppBackend.Api
 
         public async Task GetUserById(string id)
         {
-            var caller = $@"{this}.GetUserById";
-            
             // When offline, callers are told through a failed completion event instead of an
             // exception, and no request is made.
             if (!IsOnline)
@@ -136,8 +134,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         private async Task<(HttpStatusCode status, AppUser response)> UserByIdGET(string authToken, string id)
         {
-            var caller = $@"{this}.UserByIdGET";
-
             try
             {
                 var apiResponse = GetRestService<IAppUserApi>(Config.BaseUri);
@@ -182,8 +178,6 @@ namespace VelreVel.AppBackend.Api
 
         public async Task GetUserByAccountNumber(string number)
         {
-            var caller = $@"{this}.GetUserById";
-            
             if (!IsOnline)
             {              
                 ApiEvents.Instance.AppUser.RaiseRequestCompleteEvent(
@@ -245,8 +239,6 @@ namespace VelreVel.AppBackend.Api
 
         private async Task<(HttpStatusCode status, AppUser response)> UserByNumberPOST(string authToken, AppUserByRossoRequest body)
         {
-            var caller = $@"{this}.UserByIdGET";
-
             try
             {
                 var apiResponse = GetRestService<IAppUserApi>(Config.BaseUri);
@@ -292,8 +284,6 @@ namespace VelreVel.AppBackend.Api
         
         public async Task RequestUser(RequestType reqType, string number)
         {
-            var caller = $@"{this}.RequestUser";
-            
             if (!IsOnline)
             {              
                 ApiEvents.Instance.AppUser.RaiseRequestCompleteEvent(
@@ -366,8 +356,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         private async Task<(HttpStatusCode status, AppUser response)> RequestUserPOST(string authToken, AppUserRequest body)
         {
-            var caller = $@"{this}.UserByIdGET";
-
             try
             {
                 var apiResponse = GetRestService<IAppUserApi>(Config.BaseUri);
@@ -415,8 +403,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task CreateUser(AppUser user)
         {
-            var caller = $@"{this}.CreateUser";
-
             if (!IsOnline)
             {              
                 ApiEvents.Instance.AppUser.RaiseOperationCompleteEvent(
@@ -475,8 +461,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         private async Task<(HttpStatusCode status, string response)> CreateUserPOST(string authToken, AppUser body)
         {
-            var caller = $@"{this}.CreateUserPOST";
-
             try
             {
                 var apiResponse = GetRestService<IAppUserApi>(Config.BaseUri);
@@ -519,8 +503,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task UpdateUser(AppUser user)
         {
-            var caller = $@"{this}.UpdateUser";
-
             if (!IsOnline)
             {              
                 ApiEvents.Instance.AppUser.RaiseOperationCompleteEvent(
@@ -566,8 +548,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         private async Task<(HttpStatusCode status, string response)> UpdateUserPUT(string authToken, AppUser body)
         {
-            var caller = $@"{this}.UpdateUserPUT";
-
             try
             {
                 var apiResponse = GetRestService<IAppUserApi>(Config.BaseUri);

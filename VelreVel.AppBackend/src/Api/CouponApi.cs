@@ -71,8 +71,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task GetCoupons(string appUserId, string langCode)
         {
-            var dbg = $"{this.ToString()}.GetCoupons";
-
             // The offline check runs before the token check, so an app without a token still gets
             // an offline event rather than an exception while offline.
             if (!IsOnline)
@@ -139,8 +137,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         private async Task<(HttpStatusCode, System.Collections.Generic.IEnumerable<CouponDetails>)> CouponsPOST(string authToken, string langCode, AppUserBasedRequest body)
         {
-            var dbg = $"{this.ToString()}.CouponsPOST";
-
             try
             {
                 // A new Refit client is built on every call.
@@ -187,8 +183,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task HasCoupons(string appUserId)
         {
-            var dbg = $"{this.ToString()}.HasCoupons";
-
             if (!IsOnline)
             {
                 ApiEvents.Instance.Coupon.RaiseAvailableRequestCompleteEvent(this, new Events.Models.CouponsAvailableEventArgs(DateTime.Now, false, "APP CURRENTLY OFFLINE"));
@@ -242,8 +236,6 @@ namespace VelreVel.AppBackend.Api
 
         private async Task<(HttpStatusCode, CouponsAvailableResponse)> HasCouponsPOST(string authToken, AppUserBasedRequest body)
         {
-            var dbg = $"{this.ToString()}.HasCouponsPOST";
-
             try
             {
                 var apiResponse = RestService.For<ICouponApi>(Config.BaseUri);
@@ -285,8 +277,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task SendCouponViewEvent(string appUserId, string couponId)
         {
-            var dbg = $"{this.ToString()}.SendCouponViewEvent";
-
             if (!IsOnline)
             {
                 return;
@@ -324,8 +314,6 @@ namespace VelreVel.AppBackend.Api
 
         private async Task<(HttpStatusCode, bool)> SendCouponViewEventPOST(string authToken, CouponViewEvent data)
         {
-            var dbg = $"{this.ToString()}.SendCouponViewEventPOST";
-
             try
             {
                 var apiResponse = RestService.For<ICouponApi>(Config.BaseUri);
@@ -369,8 +357,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task ActivateCoupon(string appUserId, string campaignId)
         {
-            var dbg = $"{this.ToString()}.ActivateCoupon";
-
             if (!IsOnline)
             {
                 return;
@@ -404,8 +390,6 @@ namespace VelreVel.AppBackend.Api
 
         private async Task<(HttpStatusCode, bool)> ActivateCouponPOST(string authToken, CouponActivationRequest data)
         {
-            var dbg = $"{this.ToString()}.ActivateCouponPOST";
-
             try
             {
                 var apiResponse = RestService.For<ICouponApi>(Config.BaseUri);

@@ -64,8 +64,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task GetFeed(string bkz, DateTime dateStart, DateTime dateEnd)
         {
-            var dbg = $"{this.ToString()}.GetFeed";
-
             if (!IsOnline)
             {
                 ApiEvents.Instance.Feed.RaiseRequestCompleteEvent(this, new Events.Models.FeedEventArgs(bkz, dateStart, dateEnd, DateTime.Now, false, "APP CURRENTLY OFFLINE"));
@@ -115,8 +113,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         private async Task<(HttpStatusCode, System.Collections.Generic.IEnumerable<VelreVel.AppBackend.Model.FeedItem>)> FeedGET(string authToken, string bkz, DateTime dateStart, DateTime dateEnd)
         {
-            var dbg = $"{this.ToString()}.FeedGET";
-
             try
             {
                 var apiResponse = RestService.For<IFeedApi>(Config.BaseUri);
@@ -159,8 +155,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task GetFeedTranslated(string bkz, DateTime dateStart, DateTime dateEnd, string langCode)
         {
-            var dbg = $"{this.ToString()}.GetFeedTranslated";
-
             if (!IsOnline)
             {
                 ApiEvents.Instance.Feed.RaiseRequestCompleteEvent(this, new Events.Models.FeedEventArgs(bkz, dateStart, dateEnd, DateTime.Now, false, "APP CURRENTLY OFFLINE"));
@@ -201,8 +195,6 @@ namespace VelreVel.AppBackend.Api
 
         private async Task<(HttpStatusCode, System.Collections.Generic.IEnumerable<VelreVel.AppBackend.Model.FeedItem>)> FeedTranslatedGET(string authToken, string bkz, DateTime dateStart, DateTime dateEnd, string langCode)
         {
-            var dbg = $"{this.ToString()}.FeedTranslatedGET";
-
             try
             {
                 var apiResponse = RestService.For<IFeedApi>(Config.BaseUri);

@@ -64,8 +64,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task<IEnumerable<GeofenceRegion>> GetGeofences()
         {
-            var thisRef = $"{this}.GetGeofences";
-
             if (this.IsOnline)
             {
                 // This check sits outside the try, so a missing token is thrown to the caller and
@@ -103,8 +101,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async void SendGeofenceEvent(string appUserId, string geofenceId, GeofenceState state)
         {
-            var thisRef = $"{this}.SendGeofenceEvent";
-
             if (this.IsOnline)
             {
                 if (string.IsNullOrEmpty(_authToken))
@@ -131,7 +127,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         private async Task<(HttpStatusCode statusCode, IEnumerable<GeofenceRegion> GeofencesResponse)> GeofencesGET(string authToken)
         {
-            var thisRef = $"{this}.NoticeGET";
             (HttpStatusCode statusCode, IEnumerable<GeofenceRegion> response) result = default;
 
             try
@@ -177,7 +172,6 @@ namespace VelreVel.AppBackend.Api
 
         private async Task<(HttpStatusCode statusCode, object)> GeofencesEventPOST(string authToken, GeofenceEventRequest body)
         {
-            var thisRef = $"{this}.NoticeGET";
             (HttpStatusCode statusCode, object response) result = default;
 
             try

@@ -58,8 +58,6 @@ namespace VelreVel.AppBackend.Api
 		/// </summary>
 		public async Task GetNotice(string appId, string platform)
 		{
-			var thisRef = $"{this}.GetNotice";
-
 			if (IsOnline)
 			{
 				if (string.IsNullOrEmpty(_authToken))
@@ -103,7 +101,6 @@ namespace VelreVel.AppBackend.Api
 		/// </summary>
 		private async Task<(HttpStatusCode statusCode, AppNoticeModel Response)> NoticeGET(string authToken, string appId, string platform)
 		{
-			var thisRef = $"{this}.NoticeGET";
 			(HttpStatusCode statusCode, AppNoticeModel response) result = default;
 
 			try

@@ -61,8 +61,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task<OffersSchema> GetOffers(string bkz, int page, string langCode)
         {
-            var thisRef = $"{this}.GetOffers";
-
             if (IsOnline)
             {
                 // This check is outside the try, so a missing token reaches the caller instead of
@@ -74,7 +72,6 @@ namespace VelreVel.AppBackend.Api
 
                 try
                 {
-                    var requestedAt = DateTime.Now;
                     var result = await OffersGET(_authToken, bkz, page, langCode);
 
                     if (result.Response != null)
@@ -96,7 +93,6 @@ namespace VelreVel.AppBackend.Api
 
         private async Task<(HttpStatusCode statusCode, OffersSchema Response)> OffersGET(string authToken, string bkz, int page, string langCode)
         {
-            var thisRef = $"{this}.OffersGET";
             (HttpStatusCode statusCode, OffersSchema response) result = default;
 
             try
@@ -146,8 +142,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task<CategorySchemaModel> GetCategories(OfferCategoryType type, string bkz, string langCode)
         {
-            var thisRef = $"{this}.GetCategories";
-
             if (IsOnline)
             {
                 if (string.IsNullOrEmpty(_authToken))
@@ -170,7 +164,6 @@ namespace VelreVel.AppBackend.Api
                         param = "nonfood";
                     }
 
-                    var requestedAt = DateTime.Now;
                     var result = await CategoriesGET(_authToken, bkz, param, langCode);
 
                     if (result.Response != null)
@@ -191,7 +184,6 @@ namespace VelreVel.AppBackend.Api
 
         private async Task<(HttpStatusCode statusCode, CategorySchemaModel Response)> CategoriesGET(string authToken, string bkz, string type, string langCode)
         {
-            var thisRef = $"{this}.CategoriesGET";
             (HttpStatusCode statusCode, CategorySchemaModel response) result = default;
 
             try
@@ -237,8 +229,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task<OffersSchema> GetOffersByCategory(string categoryId, string bkz, string langCode)
         {
-            var thisRef = $"{this}.GetOffersByCategory";
-
             if (IsOnline)
             {
                 if (string.IsNullOrEmpty(_authToken))
@@ -248,7 +238,6 @@ namespace VelreVel.AppBackend.Api
 
                 try
                 {
-                    var requestedAt = DateTime.Now;
                     // bkz comes before categoryId here. This order differs from the public
                     // signature and from the interface call below.
                     var result = await OffersByCategoryGET(_authToken, bkz, categoryId, langCode);
@@ -272,7 +261,6 @@ namespace VelreVel.AppBackend.Api
 
         private async Task<(HttpStatusCode statusCode, OffersSchema Response)> OffersByCategoryGET(string authToken, string bkz, string categoryId, string langCode)
         {
-            var thisRef = $"{this}.OffersByCategoryGET";
             (HttpStatusCode statusCode, OffersSchema response) result = default;
 
             try

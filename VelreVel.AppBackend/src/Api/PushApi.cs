@@ -89,8 +89,6 @@ namespace VelreVel.AppBackend.Api
         /// <param name="id">The identifier.</param>
         public async Task GetPushUser(string id)
         {
-            var _ = GetType().Name + ".GetPushUser";
-
             // When offline, listeners still get a push-user event with empty args, and no request
             // is made. The token check is skipped on this path.
             if (!IsOnline)
@@ -136,8 +134,6 @@ namespace VelreVel.AppBackend.Api
         /// <returns></returns>
         private async Task<(HttpStatusCode status, RegisteredPushUser model)> GET(string id, string authToken)
         {
-            var _ = GetType().Name + ".GET";
-
             try
             {
                 // A new Refit client is built on every call.
@@ -188,8 +184,6 @@ namespace VelreVel.AppBackend.Api
         /// <param name="data">The data.</param>
         public async Task AddPushUser(RegisteredPushUser data)
         {
-            var _ = GetType().Name + ".AddPushUser";
-
             // When offline, the create is dropped without an event or a retry.
             if (!IsOnline)
             {
@@ -221,8 +215,6 @@ namespace VelreVel.AppBackend.Api
         /// <returns></returns>
         private async Task<(HttpStatusCode status, bool completed)> POST(RegisteredPushUser data, string authToken)
         {
-            var _ = GetType().Name + ".POST";
-
             try
             {
                 IPushApi apiResponse = RestService.For<IPushApi>(Config.BaseUri);
@@ -270,8 +262,6 @@ namespace VelreVel.AppBackend.Api
         /// <param name="data">The data.</param>
         public async Task UpdatePushUser(string id, RegisteredPushUser data)
         {
-            var _ = GetType().Name + ".UpdatePushUser";
-
             if (!IsOnline)
             {
                 // When offline, the update is dropped without an event.
@@ -303,8 +293,6 @@ namespace VelreVel.AppBackend.Api
         /// <returns></returns>
         private async Task<(HttpStatusCode status, bool completed)> PUT(string id, RegisteredPushUser data, string authToken)
         {
-            var _ = GetType().Name + ".PUT";
-
             try
             {
                 IPushApi apiResponse = RestService.For<IPushApi>(Config.BaseUri);
@@ -350,8 +338,6 @@ namespace VelreVel.AppBackend.Api
         /// <param name="data">The data.</param>
         public async Task DeletePushUser(string id, RegisteredPushUser data)
         {
-            var _ = GetType().Name + ".DeletePushUser";
-
             if (!IsOnline)
             {
                 // When offline, the delete is dropped without an event.
@@ -383,8 +369,6 @@ namespace VelreVel.AppBackend.Api
         /// <returns></returns>
         private async Task<(HttpStatusCode status, bool completed)> DELETE(string id, string authToken)
         {
-            var _ = GetType().Name + ".PUT";
-
             try
             {
                 IPushApi apiResponse = RestService.For<IPushApi>(Config.BaseUri);
@@ -431,8 +415,6 @@ namespace VelreVel.AppBackend.Api
         /// <param name="data">The data.</param>
         public async Task SendViaOneSignal(OneSignalUserNotificationModel data)
         {
-            var _ = GetType().Name + ".AddPushUser";
-
             if (!IsOnline)
             {
                 // When offline, the message is not sent and nothing is raised.
@@ -463,8 +445,6 @@ namespace VelreVel.AppBackend.Api
         /// <returns></returns>
         private async Task<(HttpStatusCode status, bool completed)> SendViaOneSignalPOST(OneSignalUserNotificationModel data, string authToken)
         {
-            var _ = GetType().Name + ".OneSignalUserNotificationModel";
-
             try
             {
                 IPushApi apiResponse = RestService.For<IPushApi>(Config.BaseUri);

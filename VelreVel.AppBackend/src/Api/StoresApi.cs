@@ -84,8 +84,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task GetAllStores()
         {
-            var _ = GetType().Name + ".GetAllStores";
-
             if (!IsOnline)
             {
                 // When offline, a failed event keyed "all" is raised, so listeners waiting for all
@@ -136,8 +134,6 @@ namespace VelreVel.AppBackend.Api
         /// <returns></returns>
         private async Task<(HttpStatusCode status, List<StoreInfoModel> model)> AllStoresGET(string authToken)
         {
-            var _ = GetType().Name + ".FeedGET";
-
             try
             {
                 // Unlike the push client, the Refit client here comes from GetRestService on the
@@ -180,8 +176,6 @@ namespace VelreVel.AppBackend.Api
         /// </summary>
         public async Task GetStore(string bkz)
         {
-            var _ = GetType().Name + ".GetStore";
-
             if (!IsOnline)
             {
                 // Events for a single store are keyed by the bkz passed in, so listeners can match
@@ -229,8 +223,6 @@ namespace VelreVel.AppBackend.Api
         /// <returns></returns>
         private async Task<(HttpStatusCode status, StoreInfoModel model)> StoreGET(string authToken, string bkz)
         {
-            var _ = GetType().Name + ".FeedGET";
-
             try
             {
                 IStores apiResponse = GetRestService<IStores>(Config.BaseUri);
