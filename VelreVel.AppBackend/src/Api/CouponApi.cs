@@ -299,7 +299,7 @@ namespace VelreVel.AppBackend.Api
 
                 // The result tuple is not inspected; failures are only visible through the Sentry
                 // reports made inside the helper.
-                var response = await SendCouponViewEventPOST(_authToken, new CouponViewEvent
+                await SendCouponViewEventPOST(_authToken, new CouponViewEvent
                 {
                     AppUserId = hashedAppUserId,
                     CouponId = couponId,
@@ -376,7 +376,7 @@ namespace VelreVel.AppBackend.Api
                     hashedAppUserId = Base64Encode(appUserId);
                 }
 
-                var response = await ActivateCouponPOST(_authToken, new CouponActivationRequest
+                await ActivateCouponPOST(_authToken, new CouponActivationRequest
                 {
                     AppUserId = hashedAppUserId,
                     CouponCampaign = campaignId

@@ -199,7 +199,7 @@ namespace VelreVel.AppBackend.Api
             {
                 // The result tuple is not used, so callers are not told whether the create worked
                 // apart from crash reporting.
-                var result = await POST(data, _authToken);
+                await POST(data, _authToken);
             }
             catch (Exception e)
             {
@@ -276,7 +276,7 @@ namespace VelreVel.AppBackend.Api
             try
             {
                 // The result is not used, so a failed update is not visible to callers.
-                var result = await PUT(id, data, _authToken);
+                await PUT(id, data, _authToken);
             }
             catch (Exception e)
             {
@@ -353,7 +353,7 @@ namespace VelreVel.AppBackend.Api
             {
                 // Only the id and the token are sent, and the data argument plays no part in the
                 // request.
-                var result = await DELETE(id, _authToken);
+                await DELETE(id, _authToken);
             }
             catch (Exception e)
             {
@@ -429,7 +429,7 @@ namespace VelreVel.AppBackend.Api
             try
             {
                 // The outcome is discarded, so a send that fails shows up only in crash reporting.
-                var result = await SendViaOneSignalPOST(data, _authToken);
+                await SendViaOneSignalPOST(data, _authToken);
             }
             catch (Exception e)
             {
