@@ -188,8 +188,7 @@ namespace QualaLia
                         PageNumber = page + 1,
                         Products = new List<Schemas.Offers.Angebote>()
                     };
-                    var task = OffersService.Instance.GetOffersForPage(catalog.Bkz, page + 1);
-                    var offers = await task;
+                    var offers = await OffersService.Instance.GetOffersForPage(catalog.Bkz, page + 1);
                     // A failed offers request still adds the page, just with an empty product
                     // list.
                     if (offers != null && offers.Result != null) {

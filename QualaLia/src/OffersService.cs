@@ -113,8 +113,7 @@ namespace QualaLia
                         });
                 // Content null, including a captured failure with no result, maps to BadRequest.
                 if (response.Result.Content != null) {
-                    var res = response.Result;
-                    return (HttpStatusCode.OK, res.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 else {
                     return (HttpStatusCode.BadRequest, null);
@@ -142,8 +141,7 @@ namespace QualaLia
                         return await apiResponse.GetByCategory(categoryId, regionVr, bkz);
                     });
                 if (response.Result.Content != null) {
-                    var res = response.Result;
-                    return (HttpStatusCode.OK, res.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 else {
                     return (HttpStatusCode.BadRequest, null);
@@ -180,8 +178,7 @@ namespace QualaLia
                         return await apiResponse.GetOfferCategories(kind, bkz);
                     });
                 if (response.Result.Content != null) {
-                    var res = response.Result;
-                    return (HttpStatusCode.OK, res.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 else {
                     return (HttpStatusCode.BadRequest, null);

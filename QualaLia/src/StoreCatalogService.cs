@@ -97,8 +97,7 @@ namespace QualaLia
                             return await apiResponse.Get(bkz);
                         });
                 if (response.Result.Content != null) {
-                    var res = response.Result;
-                    return (HttpStatusCode.OK, res.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 else {
                     return (HttpStatusCode.BadRequest, null);
@@ -130,8 +129,7 @@ namespace QualaLia
                             return await apiResponse.GetForWeek(bkz, week);
                         });
                 if (response.Result.Content != null) {
-                    var res = response.Result;
-                    return (HttpStatusCode.OK, res.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 else {
                     return (HttpStatusCode.BadRequest, null);

@@ -193,8 +193,7 @@ namespace VelreVel.AppBackend.Api
 
                 if (response.Result.Content != null)
                 {
-                    var result = response.Result;
-                    return (HttpStatusCode.OK, result.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 else
                 {

@@ -23,9 +23,7 @@ namespace VelreVel.AppBackend.Api
                 BaseAddress = new Uri(baseUrl)
             };
 
-            var restService = RestService.For<T>(httpClient, new RefitSettings(new NewtonsoftJsonContentSerializer()));
-
-            return restService;
+            return RestService.For<T>(httpClient, new RefitSettings(new NewtonsoftJsonContentSerializer()));
         }
     }
 }

@@ -151,8 +151,7 @@ namespace VelreVel.AppBackend.Api
                 // not checked.
                 if (response.Result.Content != null)
                 {
-                    var result = response.Result;
-                    return (HttpStatusCode.OK, result.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 else
                 {
@@ -251,8 +250,7 @@ namespace VelreVel.AppBackend.Api
 
                 if (response.Result.Content != null)
                 {
-                    var result = response.Result;
-                    return (HttpStatusCode.OK, result.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 // Only NotFound is passed through from the real response; every other code without
                 // content becomes BadRequest.
@@ -368,8 +366,7 @@ namespace VelreVel.AppBackend.Api
 
                 if (response.Result.Content != null)
                 {
-                    var result = response.Result;
-                    return (HttpStatusCode.OK, result.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 if (response.Result.StatusCode == HttpStatusCode.NotFound)
                 {
@@ -473,8 +470,7 @@ namespace VelreVel.AppBackend.Api
 
                 if (response.Result.Content != null)
                 {
-                    var result = response.Result;
-                    return (HttpStatusCode.OK, result.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 else
                 {
@@ -560,8 +556,7 @@ namespace VelreVel.AppBackend.Api
 
                 if (response.Result.Content != null)
                 {
-                    var result = response.Result;
-                    return (HttpStatusCode.OK, result.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 else
                 {

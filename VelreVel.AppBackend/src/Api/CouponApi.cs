@@ -153,8 +153,7 @@ namespace VelreVel.AppBackend.Api
 
                 if (outcome.Result.Content != null)
                 {
-                    var content = outcome.Result;
-                    return (HttpStatusCode.OK, content.Content);
+                    return (HttpStatusCode.OK, outcome.Result.Content);
                 }
 
                 return (HttpStatusCode.BadRequest, null);
@@ -248,8 +247,7 @@ namespace VelreVel.AppBackend.Api
 
                 if (outcome.Result.Content != null)
                 {
-                    var content = outcome.Result;
-                    return (HttpStatusCode.OK, content.Content);
+                    return (HttpStatusCode.OK, outcome.Result.Content);
                 }
 
                 return (HttpStatusCode.BadRequest, null);

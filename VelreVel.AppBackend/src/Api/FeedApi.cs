@@ -125,8 +125,7 @@ namespace VelreVel.AppBackend.Api
 
                 if (outcome.Result.Content != null)
                 {
-                    var content = outcome.Result;
-                    return (HttpStatusCode.OK, content.Content);
+                    return (HttpStatusCode.OK, outcome.Result.Content);
                 }
 
                 return (HttpStatusCode.BadRequest, null);
@@ -207,8 +206,7 @@ namespace VelreVel.AppBackend.Api
 
                 if (outcome.Result.Content != null)
                 {
-                    var content = outcome.Result;
-                    return (HttpStatusCode.OK, content.Content);
+                    return (HttpStatusCode.OK, outcome.Result.Content);
                 }
 
                 return (HttpStatusCode.BadRequest, null);

@@ -142,8 +142,7 @@ namespace VelreVel.AppBackend.Api
                 if (policyResult.Result.Content != null)
                 {
 
-                    ApiResponse<IEnumerable<GeofenceRegion>> content = policyResult.Result;
-                    result = (HttpStatusCode.OK, content.Content);
+                    result = (HttpStatusCode.OK, policyResult.Result.Content);
 
                 }
                 else

@@ -113,8 +113,7 @@ namespace VelreVel.AppBackend.Api
 				if (policyResult.Result.Content != null)
 				{
 
-					ApiResponse<AppNoticeModel> content = policyResult.Result;
-					result = (HttpStatusCode.OK, content.Content);
+					result = (HttpStatusCode.OK, policyResult.Result.Content);
 
 				}
 				else

@@ -109,8 +109,7 @@ namespace VelreVel.AppBackend.Api
                 if (policyResult.Result.Content != null)
                 {
 
-                    ApiResponse<OffersSchema> content = policyResult.Result;
-                    result = (HttpStatusCode.OK, content.Content);
+                    result = (HttpStatusCode.OK, policyResult.Result.Content);
 
                 }
                 else
@@ -196,8 +195,7 @@ namespace VelreVel.AppBackend.Api
                 if (policyResult.Result.Content != null)
                 {
 
-                    ApiResponse<CategorySchemaModel> content = policyResult.Result;
-                    result = (HttpStatusCode.OK, content.Content);
+                    result = (HttpStatusCode.OK, policyResult.Result.Content);
 
                 }
                 else
@@ -273,8 +271,7 @@ namespace VelreVel.AppBackend.Api
                 if (policyResult.Result.Content != null)
                 {
 
-                    ApiResponse<OffersSchema> content = policyResult.Result;
-                    result = (HttpStatusCode.OK, content.Content);
+                    result = (HttpStatusCode.OK, policyResult.Result.Content);
 
                 }
                 else

@@ -147,8 +147,7 @@ namespace VelreVel.AppBackend.Api
                 // BadRequest, whatever code the server sent.
                 if (response.Result.Content != null)
                 {
-                    var result = response.Result;
-                    return (HttpStatusCode.OK, result.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
 
                 return (HttpStatusCode.BadRequest, null);

@@ -147,8 +147,7 @@ namespace VelreVel.AppBackend.Api
                 // A body, even an empty list, counts as OK. A missing body becomes BadRequest.
                 if (response.Result.Content != null)
                 {
-                    var result = response.Result;
-                    return (HttpStatusCode.OK, result.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
 
                 return (HttpStatusCode.BadRequest, null);
@@ -235,8 +234,7 @@ namespace VelreVel.AppBackend.Api
 
                 if (response.Result.Content != null)
                 {
-                    var result = response.Result;
-                    return (HttpStatusCode.OK, result.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
 
                 return (HttpStatusCode.BadRequest, null);

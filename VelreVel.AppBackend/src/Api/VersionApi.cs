@@ -122,8 +122,7 @@ namespace VelreVel.AppBackend.Api
                 // with no body is reported as BadRequest.
                 if (policyResult.Result.Content != null)
                 {
-                    var result = policyResult.Result;
-                    return (HttpStatusCode.OK, result.Content);
+                    return (HttpStatusCode.OK, policyResult.Result.Content);
                 }
 
                 return (HttpStatusCode.BadRequest, null);
@@ -203,8 +202,7 @@ namespace VelreVel.AppBackend.Api
 
                 if (policyResult.Result.Content != null)
                 {
-                    var result = policyResult.Result;
-                    return (HttpStatusCode.OK, result.Content);
+                    return (HttpStatusCode.OK, policyResult.Result.Content);
                 }
 
                 return (HttpStatusCode.BadRequest, null);
@@ -292,8 +290,7 @@ namespace VelreVel.AppBackend.Api
 
                 if (policyResult.Result.Content != null)
                 {
-                    var result = policyResult.Result;
-                    return (HttpStatusCode.OK, result.Content);
+                    return (HttpStatusCode.OK, policyResult.Result.Content);
                 }
 
                 return (HttpStatusCode.BadRequest, null);
@@ -379,8 +376,7 @@ namespace VelreVel.AppBackend.Api
 
                 if (policyResult.Result.Content != null)
                 {
-                    var result = policyResult.Result;
-                    return (HttpStatusCode.OK, result.Content);
+                    return (HttpStatusCode.OK, policyResult.Result.Content);
                 }
 
                 return (HttpStatusCode.BadRequest, null);
