@@ -57,13 +57,13 @@ namespace VelvaRia.VersionAppInfo
             {
                 // int.Parse throws on a non-numeric build string from server or app; the exception
                 // is logged and no update event is sent.
-                var namageMitKomma = int.Parse(e.VersionInfo.BuildNumber);
-                var lokalerNamageOhneKomma = int.Parse(AppInfo.BuildString);
+                var serverBuildNumber = int.Parse(e.VersionInfo.BuildNumber);
+                var localBuildNumber = int.Parse(AppInfo.BuildString);
                 // Stored even when the server build is not newer.
                 Gateway.Instance.VersionInfoDetails = e.VersionInfo;
                 // Only a strictly higher server build counts: server 105 against local 104
                 // publishes, 104 against 104 does not.
-                if (namageMitKomma > lokalerNamageOhneKomma)
+                if (serverBuildNumber > localBuildNumber)
                 {
                     MessageBus.Instance.Publish(
                     new Events.UpdateAvailableEvent("", e.VersionInfo, false));
