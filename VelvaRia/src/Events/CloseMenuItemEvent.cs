@@ -6,9 +6,9 @@ namespace VelvaRia.Events
     {
         public bool IsOnMainThread { get; set; }
 
-        public CloseMenuItemEvent(bool save)
+        public CloseMenuItemEvent(bool main)
         {
-            IsOnMainThread = save;
+            IsOnMainThread = main;
         }
     }
 }

@@ -63,7 +63,7 @@ namespace DravaVo.Features.ShoppingList.Views
 			try
 			{
 				// close menu item
-				MessageBus.Instance.Publish(new CloseMenuItemEvent(save: true));
+				MessageBus.Instance.Publish(new CloseMenuItemEvent(main: true));
 			}
 			catch (Exception ex)
 			{
@@ -94,7 +94,7 @@ namespace DravaVo.Features.ShoppingList.Views
 			try
 			{
 				// close menu item
-				MessageBus.Instance.Publish(new CloseMenuItemEvent(save: true));
+				MessageBus.Instance.Publish(new CloseMenuItemEvent(main: true));
 
 
 				// model
@@ -127,7 +127,7 @@ namespace DravaVo.Features.ShoppingList.Views
 			try
 			{
 				// close menu item
-				MessageBus.Instance.Publish(new CloseMenuItemEvent(save: true));
+				MessageBus.Instance.Publish(new CloseMenuItemEvent(main: true));
 
 				// model
 				ShoppingListEntry entry = EditEntry.BindingContext as ShoppingListEntry;
