@@ -577,7 +577,7 @@ namespace VelvaRia.Identity
         /// </summary>
         public void SaveProviderData(string provider, string userid, string email, string name, string token)
         {
-            string city = "SaveProviderData";
+            string tag = "SaveProviderData";
             try
             {
                 if (_socialLoginProvider == null)
@@ -594,7 +594,7 @@ namespace VelvaRia.Identity
             }
             catch (Exception e)
             {
-                Track.Exception(city, e);
+                Track.Exception(tag, e);
             }
         }
         public void OnSocialLoaded(SocialLoadedEvent obj)
@@ -612,7 +612,7 @@ namespace VelvaRia.Identity
 
         public void Login(SocialLoginProviders provider, string providerToken)
         {
-            string city = "Login";
+            string tag = "Login";
             try
             {
                 this.FacebookTrigger = true;
@@ -623,13 +623,13 @@ namespace VelvaRia.Identity
             }
             catch (Exception e)
             {
-                Track.Exception(city, e);
+                Track.Exception(tag, e);
             }
         }
 
         public void ProviderRegister()
         {
-            string city = "ProviderRegister";
+            string tag = "ProviderRegister";
             try
             {
                 if (_socialLoginProvider == null )
@@ -660,7 +660,7 @@ namespace VelvaRia.Identity
             }
             catch (Exception e)
             {
-                Track.Exception(city, e);
+                Track.Exception(tag, e);
             }
         }
         private void OnRapRegistrationRequired(object sender, EventArgs e)
