@@ -115,7 +115,7 @@ namespace VelvaRia.Identity
             }
         }
 
-        public bool FacebookTrigger { get; set; }
+        public bool IsProviderLoginPending { get; set; }
 
         // Constructors
         private IdentityService()
@@ -126,7 +126,7 @@ namespace VelvaRia.Identity
             {
                 IdentityLoadedSub = MessageBus.Instance.Subscribe<IdentityLoadedEvent>(OnIdentityLoaded);
                 SocialLoadedSub = MessageBus.Instance.Subscribe<SocialLoadedEvent>(OnSocialLoaded);
-                FacebookTrigger = false;
+                IsProviderLoginPending = false;
             }
             catch (Exception e)
             {
@@ -368,7 +368,7 @@ namespace VelvaRia.Identity
                 UserManager.Instance.LoginComplete -= OnRapTokenReceived;
                 UserManager.Instance.OperationCompleted -= OnRapTokenFailed;
                 UserManager.Instance.RegistrationRequired -= OnRapRegistrationRequired;
-                FacebookTrigger = false;
+                IsProviderLoginPending = false;
                 // LoginCompleteEvent is published before the tokens are stored and State turns
                 // online, so subscribers can still see the old state.
                 MessageBus.Instance.Publish(new LoginCompleteEvent());
@@ -476,11 +476,11 @@ namespace VelvaRia.Identity
                 {
                     string logEvent = $"Status: {e.StatusCode}, Message: {e.Message}";
 
-                    // FacebookTrigger marks that a social login attempt is under way. That failure
+                    // IsProviderLoginPending marks that a social login attempt is under way. That failure
                     // is reported as a validation failure instead of a registration failure.
-                    if (FacebookTrigger)
+                    if (IsProviderLoginPending)
                     {
-                        FacebookTrigger = false;
+                        IsProviderLoginPending = false;
                         MessageBus.Instance.Publish(new UserValidationFailedEvent(logEvent, true));
                     }
                     else
@@ -615,7 +615,7 @@ namespace VelvaRia.Identity
             string tag = "Login";
             try
             {
-                this.FacebookTrigger = true;
+                this.IsProviderLoginPending = true;
                 UserManager.Instance.LoginComplete += OnRapTokenReceived;
                 UserManager.Instance.OperationCompleted += OnRapTokenFailed;
                 UserManager.Instance.RegistrationRequired += OnRapRegistrationRequired;
