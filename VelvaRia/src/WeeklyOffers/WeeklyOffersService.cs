@@ -327,12 +327,12 @@ namespace VelvaRia.WeeklyOffers
             var tag = $"{this}.OnCatalogDataReady";
             try
             {
-                var catalog = CatalogInstance.Catalogs;
-                if (catalog != null && catalog.Any())
+                var catalogs = CatalogInstance.Catalogs;
+                if (catalogs != null && catalogs.Any())
                 {
                     // With no StoreCatalog entry FirstOrDefault yields null and the Catalog
                     // constructor throws, which is caught, so nothing is saved or published.
-                    var current = new Catalog(catalog.Where(x => x.Kind == QualaLia.Models.CatalogType.StoreCatalog).FirstOrDefault());
+                    var current = new Catalog(catalogs.Where(x => x.Kind == QualaLia.Models.CatalogType.StoreCatalog).FirstOrDefault());
 
                     Gateway.Instance.CurrentCatalog = current;
                     Gateway.Instance.Storage.SaveCurrentCatalog(current);

@@ -364,8 +364,8 @@ namespace VelvaRia.Storage.Models
                 // newer than the stored one.
                 Gateway.Instance.CurrentGeofenceRegions = currentGeofenceList;
                 // A null list is serialized as the JSON text "null", which reads back as null.
-                var jsonStringCatalog = JsonConvert.SerializeObject(currentGeofenceList);
-                Preferences.Set("currentGeofences", jsonStringCatalog);
+                var jsonStringGeofenceList = JsonConvert.SerializeObject(currentGeofenceList);
+                Preferences.Set("currentGeofences", jsonStringGeofenceList);
 
                 return true;
             }
