@@ -22,20 +22,20 @@ namespace VelvaRia.StoreInfo
         /// Caches the StoreSearchService singleton so every call below hooks and unhooks handlers
         /// on one and the same event source.
         /// </summary>
-        private static StoreSearchService _instance = null;
+        private static StoreSearchService _searchService = null;
 
-        public static StoreSearchService Instance
+        public static StoreSearchService SearchService
         {
             get
             {
                 lock (syncRoot)
                 {
-                    if (_instance == null)
+                    if (_searchService == null)
                     {
-                        _instance = StoreSearchService.Instance;
+                        _searchService = StoreSearchService.Instance;
                     }
                 }
-                return _instance;
+                return _searchService;
             }
         }
 
@@ -46,8 +46,8 @@ namespace VelvaRia.StoreInfo
             {
                 // The handler is attached per call and removed when it fires, so two calls before
                 // a reply attach it twice and publish the results twice.
-                Instance.SearchResultsReceived += OnStoreSearchResultsReceived;
-                Instance.GetStoresNearby(latitude, longitude, radius);
+                SearchService.SearchResultsReceived += OnStoreSearchResultsReceived;
+                SearchService.GetStoresNearby(latitude, longitude, radius);
             }
             catch (Exception e)
             {
@@ -60,8 +60,8 @@ namespace VelvaRia.StoreInfo
             string logMsg = $"{this}.GetStoresNearMe";
             try
             {
-                Instance.SearchResultsReceived += OnStoreSearchResultsReceived;
-                Instance.GetStoresNearby(text, radius);
+                SearchService.SearchResultsReceived += OnStoreSearchResultsReceived;
+                SearchService.GetStoresNearby(text, radius);
             }
             catch (Exception e)
             {
@@ -76,8 +76,8 @@ namespace VelvaRia.StoreInfo
             {
                 // Shares SearchResultsReceived with the nearby searches, so whichever reply
                 // arrives first fires both pending handlers with the same result.
-                Instance.SearchResultsReceived += OnAllStoresReceived;
-                Instance.GetAllStores();
+                SearchService.SearchResultsReceived += OnAllStoresReceived;
+                SearchService.GetAllStores();
             }
             catch (Exception e)
             {
@@ -127,7 +127,7 @@ namespace VelvaRia.StoreInfo
             try
             {
                 // Unhooks first, so a throw later in this method still leaves no dangling handler.
-                Instance.SearchResultsReceived -= OnStoreSearchResultsReceived;
+                SearchService.SearchResultsReceived -= OnStoreSearchResultsReceived;
                 StoreSearchService service = sender as StoreSearchService;
                 if (service == null) return;
 
@@ -153,7 +153,7 @@ namespace VelvaRia.StoreInfo
             string logMsg = $"{this}.OnAllStoresReceived";
             try
             {
-                Instance.SearchResultsReceived -= OnAllStoresReceived;
+                SearchService.SearchResultsReceived -= OnAllStoresReceived;
                 StoreSearchService service = sender as StoreSearchService;
                 if (service == null) return;
 
