@@ -211,9 +211,9 @@ namespace VelvaRia.StoreInfo
                     }
                 }
             }
-            catch (Exception e3)
+            catch (Exception ex)
             {
-                Track.Exception(logMsg, e3);
+                Track.Exception(logMsg, ex);
             }
         }
     }
