@@ -462,7 +462,7 @@ namespace DravaVo
 
                 // The tracking state is set to true for every non-null event, whatever permission
                 // was given.
-                StorageService.Instance.SetTrackingSate(true);
+                StorageService.Instance.SetTrackingState(true);
 
                 // Authorized, NotDetermined and Denied all start analytics with a random ID; only
                 // Authorized allows tracking. Unsupported uses the device identifier with tracking

@@ -441,7 +441,7 @@ namespace VelvaRia.Storage
         /// Stored as the literal "true" or "false" so that GetTrackingState can read it back.
         /// Unlike the wrappers above, these flag methods do not catch exceptions.
         /// </summary>
-        public void SetTrackingSate(bool state)
+        public void SetTrackingState(bool state)
         {
             string data = "";
 
