@@ -81,11 +81,11 @@ namespace VelvaRia.Identity
             try
             {
                 // With no profile loaded yet, the result arrives later through
-                // OnAppUserViaRossoRecieved. Otherwise the loaded profile is refreshed from the
+                // OnAppUserViaRossoReceived. Otherwise the loaded profile is refreshed from the
                 // current login and saved right away.
                 if(Data==null)
                 {
-                    ApiEvents.Instance.AppUser.RequestComplete += OnAppUserViaRossoRecieved;
+                    ApiEvents.Instance.AppUser.RequestComplete += OnAppUserViaRossoReceived;
                     AppUserApi.Instance.RequestUser(RequestType.ROSSO,accountNumber);
                 }
                 else
@@ -121,11 +121,11 @@ namespace VelvaRia.Identity
             try
             {
                 // With no profile loaded yet, the result arrives later through
-                // OnAppUserViaOneSignalRecieved. Otherwise only the player id changes on the
+                // OnAppUserViaOneSignalReceived. Otherwise only the player id changes on the
                 // loaded profile.
                 if(Data==null)
                 {
-                    ApiEvents.Instance.AppUser.RequestComplete += OnAppUserViaOneSignalRecieved;
+                    ApiEvents.Instance.AppUser.RequestComplete += OnAppUserViaOneSignalReceived;
                     // The id is kept for the callbacks, which build the new profile from it and
                     // re-run the search with it.
                     _oneSignalPlayerId = playerId;
@@ -164,15 +164,15 @@ namespace VelvaRia.Identity
             }
         }
 
-        private void OnAppUserViaRossoRecieved(object sender, AppUserEventArgs e)
+        private void OnAppUserViaRossoReceived(object sender, AppUserEventArgs e)
         {
-            var tag = $"{this?.ToString()}.OnAppUserViaRossoRecieved";
+            var tag = $"{this?.ToString()}.OnAppUserViaRossoReceived";
 
             try
             {
                 // Each handler unsubscribes itself first, so it runs for one response only and a
                 // re-run of the search does not add a second subscription.
-                ApiEvents.Instance.AppUser.RequestComplete -= OnAppUserViaRossoRecieved;
+                ApiEvents.Instance.AppUser.RequestComplete -= OnAppUserViaRossoReceived;
                 if(e==null)
                 {
                     return;
@@ -244,7 +244,7 @@ namespace VelvaRia.Identity
                 ApiEvents.Instance.AppUser.OperationComplete -= OnAppUserViaRossoUpdated;
 
                 // now re-run the initial search
-                ApiEvents.Instance.AppUser.RequestComplete += OnAppUserViaRossoRecieved;
+                ApiEvents.Instance.AppUser.RequestComplete += OnAppUserViaRossoReceived;
                 AppUserApi.Instance.RequestUser(RequestType.ROSSO, Gateway.Instance.Identity.User.AccountNumber);
 
             }
@@ -254,13 +254,13 @@ namespace VelvaRia.Identity
             }
         }
 
-        private void OnAppUserViaOneSignalRecieved(object sender, AppUserEventArgs e)
+        private void OnAppUserViaOneSignalReceived(object sender, AppUserEventArgs e)
         {
-            var tag = $"{this?.ToString()}.OnAppUserViaOneSignalRecieved";
+            var tag = $"{this?.ToString()}.OnAppUserViaOneSignalReceived";
 
             try
             {
-                ApiEvents.Instance.AppUser.RequestComplete -= OnAppUserViaOneSignalRecieved;
+                ApiEvents.Instance.AppUser.RequestComplete -= OnAppUserViaOneSignalReceived;
                 if(e==null)
                 {
                     return;
@@ -333,7 +333,7 @@ namespace VelvaRia.Identity
                 ApiEvents.Instance.AppUser.OperationComplete -= OnAppUserViaOneSignalUpdated;
 
                 // now re-run the initial search
-                ApiEvents.Instance.AppUser.RequestComplete += OnAppUserViaOneSignalRecieved;
+                ApiEvents.Instance.AppUser.RequestComplete += OnAppUserViaOneSignalReceived;
                 AppUserApi.Instance.RequestUser(RequestType.ONE_SIGNAL, _oneSignalPlayerId);
 
             }
