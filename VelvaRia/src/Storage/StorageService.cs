@@ -338,7 +338,6 @@ namespace VelvaRia.Storage
 
         public void SaveFaceId(bool isFaceIdEnabled)
         {
-            var _tag = $"{this}.SaveFaceId";
         }
 
         public void SaveUser(User user)

@@ -29,9 +29,8 @@ namespace VelvaRia.Identity.Models
             {
                 if (string.IsNullOrEmpty(this.IdentityProviderExpires))
                     return false;
-                var res = !string.IsNullOrEmpty(IdentityProviderExpires) &&
+                return !string.IsNullOrEmpty(IdentityProviderExpires) &&
                     IdentityProviderExpires.UnixTimeStampToDateTime() < System.DateTime.Now;
-                return res;
             }
         }
     }
