@@ -229,7 +229,7 @@ namespace VelvaRia.StoreInfo.Models
                                 CurrentDayOpeningHours = todayClosedText ?? "";
                             }
                         }
-                        else if (string.IsNullOrEmpty(specialHour.MondayEnd) || specialHour.MondayEnd.ToString().Length < 3)
+                        else if (string.IsNullOrEmpty(specialHour.MondayEnd) || specialHour.MondayEnd.Length < 3)
                         {
                             CurrentDayOpeningHours = todayClosedText ?? "";
                         }
@@ -250,7 +250,7 @@ namespace VelvaRia.StoreInfo.Models
                                 CurrentDayOpeningHours = todayClosedText ?? "";
                             }
                         }
-                        else if (string.IsNullOrEmpty(specialHour.TuesdayEnd) || specialHour.TuesdayEnd.ToString().Length < 3)
+                        else if (string.IsNullOrEmpty(specialHour.TuesdayEnd) || specialHour.TuesdayEnd.Length < 3)
                         {
                             CurrentDayOpeningHours = todayClosedText ?? "";
                         }
@@ -271,7 +271,7 @@ namespace VelvaRia.StoreInfo.Models
                                 CurrentDayOpeningHours = todayClosedText ?? "";
                             }
                         }
-                        else if (string.IsNullOrEmpty(specialHour.WednesdayEnd) || specialHour.WednesdayEnd.ToString().Length < 3)
+                        else if (string.IsNullOrEmpty(specialHour.WednesdayEnd) || specialHour.WednesdayEnd.Length < 3)
                         {
                             CurrentDayOpeningHours = todayClosedText ?? "";
                         }
@@ -292,7 +292,7 @@ namespace VelvaRia.StoreInfo.Models
                                 CurrentDayOpeningHours = todayClosedText ?? "";
                             }
                         }
-                        else if (string.IsNullOrEmpty(specialHour.ThursdayEnd) || specialHour.ThursdayEnd.ToString().Length < 3)
+                        else if (string.IsNullOrEmpty(specialHour.ThursdayEnd) || specialHour.ThursdayEnd.Length < 3)
                         {
                             CurrentDayOpeningHours = todayClosedText ?? "";
                         }
@@ -313,7 +313,7 @@ namespace VelvaRia.StoreInfo.Models
                                 CurrentDayOpeningHours = todayClosedText ?? "";
                             }
                         }
-                        else if (string.IsNullOrEmpty(specialHour.FridayEnd) || specialHour.FridayEnd.ToString().Length < 3)
+                        else if (string.IsNullOrEmpty(specialHour.FridayEnd) || specialHour.FridayEnd.Length < 3)
                         {
                             CurrentDayOpeningHours = todayClosedText ?? "";
                         }
@@ -334,7 +334,7 @@ namespace VelvaRia.StoreInfo.Models
                                 CurrentDayOpeningHours = todayClosedText ?? "";
                             }
                         }
-                        else if (string.IsNullOrEmpty(specialHour.SaturdayEnd) || specialHour.SaturdayEnd.ToString().Length < 3)
+                        else if (string.IsNullOrEmpty(specialHour.SaturdayEnd) || specialHour.SaturdayEnd.Length < 3)
                         {
                             CurrentDayOpeningHours = todayClosedText ?? "";
                         }
@@ -356,7 +356,7 @@ namespace VelvaRia.StoreInfo.Models
                                 CurrentDayOpeningHours = todayClosedText ?? "";
                             }
                         }
-                        else if (string.IsNullOrEmpty(specialHour.SundayEnd) || specialHour.SundayEnd.ToString().Length < 3)
+                        else if (string.IsNullOrEmpty(specialHour.SundayEnd) || specialHour.SundayEnd.Length < 3)
                         {
                             CurrentDayOpeningHours = todayClosedText ?? "";
                         }
