@@ -107,14 +107,14 @@ namespace DravaVo
                 TrackingCheckSub = MessageBus.Instance.Subscribe<TrackingTransparencyCheckEvent>(OnTrackingTransparencyCheck);
                 LangResourcesLoadedSub = MessageBus.Instance.Subscribe<LanguageResourcesLoadedEvent>(OnLanguageResourcesLoaded);
 
-                // Unspecified is only a placeholder; SetMarketType overwrites it a few lines down
+                // Unspecified is only a placeholder; RecordCurrentTheme overwrites it a few lines down
                 // with the current theme.
                 _appTheme = AppTheme.Unspecified;
 
                 // With no store chosen, MyStore is null and this throws inside CheckHasOffers, so
                 // HasOffers keeps its last value.
                 CheckHasOffers();
-                SetMarketType();
+                RecordCurrentTheme();
                 UpdateCurrentStoreInfo();
             }
             catch (Exception e)
@@ -333,14 +333,13 @@ namespace DravaVo
             }
         }
 
-        public void SetMarketType()
+        public void RecordCurrentTheme()
         {
-            var TAG = this + ".SetMarketType";
+            var TAG = this + ".RecordCurrentTheme";
 
             try
             {
-                // Despite the method name, this only records the current theme. OnLaunchOrResume
-                // compares against it to spot a theme change.
+                // OnLaunchOrResume compares against it to spot a theme change.
                 _appTheme = AppInfo.RequestedTheme;
             }
             catch (Exception e)
@@ -414,7 +413,7 @@ namespace DravaVo
                 }
 
                 CheckHasOffers();
-                SetMarketType();
+                RecordCurrentTheme();
 
                 // The toast reads MyStore after the assignment, so it names the new store.
                 Toast.MakeText($"{Application.Current.Resources["AppShellToastWelcomeText"]} {MyStore.Name}!", 3);
@@ -455,7 +454,7 @@ namespace DravaVo
                 {
                     if (AppInfo.RequestedTheme != _appTheme)
                     {
-                        SetMarketType();
+                        RecordCurrentTheme();
                     }
 
                     SetGreetingMessage();
