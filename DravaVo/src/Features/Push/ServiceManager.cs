@@ -538,7 +538,7 @@ namespace DravaVo.Features.Push
                 LocalDrive local = Gateway.Instance.Storage.LocalDrive;
 
                 var lastWeeklyTime = local.LoadGeneralItem(androidJobHelper.WeeklyStorageKey);
-                var lastHourlyTime = local.LoadGeneralItem(androidJobHelper.DailyStorageKey);
+                var lastDailyTime = local.LoadGeneralItem(androidJobHelper.DailyStorageKey);
 
                 //start off the very first jobs for fresh installed users on a device
                 if (string.IsNullOrEmpty(lastWeeklyTime))
@@ -552,8 +552,8 @@ namespace DravaVo.Features.Push
                 {
                     // A stored value that is not a number makes Parse throw. The exception is
                     // caught, and no job runs on this launch.
-                    var parsledTicks = long.Parse(lastWeeklyTime);
-                    var storeTime = new DateTime(parsledTicks);
+                    var parsedTicks = long.Parse(lastWeeklyTime);
+                    var storeTime = new DateTime(parsedTicks);
 
                     //run the weekly job when the time is up
                     if (DateTime.Now >= storeTime.AddDays(7))
@@ -564,10 +564,10 @@ namespace DravaVo.Features.Push
                     }
                 }
 
-                if (!string.IsNullOrEmpty(lastHourlyTime))
+                if (!string.IsNullOrEmpty(lastDailyTime))
                 {
-                    var parsledTicks = long.Parse(lastHourlyTime);
-                    var storeTime = new DateTime(parsledTicks);
+                    var parsedTicks = long.Parse(lastDailyTime);
+                    var storeTime = new DateTime(parsedTicks);
                     // Due 24 hours after the stored time. With no stored daily time, the job runs
                     // right away.
                     if (DateTime.Now >= storeTime.AddHours(24))
@@ -634,7 +634,7 @@ namespace DravaVo.Features.Push
                 }
                 else
                 {
-                    if (uri.StartsWith(GetDeeplingUriByTarget("Offers")) && uri.Contains('#'))
+                    if (uri.StartsWith(GetDeeplinkUriByTarget("Offers")) && uri.Contains('#'))
                     {
                         // The substring keeps the '#', so a category's Anchor must include it.
                         // Example: "…/offers#fruit" matches Anchor "#fruit" and goes to
@@ -718,9 +718,9 @@ namespace DravaVo.Features.Push
         /// <summary>
         /// An unknown target makes the indexer throw; that is caught, and the method returns null.
         /// </summary>
-        public string GetDeeplingUriByTarget(string target)
+        public string GetDeeplinkUriByTarget(string target)
         {
-            var tag = this + ".GetDeeplingUriByTarget";
+            var tag = this + ".GetDeeplinkUriByTarget";
             try
             {
                 if (_registeredUris == null)

@@ -821,7 +821,7 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
                 else if (advertisementModel.FeedItemType == FeedItemType.DeepLink)
                 {
                     TortaRex.Analytics.Instance.OnNavigateTo($"DeepLink: {advertisementModel.Link}", advertisementModel.Position);
-                    string uriString = ServiceManager.Instance.GetDeeplingUriByTarget(advertisementModel.Link);
+                    string uriString = ServiceManager.Instance.GetDeeplinkUriByTarget(advertisementModel.Link);
                     ServiceManager.Instance.ProcessDeeplink(uriString);
                 }
                 else if (advertisementModel.FeedItemType == FeedItemType.ExternalLink)
