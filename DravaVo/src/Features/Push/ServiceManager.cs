@@ -452,8 +452,7 @@ namespace DravaVo.Features.Push
             var tag = this + ".GetAllGeofences";
             try
             {
-                var geofences = Task.Run(GeofenceApi.Instance.GetGeofences).Result;
-                return geofences;
+                return Task.Run(GeofenceApi.Instance.GetGeofences).Result;
             }
             catch (Exception ex)
             {
@@ -596,7 +595,7 @@ namespace DravaVo.Features.Push
         /// </summary>
         public AppLinkEntry GetAppLink(DeepLinkItem deepLinkItem)
         {
-            AppLinkEntry appLink = new AppLinkEntry
+            return new AppLinkEntry
             {
                 Title = deepLinkItem.Title,
                 Description = deepLinkItem.Description,
@@ -610,8 +609,6 @@ namespace DravaVo.Features.Push
                     { "companyName", deepLinkItem.KeyValuesCompanyName },
                 },
             };
-
-            return appLink;
         }
 
         /// <summary>
