@@ -55,13 +55,13 @@ namespace DravaVo
                 SentrySdk.CaptureException(e.ExceptionObject as Exception);
             };
 
-            Xamarin.Forms.Internals.Log.Listeners.Add(new Xamarin.Forms.Internals.DelegateLogListener((arg1, arg2) =>
+            Xamarin.Forms.Internals.Log.Listeners.Add(new Xamarin.Forms.Internals.DelegateLogListener((category, message) =>
             {
                 // Binding-category log lines are dropped. Every other Xamarin.Forms log line
                 // becomes a Sentry warning message.
-                if (!arg1.Equals("Binding"))
+                if (!category.Equals("Binding"))
                 {
-                    SentrySdk.CaptureMessage($"{arg1} {arg2}", level: SentryLevel.Warning);
+                    SentrySdk.CaptureMessage($"{category} {message}", level: SentryLevel.Warning);
                 }
             }));
 
@@ -264,7 +264,7 @@ namespace DravaVo
             }
 
 
-            var evoucherDeeplink = new AppLinkEntry
+            var paybackDeeplink = new AppLinkEntry
             {
                 Title = "PAYBACK Punkte sammeln bei Markthaus",
                 Description = "PAYBACK und Markthaus bietet Dir eine ganze Menge",
@@ -275,14 +275,14 @@ namespace DravaVo
 
             // Three entries share contentType PAYBACK and are told apart only by their keys and
             // URIs.
-            evoucherDeeplink.KeyValues.Add("contentType", "PAYBACK");
-            evoucherDeeplink.KeyValues.Add("appName", AppName);
-            evoucherDeeplink.KeyValues.Add("companyName", "Markthaus GmbH");
-            ServiceManager.Instance.RegisterDeeplinkUri("Payback", evoucherDeeplink.AppLinkUri.ToString());
+            paybackDeeplink.KeyValues.Add("contentType", "PAYBACK");
+            paybackDeeplink.KeyValues.Add("appName", AppName);
+            paybackDeeplink.KeyValues.Add("companyName", "Markthaus GmbH");
+            ServiceManager.Instance.RegisterDeeplinkUri("Payback", paybackDeeplink.AppLinkUri.ToString());
 
             if (isPlayServiceAvailable)
             {
-                Current.AppLinks.RegisterLink(evoucherDeeplink);
+                Current.AppLinks.RegisterLink(paybackDeeplink);
             }
 
 
@@ -477,8 +477,8 @@ namespace DravaVo
                 }
                 else if (e.Permission == CrossATTStatus.Unsupported)
                 {
-                    string traceKey = DependencyService.Get<IDeviceIdentifierService>().GetIdentifier();
-                    TortaRex.Analytics.Instance.Init(traceKey, trackingAllowed: true);
+                    string deviceId = DependencyService.Get<IDeviceIdentifierService>().GetIdentifier();
+                    TortaRex.Analytics.Instance.Init(deviceId, trackingAllowed: true);
                 }
 
             }
