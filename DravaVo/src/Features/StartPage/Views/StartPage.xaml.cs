@@ -15,7 +15,7 @@ namespace DravaVo.Features.StartPage.Views
 
         public StartPage()
         {
-            var STAG2 = $"{this.ToString()}.ctor";
+            var tag = $"{this.ToString()}.ctor";
             try
             {
                 // Subscribed before the gateway is started so a store-loaded event raised after
@@ -42,7 +42,7 @@ namespace DravaVo.Features.StartPage.Views
             }
             catch (Exception exception)
             {
-                Track.Exception(STAG2, exception);
+                Track.Exception(tag, exception);
             }
         }
 
@@ -62,7 +62,7 @@ namespace DravaVo.Features.StartPage.Views
 
         public void OnMyStoreLoaded(MyStoreLoadedEvent e)
         {
-            var STAG2 = $"{this.ToString()}.OnMyStoreLoaded";
+            var tag = $"{this.ToString()}.OnMyStoreLoaded";
             try
             {
                 // Unsubscribing first makes this a one-shot handler, so a later store event cannot
@@ -85,7 +85,7 @@ namespace DravaVo.Features.StartPage.Views
             }
             catch (Exception exception)
             {
-                Track.Exception(STAG2, exception);
+                Track.Exception(tag, exception);
             }
         }
     }
