@@ -39,7 +39,7 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
         ISubscription<CatalogPageSelectedEvent> CatalogPageSelectedSub;
         ISubscription<AdsReceivedEvent> AdsReceivedSub;
         ISubscription<AllOffersCategoriesLoadedEvent> AllOffersCategoriesLoadedSub;
-        ISubscription<StoresReceivedEvent> StoresRecievedEvntSub;
+        ISubscription<StoresReceivedEvent> StoresReceivedSub;
         ISubscription<NavigatedEvent> NavigatedEventSub;
         #endregion
 
@@ -491,7 +491,7 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
                     // StoresReceivedEvent. It saves the store only if the fetched list contains
                     // the Bkz. GetAllStores is called after subscribing so the event cannot be
                     // missed.
-                    StoresRecievedEvntSub = MessageBus.Instance.Subscribe<StoresReceivedEvent>((e) =>
+                    StoresReceivedSub = MessageBus.Instance.Subscribe<StoresReceivedEvent>((e) =>
                      {
                          if (e != null && e.Stores != null && e.Stores.Any())
                          {
@@ -501,7 +501,7 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
                                  Gateway.Instance.Storage.SaveMyStore(correctStore);
                              }
                          }
-                         MessageBus.Instance.UnSubscribe(StoresRecievedEvntSub);
+                         MessageBus.Instance.UnSubscribe(StoresReceivedSub);
                      });
 
                     Gateway.Instance.Store.GetAllStores();
@@ -647,14 +647,14 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
                 {
                     language = Gateway.Instance.CurrentCulture.TwoLetterISOLanguageName;
                 }
-                var task = await OffersApi.Instance.GetOffers(Gateway.Instance.MyStore.Bkz, page, language);
-                if (task != null && task.Result != null)
+                var offers = await OffersApi.Instance.GetOffers(Gateway.Instance.MyStore.Bkz, page, language);
+                if (offers != null && offers.Result != null)
                 {
                     // Items are added on the main thread because AllOffersProducts is bound to the
                     // UI as CurrentCatalogProducts.
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        foreach (var model in task.Result.Angebote)
+                        foreach (var model in offers.Result.Angebote)
                         {
                             AllOffersProducts.Add(new Product(model));
                         }
@@ -686,8 +686,8 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
                 // paged list.
                 if (!string.IsNullOrEmpty(id) && !id.Equals("00000000"))
                 {
-                    var task = await Gateway.Instance.WeeklyOffers.DownloadSingleCategoryProducts(id);
-                    if (task != null && task.Any())
+                    var products = await Gateway.Instance.WeeklyOffers.DownloadSingleCategoryProducts(id);
+                    if (products != null && products.Any())
                     {
                         // The category is looked up by Id in OffersCategories. If no entry
                         // matches, SelectedCategory becomes null and the next line throws into the
@@ -698,7 +698,7 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
                         // place. When the list is the paged one, this also empties
                         // AllOffersProducts, since both refer to the same instance.
                         CurrentCatalogProducts.Clear();
-                        foreach (var product in task)
+                        foreach (var product in products)
                         {
                             CurrentCatalogProducts.Add(product);
                         }
