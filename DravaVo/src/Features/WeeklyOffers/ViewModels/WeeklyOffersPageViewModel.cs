@@ -710,13 +710,11 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
                         {
                             IsAdsAvailable = true;
                             RaisePropertyChanged("IsAdsAvailable");
-                            var ad = new AdvertisementModel
+                            CurrentAdvertisement = new AdvertisementModel
                             {
                                 Layout = FeedItemLayoutVariant.Banner,
                                 ImageUrl = SelectedCategory.MobileAdImage
                             };
-
-                            CurrentAdvertisement = ad;
 
                             RaisePropertyChanged("CurrentAdvertisement");
                         }
@@ -821,8 +819,7 @@ namespace DravaVo.Features.WeeklyOffers.ViewModels
                 else if (advertisementModel.FeedItemType == FeedItemType.DeepLink)
                 {
                     TortaRex.Analytics.Instance.OnNavigateTo($"DeepLink: {advertisementModel.Link}", advertisementModel.Position);
-                    string uriString = ServiceManager.Instance.GetDeeplinkUriByTarget(advertisementModel.Link);
-                    ServiceManager.Instance.ProcessDeeplink(uriString);
+                    ServiceManager.Instance.ProcessDeeplink(ServiceManager.Instance.GetDeeplinkUriByTarget(advertisementModel.Link));
                 }
                 else if (advertisementModel.FeedItemType == FeedItemType.ExternalLink)
                 {
