@@ -158,7 +158,7 @@ namespace DravaVo.Features.ShoppingList.ViewModels
             try
             {
                 ///  Check if ShoppingList is empty and ask, if user wants to create new ShoppingList
-                ShoppingListModel          choosenShoppingList = null;
+                ShoppingListModel          chosenShoppingList = null;
                 // ShoppingListsExist needs more than one item, so a collection holding only its
                 // last element counts as empty here. The user is then asked to create a list
                 // first.
@@ -169,11 +169,11 @@ namespace DravaVo.Features.ShoppingList.ViewModels
                                                           (string)Application.Current.Resources["ViewsBaseDefaultOkButtonText"]);
                     // This returns null when the prompt is cancelled or left blank. The later
                     // branches then run with no chosen list.
-                    choosenShoppingList = await CreateShoppingList();
+                    chosenShoppingList = await CreateShoppingList();
                 }
 
                 string          chosenShoppingListName = obj.CurrentShoppingListName;
-                if (choosenShoppingList == null)
+                if (chosenShoppingList == null)
                 {
                     // The last element of the collection is left out of the choices, matching how
                     // CreateShoppingList inserts before it. For example, with items [A, B, X] the
@@ -184,7 +184,7 @@ namespace DravaVo.Features.ShoppingList.ViewModels
                     if (string.IsNullOrEmpty(chosenShoppingListName) && lists.Count() == 1 && obj.IsOnScanner)
                     {
                         chosenShoppingListName = lists[0];
-                        choosenShoppingList = Gateway.Instance.ShoppingList.ShoppingListCollection.SingleOrDefault(x => x.Name.Equals(chosenShoppingListName));
+                        chosenShoppingList = Gateway.Instance.ShoppingList.ShoppingListCollection.SingleOrDefault(x => x.Name.Equals(chosenShoppingListName));
                     }
                     else if (string.IsNullOrEmpty(chosenShoppingListName) && lists.Any())
                     {
@@ -194,24 +194,24 @@ namespace DravaVo.Features.ShoppingList.ViewModels
                                                                         (string)Application.Current.Resources["ViewsShoppingListOverviewPageChooseShoppingListPromptTitle"],
                                                                         (string)Application.Current.Resources["ViewsShoppingListOverviewPageChooseShoppingListPromptAnswerCancel"], null, lists);
                         chosenShoppingListName = answer;
-                        choosenShoppingList = Gateway.Instance.ShoppingList.ShoppingListCollection.SingleOrDefault(x => x.Name.Equals(chosenShoppingListName));
+                        chosenShoppingList = Gateway.Instance.ShoppingList.ShoppingListCollection.SingleOrDefault(x => x.Name.Equals(chosenShoppingListName));
                     }
                 }
                 // This compares against the literal "Abbrechen", not the localized cancel resource
                 // used for the action sheet. A null chosenShoppingListName throws here, and the
                 // catch block logs it.
-                if (!chosenShoppingListName.Equals("Abbrechen") && choosenShoppingList != null)
+                if (!chosenShoppingListName.Equals("Abbrechen") && chosenShoppingList != null)
                 {
                     // A new entry always starts as not completed.
-                    choosenShoppingList.Entries.Add(new ShoppingListEntry(obj.Product.Titel, false));
+                    chosenShoppingList.Entries.Add(new ShoppingListEntry(obj.Product.Titel, false));
                     Toast.MakeText((string)Application.Current.Resources["ViewsShoppingListOverviewPageToastProductAddedToListText"], 3);
                 }
-                else if (!chosenShoppingListName.Equals("Abbrechen")!=false && choosenShoppingList==null)
+                else if (!chosenShoppingListName.Equals("Abbrechen")!=false && chosenShoppingList==null)
                 {
                     // This yields null when no list has that name, so the next line throws and the
                     // catch block logs it.
-                    choosenShoppingList = Gateway.Instance.ShoppingList.ShoppingListCollection.SingleOrDefault(x => x.Name.Equals(chosenShoppingListName));
-                    choosenShoppingList.Entries.Add(new ShoppingListEntry(obj.Product.Titel, false));
+                    chosenShoppingList = Gateway.Instance.ShoppingList.ShoppingListCollection.SingleOrDefault(x => x.Name.Equals(chosenShoppingListName));
+                    chosenShoppingList.Entries.Add(new ShoppingListEntry(obj.Product.Titel, false));
                     Toast.MakeText((string)Application.Current.Resources["ViewsShoppingListOverviewPageToastProductAddedToListText"], 3);
                 }
                 // This is reported even when no product was added, for example after a cancel.
@@ -339,9 +339,9 @@ namespace DravaVo.Features.ShoppingList.ViewModels
                     return false;
                 }
 
-                foreach (ShoppingListModel lists in Gateway.Instance.ShoppingList.ShoppingListCollection)
+                foreach (ShoppingListModel list in Gateway.Instance.ShoppingList.ShoppingListCollection)
                 {
-                    if (lists.Name.Equals(name))
+                    if (list.Name.Equals(name))
                     {
                         return false;
                     }

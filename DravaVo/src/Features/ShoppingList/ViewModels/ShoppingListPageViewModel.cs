@@ -188,9 +188,9 @@ namespace DravaVo.Features.ShoppingList.ViewModels
                     return false;
                 }
 
-                foreach (ShoppingListModel lists in Gateway.Instance.ShoppingList.ShoppingListCollection)
+                foreach (ShoppingListModel list in Gateway.Instance.ShoppingList.ShoppingListCollection)
                 {
-                    if (lists.Name.Equals(name))
+                    if (list.Name.Equals(name))
                     {
                         return false;
                     }
