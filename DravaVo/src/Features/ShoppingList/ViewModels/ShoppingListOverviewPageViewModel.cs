@@ -190,10 +190,9 @@ namespace DravaVo.Features.ShoppingList.ViewModels
                     {
                         // This returns the tapped list name or the cancel button text. The cancel
                         // text then matches no list, so SingleOrDefault yields null.
-                        string answer = await Application.Current.MainPage.DisplayActionSheet(
+                        chosenShoppingListName = await Application.Current.MainPage.DisplayActionSheet(
                                                                         (string)Application.Current.Resources["ViewsShoppingListOverviewPageChooseShoppingListPromptTitle"],
                                                                         (string)Application.Current.Resources["ViewsShoppingListOverviewPageChooseShoppingListPromptAnswerCancel"], null, lists);
-                        chosenShoppingListName = answer;
                         chosenShoppingList = Gateway.Instance.ShoppingList.ShoppingListCollection.SingleOrDefault(x => x.Name.Equals(chosenShoppingListName));
                     }
                 }
@@ -313,8 +312,7 @@ namespace DravaVo.Features.ShoppingList.ViewModels
                                                                     (string)Application.Current.Resources["ViewsBaseDefaultOkButtonText"]);
                     // This asks again with no limit on retries until the user picks a free name or
                     // cancels.
-                    shoppingListName = await EnterShoppingListName();
-                    return shoppingListName;
+                    return await EnterShoppingListName();
                 }
             }
             catch (Exception e)

@@ -140,9 +140,7 @@ namespace DravaVo.Features.ShoppingList.Views
 					// keeps the subscriptions alive while the scanner is shown.
 					IsBarcodeTapped = true;
 					Analytics.Instance.OnNavigateTo("BarcodescannerPage");
-					var barcodePage = new BarcodeScannerPage(_shoppingList.Name);
-
-					await Shell.Current.Navigation.PushModalAsync(barcodePage);
+					await Shell.Current.Navigation.PushModalAsync(new BarcodeScannerPage(_shoppingList.Name));
 				}
 			}
 			catch (Exception ex)
