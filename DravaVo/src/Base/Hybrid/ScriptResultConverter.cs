@@ -6,7 +6,7 @@ namespace DravaVo.Base.Hybrid
 {
     public class ScriptResultConverter
     {
-        public TType Convert<TType>(string scripResult) where TType : ScriptResultDataIn
+        public TType Convert<TType>(string scriptResult) where TType : ScriptResultDataIn
         {
             TType result = default;
 
@@ -14,8 +14,8 @@ namespace DravaVo.Base.Hybrid
             {
                 // Unwraps JSON that arrived as a quoted string, e.g. "{\"success\":true}" becomes
                 // {"success":true}. Every backslash is removed, including inside values.
-                scripResult = scripResult.Replace("\"{", "{").Replace("}\"", "}").Replace("\\", "");
-                result = JsonConvert.DeserializeObject<TType>(scripResult);
+                scriptResult = scriptResult.Replace("\"{", "{").Replace("}\"", "}").Replace("\\", "");
+                result = JsonConvert.DeserializeObject<TType>(scriptResult);
             }
             catch (Exception)
             {
