@@ -114,8 +114,7 @@ namespace DravaVo.Base.ViewModels
 
             // Resolving through the container injects constructor dependencies such as registered
             // singletons.
-            var viewModel = _container.Resolve(viewModelType);
-            view.BindingContext = viewModel;
+            view.BindingContext = _container.Resolve(viewModelType);
         }
 
         #endregion
