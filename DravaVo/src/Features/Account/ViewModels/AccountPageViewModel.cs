@@ -303,8 +303,7 @@ namespace DravaVo.Features.Account.ViewModels
             var tag = this + ".GetRossoUserData";
             try
             {
-                // ReSharper disable once RedundantCast
-                var user = (User)Gateway.Instance.Identity.GetUserData();
+                var user = Gateway.Instance.Identity.GetUserData();
                 if (user != null)
                 {
                     User = user;

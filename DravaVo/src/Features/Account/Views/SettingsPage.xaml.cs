@@ -119,8 +119,7 @@ namespace DravaVo.Features.Account.Views
 
             try
             {
-                var _bindingContext = BindingContext;
-                if (!(_bindingContext is SettingsPageViewModel vm))
+                if (!(BindingContext is SettingsPageViewModel vm))
                 {
                     return;
                 }
@@ -192,8 +191,7 @@ namespace DravaVo.Features.Account.Views
 
             try
             {
-                var _bindingContext = BindingContext;
-                if (!(_bindingContext is SettingsPageViewModel vm))
+                if (!(BindingContext is SettingsPageViewModel vm))
                 {
                     return;
                 }
@@ -263,8 +261,7 @@ namespace DravaVo.Features.Account.Views
             try
             {
                 
-                var _bindingContext = BindingContext;
-                if (!(_bindingContext is SettingsPageViewModel vm))
+                if (!(BindingContext is SettingsPageViewModel vm))
                 {
                     return;
                 }
@@ -316,8 +313,7 @@ namespace DravaVo.Features.Account.Views
             try
             {
                 
-                var _bindingContext = BindingContext;
-                if (!(_bindingContext is SettingsPageViewModel vm))
+                if (!(BindingContext is SettingsPageViewModel vm))
                 {
                     return;
                 }

@@ -230,8 +230,7 @@ namespace DravaVo.Features.BarcodeScanner.ViewModels
                     var priceRounded = aaaSProduct.Preis.Replace('.', ',');
                     // The price keeps its text form with '.' swapped for ',', e.g. "1.99" becomes
                     // "Preis: € 1,99" on the second line under the title.
-                    var result = $"{aaaSProduct.Titel}\r\nPreis: € {priceRounded}";
-                    return result;
+                    return $"{aaaSProduct.Titel}\r\nPreis: € {priceRounded}";
                 }
                 if (obj.Result.Item2 is GTINResultJSON)
                 {

@@ -74,8 +74,7 @@ namespace DravaVo.Features.OnBoarding.ViewModels
 
 			try
 			{
-				var    locationStatus = await Permissions.CrossPermissions.Current.CheckPermissionStatusAsync<Permissions.LocationPermission>();
-				var    status         = locationStatus;
+				var status = await Permissions.CrossPermissions.Current.CheckPermissionStatusAsync<Permissions.LocationPermission>();
 
 				// Only Android asks the user here; on other platforms an ungranted status falls
 				// through to the Essentials check below.

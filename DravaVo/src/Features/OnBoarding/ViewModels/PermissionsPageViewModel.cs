@@ -130,8 +130,8 @@ namespace DravaVo.Features.OnBoarding.ViewModels
 										}
 									}
 
-								// Geofence access is awaited and its result is not used.
-								var result = await geofenceManager.RequestAccess();
+								// Geofence access is awaited.
+								await geofenceManager.RequestAccess();
 							}
 							else if (selectedOption.Equals(option2))
 							{
@@ -177,7 +177,7 @@ namespace DravaVo.Features.OnBoarding.ViewModels
 									}
 								}
 
-							var result = await geofenceManager.RequestAccess();
+							await geofenceManager.RequestAccess();
 						}
 
 						Track.Info(tag, $"Location Permission: {status}");
@@ -189,9 +189,7 @@ namespace DravaVo.Features.OnBoarding.ViewModels
 					// case pops the Shell modal.
 					if (IsOnboarding && Application.Current.MainPage.GetType() == typeof(NavigationPage))
 					{
-						var page = new OnBoardingPage(true);
-
-						((NavigationPage) Application.Current.MainPage).Navigation.PushAsync(page);
+						((NavigationPage) Application.Current.MainPage).Navigation.PushAsync(new OnBoardingPage(true));
 					}
 					else
 					{
