@@ -82,7 +82,7 @@ namespace DravaVo.Features.Account.Views
 
             try
             {
-                var anwser = await DisplayActionSheet("", (string) Application.Current.Resources[
+                var answer = await DisplayActionSheet("", (string) Application.Current.Resources[
                         "ViewsCustomerServicePageCallCustomerServicePromptAnswerCancel"], null,
                     "0800 -000 00 00 " + (string) Application.Current.Resources[
                         "ViewsCustomerServicePageCallCustomerServicePromptAnswerCall"],
@@ -91,13 +91,13 @@ namespace DravaVo.Features.Account.Views
 
                 // The answer is matched against the call and copy texts of the current language.
                 // Any other answer, including cancel, does nothing.
-                if (anwser.EndsWith((string) Application.Current.Resources[
+                if (answer.EndsWith((string) Application.Current.Resources[
                         "ViewsCustomerServicePageCallCustomerServicePromptAnswerCall"]))
                 {
                     // Dialed without the spaces shown in the prompt.
                     PhoneDialer.Open("08000000000");
                 }
-                else if (anwser == (string) Application.Current.Resources[
+                else if (answer == (string) Application.Current.Resources[
                         "ViewsCustomerServicePageCallCustomerServicePromptAnswerCopy"])
                 {
                     await Clipboard.SetTextAsync("08000000000");

@@ -150,15 +150,14 @@ namespace DravaVo.Features.Account.Views
                     }
                     else
                     {
-                        var mustRestore = await Application.Current.MainPage.DisplayAlert(
+                        var isConfirmed = await Application.Current.MainPage.DisplayAlert(
                             (string)Application.Current.Resources["ViewsSettingsPageDisablePaybackServicesPromptTitle"],
                             (string)Application.Current.Resources["ViewsSettingsPageDisablePaybackServicesPromptMessage"],
                             (string)Application.Current.Resources["ViewsSettingsPageDisablePaybackServicesPromptAnswerDisable"],
                             (string)Application.Current.Resources["ViewsSettingsPageDisablePaybackServicesPromptAnswerCancel"]);
                         // DisplayAlert returns true for the accept button, here the disable
-                        // answer. So mustRestore being true means the user confirmed, and false
-                        // means they cancelled.
-                        if (mustRestore == true)
+                        // answer.
+                        if (isConfirmed == true)
                         {
                             vm.ChangePaybackServiceStatus(true);
                         }
@@ -212,12 +211,12 @@ namespace DravaVo.Features.Account.Views
                 // leads to the revoke prompt.
                 if (vm.IsMarketingConsentsAccepted == true)
                 {
-                    var mustRestore = await Application.Current.MainPage.DisplayAlert(
+                    var isConfirmed = await Application.Current.MainPage.DisplayAlert(
                         (string)Application.Current.Resources["ViewsSettingsPageRevokeMarketingPermissionPromptTitle"],
                         (string)Application.Current.Resources["ViewsSettingsPageRevokeMarketingPermissionPromptMessage"],
                         (string)Application.Current.Resources["ViewsSettingsPageRevokeMarketingPermissionPromptAnswerRevoke"],
                         (string)Application.Current.Resources["ViewsSettingsPageRevokeMarketingPermissionPromptAnswerCancel"]);
-                    if (mustRestore == true)
+                    if (isConfirmed == true)
                     {
                         vm.ChangeMarketingConsentsStatus(true);
                     }

@@ -16,14 +16,14 @@ namespace DravaVo.Features.Alerts.ViewModels
     /// </summary>
     public class MandatoryUpdatePageViewModel : ViewModelBase
     {
-        private string _versionLabelTest;
+        private string _versionLabelText;
         private string _updateDescriptionLabelText;
         private ISubscription<UpdateAvailableEvent> UpdateAvailableEventSub { get; set; }
 
         public string VersionLabelText 
         {
-            get => _versionLabelTest;
-            set => SetProperty(ref _versionLabelTest, value);
+            get => _versionLabelText;
+            set => SetProperty(ref _versionLabelText, value);
         }
 
         public string UpdateDescriptionLabelText
@@ -39,7 +39,7 @@ namespace DravaVo.Features.Alerts.ViewModels
             UpdateDescriptionLabelText = "";
             // Runs after the placeholders are set, so if reading the version details throws, the
             // page keeps "v. x.x.x" and empty notes.
-            OnUpdateAvailable();
+            ShowVersionInfo();
         }
 
         private void SetupCommands()
@@ -47,9 +47,9 @@ namespace DravaVo.Features.Alerts.ViewModels
             UpdateCommand = new Command(UpdateAction);
         }
 
-        private void OnUpdateAvailable()
+        private void ShowVersionInfo()
         {
-            string TAG = this.ToString() + ".UpdateAction";
+            string TAG = this.ToString() + ".ShowVersionInfo";
             try
             {
                 VersionInfo versionInfo = Gateway.Instance.VersionInfoDetails;

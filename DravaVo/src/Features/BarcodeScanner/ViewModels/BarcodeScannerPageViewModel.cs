@@ -227,10 +227,10 @@ namespace DravaVo.Features.BarcodeScanner.ViewModels
                     // Only the first product is used. If the product list is null or empty,
                     // aaaSProduct is null and this line throws, which the catch turns into a null
                     // return and the "no product found" alert.
-                    var priceRounded = aaaSProduct.Preis.Replace('.', ',');
+                    var priceText = aaaSProduct.Preis.Replace('.', ',');
                     // The price keeps its text form with '.' swapped for ',', e.g. "1.99" becomes
                     // "Preis: € 1,99" on the second line under the title.
-                    return $"{aaaSProduct.Titel}\r\nPreis: € {priceRounded}";
+                    return $"{aaaSProduct.Titel}\r\nPreis: € {priceText}";
                 }
                 if (obj.Result.Item2 is GTINResultJSON)
                 {

@@ -80,7 +80,7 @@ namespace DravaVo.Features.CouponCenter.Views
 
 
                 // dashed border
-                var paintGreen = new SKPaint
+                var dashedBorderPaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = SKColor.FromHsl(13f, 79f, 53f),
@@ -97,7 +97,7 @@ namespace DravaVo.Features.CouponCenter.Views
                 rectPath.LineTo(0, info.Height);   // bottom left
                 rectPath.LineTo(0, 0); // back top left
 
-                canvas.DrawPath(rectPath, paintGreen);
+                canvas.DrawPath(rectPath, dashedBorderPaint);
             }
             catch (Exception ex)
             {

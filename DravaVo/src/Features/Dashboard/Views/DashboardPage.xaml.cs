@@ -64,10 +64,10 @@ namespace DravaVo.Features.Dashboard.Views
 				TortaRex.Analytics.Instance.OnScreenView(GetType().Name, null);
 				MessageBus.Instance.Publish<AppLifecycleEventStartupComplete>(new AppLifecycleEventStartupComplete("dashboard", false));
 
-				var num = new Random();
+				var random = new Random();
 				// Next(3) yields 0, 1 or 2, so 0 takes the default branch and also shows the
 				// grapered background.
-				switch (num.Next(3))
+				switch (random.Next(3))
 				{
 
 					case 1:
