@@ -24,7 +24,7 @@ namespace DravaVo.Features.Geofencing.Jobs
             {
                 running = true;
                 Track.Info(this.ToString(), "Job started");
-                await base.GetTheCurrentLocationAsync();
+                await base.RefreshGeofencesIfMovedAsync();
             }
             finally
             {

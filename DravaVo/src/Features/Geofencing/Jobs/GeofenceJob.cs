@@ -21,7 +21,7 @@ namespace DravaVo.Features.Geofencing.Jobs
 	public abstract class GeofenceJob
 	{
         IGpsManager gpsManager;
-        static Location lastSortLocation; // Position at which the monitored regions were last selected.
+        static Location lastSelectionLocation; // Position at which the monitored regions were last selected.
         protected readonly double UserRadiusInKilometers = 50.0; // Only geofences within this radius around the user are monitored.
 
 		protected GeofenceJob() =>
@@ -32,22 +32,22 @@ namespace DravaVo.Features.Geofencing.Jobs
         /// All monitored geofences are stopped before the new ones are started.
 		/// </summary>
         /// <param name="newGeofences">Enumerable collection</param>
-		protected async void SortTheNearestGeolocations(IEnumerable<GeofenceRegion> newGeofences)
+		protected async void MonitorNearbyGeofences(IEnumerable<GeofenceRegion> newGeofences)
         {
-            var tag = $"{this}.{nameof(SortTheNearestGeolocations)}";
+            var tag = $"{this}.{nameof(MonitorNearbyGeofences)}";
 
             try
             {
-                var geoFences = ShinyHost.Resolve<IGeofenceManager>();
+                var geofenceManager = ShinyHost.Resolve<IGeofenceManager>();
                 // First stop geofence monitoring.
-                await geoFences.StopAllMonitoring();
+                await geofenceManager.StopAllMonitoring();
                 // Monitoring is already stopped at this point, so an early return here or below
                 // leaves no geofences monitored until the next run.
                 if (gpsManager is null)
                     return;
 
                 // Check if the geofence access is granted from the user.
-                if (Task.Run(() => geoFences.RequestAccess()).Result != AccessState.Available)
+                if (Task.Run(() => geofenceManager.RequestAccess()).Result != AccessState.Available)
                     return;
 
                 // Now get the latest location from the device.
@@ -59,7 +59,7 @@ namespace DravaVo.Features.Geofencing.Jobs
                 var latitude = location.Position.Latitude;
                 var longitude = location.Position.Longitude;
                 var currentLocation = new Location(latitude, longitude);
-                lastSortLocation = currentLocation;
+                lastSelectionLocation = currentLocation;
 
                 // Loop through all given geofences.
 				foreach (var entry in newGeofences)
@@ -80,7 +80,7 @@ namespace DravaVo.Features.Geofencing.Jobs
 					};
 
 					// Start checking this geofence now.
-					await geoFences.StartMonitoring(geofence);
+					await geofenceManager.StartMonitoring(geofence);
 				}
 			}
 			catch (Exception ex)
@@ -92,20 +92,20 @@ namespace DravaVo.Features.Geofencing.Jobs
 		}
 
 		/// <summary>
-		/// Get the current location and sorts it to get the nearest geolocations from recently.
+		/// Gets the current location and reselects the nearby geofences when the user has moved 30 km or more.
 		/// </summary>
-		protected async Task GetTheCurrentLocationAsync()
+		protected async Task RefreshGeofencesIfMovedAsync()
         {
-            var tag = $"{this}.GetTheCurrentLocation";
+            var tag = $"{this}.RefreshGeofencesIfMoved";
 
             try
             {
-                var geoFences = ShinyHost.Resolve<IGeofenceManager>();
+                var geofenceManager = ShinyHost.Resolve<IGeofenceManager>();
 				if (gpsManager is null)
 					return;
 
 				// Check if the geofence access is granted from the user.
-				if (Task.Run(() => geoFences.RequestAccess()).Result != AccessState.Available)
+				if (Task.Run(() => geofenceManager.RequestAccess()).Result != AccessState.Available)
 					return;
 
 				// Get the last known location. This is cache value.
@@ -118,10 +118,10 @@ namespace DravaVo.Features.Geofencing.Jobs
 					currentGpsReading == null)
 					return;
 
-                var lt = lastSortLocation ?? new Location(lastKnownGpsReading.Position.Latitude, lastKnownGpsReading.Position.Longitude);
+                var referenceLocation = lastSelectionLocation ?? new Location(lastKnownGpsReading.Position.Latitude, lastKnownGpsReading.Position.Longitude);
                 // Compare the distance from the last entry. If lower than 30 km nothing is changed.
                 var toLastLocationDistance = Location.CalculateDistance(new Location(currentGpsReading.Position.Latitude,
-                    currentGpsReading.Position.Longitude), lt, DistanceUnits.Kilometers);
+                    currentGpsReading.Position.Longitude), referenceLocation, DistanceUnits.Kilometers);
 
                 // Movement under 30 km keeps the existing regions. This threshold is smaller than
                 // the 50 km selection radius, so regions near the old edge are reselected before
@@ -132,7 +132,7 @@ namespace DravaVo.Features.Geofencing.Jobs
 					var geofences = Task.Run(() => Gateway.Instance.Storage.LocalDrive.GetCurrentGeofences()).Result;
                     // Watching is rebuilt from the saved list only, with no network call. The call
                     // is not awaited, so this method can return before monitoring restarts.
-                    SortTheNearestGeolocations(geofences);
+                    MonitorNearbyGeofences(geofences);
                 }
             }
             catch (Exception ex)
@@ -158,7 +158,7 @@ namespace DravaVo.Features.Geofencing.Jobs
                     // newest list.
                     Gateway.Instance.Storage.SaveGeofenceListCollection(geofences.ToList());
                     // Set up the geofences.
-                    SortTheNearestGeolocations(geofences);
+                    MonitorNearbyGeofences(geofences);
                 }
             }
             catch (Exception ex)

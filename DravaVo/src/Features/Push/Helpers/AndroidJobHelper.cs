@@ -49,7 +49,7 @@ namespace DravaVo.Features.Push.Helpers
             }
 
             Track.Info(this + ".DailyJob", "Job started");
-            Task.Run(GetTheCurrentLocationAsync);
+            Task.Run(RefreshGeofencesIfMovedAsync);
             // Local-time ticks, stored as text under the daily key.
             Gateway.Instance.Storage.LocalDrive.SaveGeneralItem(DailyStorageKey, DateTime.Now.Ticks.ToString());
         }
