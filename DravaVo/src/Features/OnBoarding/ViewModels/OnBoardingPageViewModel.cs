@@ -292,11 +292,11 @@ namespace DravaVo.Features.OnBoarding.ViewModels
 					return;
 				}
 
-				var eventObj = eventParameterObject.Sender as SearchBar;
+				var searchBar = eventParameterObject.Sender as SearchBar;
 
-				if (eventObj is null) return;
+				if (searchBar is null) return;
 
-				var searchText = eventObj.Text;
+				var searchText = searchBar.Text;
 				if (string.IsNullOrEmpty(searchText)) return;
 
 				StoresReceivedSub = MessageBus.Instance.Subscribe<StoresReceivedEvent>(OnStoresReceived);

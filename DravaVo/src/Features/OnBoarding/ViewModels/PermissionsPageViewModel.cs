@@ -92,15 +92,15 @@ namespace DravaVo.Features.OnBoarding.ViewModels
 						{
 							var alertTitle = (string) Application.Current.Resources["ViewsPermissionsPageActionSheetLocationAlwaysTitle"];
 
-							var option1 = (string) Application.Current.Resources["ViewsPermissionsPageActionSheetLocationAlwaysOptionAlways"];
-							var option2 = (string) Application.Current.Resources["ViewsPermissionsPageActionSheetLocationAlwaysOptionWhenInUse"];
-							var option3 = (string) Application.Current.Resources["ViewsPermissionsPageActionSheetLocationAlwaysOptionDisable"];
+							var alwaysOption = (string) Application.Current.Resources["ViewsPermissionsPageActionSheetLocationAlwaysOptionAlways"];
+							var whenInUseOption = (string) Application.Current.Resources["ViewsPermissionsPageActionSheetLocationAlwaysOptionWhenInUse"];
+							var disableOption = (string) Application.Current.Resources["ViewsPermissionsPageActionSheetLocationAlwaysOptionDisable"];
 
 							var options = new List<string>();
 
-							options.Add(option1);
-							options.Add(option2);
-							options.Add(option3);
+							options.Add(alwaysOption);
+							options.Add(whenInUseOption);
+							options.Add(disableOption);
 
 							Page page;
 							// During onboarding the sheet is shown over the root navigation page,
@@ -112,7 +112,7 @@ namespace DravaVo.Features.OnBoarding.ViewModels
 
 							// "Always" sets radar consent before the permission is known, so a
 							// later refusal shows a toast but leaves the consent true.
-							if (selectedOption.Equals(option1))
+							if (selectedOption.Equals(alwaysOption))
 							{
 								Gateway.Instance.Storage.SetRadarConsent(true);
 
@@ -133,7 +133,7 @@ namespace DravaVo.Features.OnBoarding.ViewModels
 								// Geofence access is awaited.
 								await geofenceManager.RequestAccess();
 							}
-							else if (selectedOption.Equals(option2))
+							else if (selectedOption.Equals(whenInUseOption))
 							{
 								Gateway.Instance.Storage.SetRadarConsent(false);
 

@@ -40,18 +40,18 @@ namespace DravaVo.Features.OnBoarding.Views
         OnBoardingPageViewModel viewModel;
         double CollectionViewElementHeight;
 
-        public bool IsOnboaring { set; get; }
+        public bool IsOnboarding { set; get; }
         public OnBoardingPage() : this(false)
         {
         }
 
-        public OnBoardingPage(bool isOnbording)
+        public OnBoardingPage(bool isOnboarding)
         {
             var tag = $"{this}.ctor";
             try
             {
                 Console.WriteLine("ctor "+ Environment.CurrentManagedThreadId);
-                IsOnboaring = isOnbording;
+                IsOnboarding = isOnboarding;
                 InitializeComponent();
                 viewModel = BindingContext as OnBoardingPageViewModel;
                 // Without the view model no resume subscription is made and the map is never
