@@ -9,7 +9,7 @@ namespace Real.StoreInfo.Schemas
     public class StoreInformationJSON
     {
         [JsonProperty("store")]
-        public LanveZo Store { get; set; }
+        public StoreDetails Store { get; set; }
 
         /// <summary>
         /// Left as raw objects; entries need casting or re-parsing before use.

@@ -7,7 +7,7 @@ namespace Real.StoreInfo.Schemas
     /// Binds the "store" object of the store details response; JSON key names must match exactly as
     /// listed.
     /// </summary>
-    public class LanveZo
+    public class StoreDetails
     {
         [JsonProperty("alternateTitle")]
         public string AlternateTitle { get; set; }
