@@ -489,8 +489,8 @@ namespace Real.PAYBACK.Integration
 
 			try
 			{
-				PaybackEvents.PaybackTokenStatusReceived += OnSuccessTokenStatusReceived;
-				PaybackEvents.PaybackTokenStatusFail += OnSuccessTokenStatusFail;
+				PaybackEvents.PaybackTokenStatusReceived += OnTokenStatusReceived;
+				PaybackEvents.PaybackTokenStatusFail += OnTokenStatusFail;
 
 				// This flag is set before the background request starts, so an OnLogin arriving in
 				// between does not send a second token check. Only the received and fail handlers
@@ -508,7 +508,7 @@ namespace Real.PAYBACK.Integration
 						{
 							// Reporting a missing token as a failure detaches both handlers and
 							// clears the flag, which keeps the next login from being blocked.
-							OnSuccessTokenStatusFail(this, new ObjectEventArgs(null));
+							OnTokenStatusFail(this, new ObjectEventArgs(null));
 						}
 					}
 					catch (Exception ex)
@@ -792,14 +792,14 @@ namespace Real.PAYBACK.Integration
 			return false;
 		}
 
-		private void OnSuccessTokenStatusReceived(object sender, ObjectEventArgs e)
+		private void OnTokenStatusReceived(object sender, ObjectEventArgs e)
 		{
-			Log.WriteEntry(this.ToString(), "OnSuccessTStatusRepository");
+			Log.WriteEntry(this.ToString(), "OnTokenStatusReceived called.");
 
 			// Both handlers are detached on either outcome, so each VerifyPbTokenStatus call gets
 			// exactly one answer.
-			PaybackEvents.PaybackTokenStatusReceived -= OnSuccessTokenStatusReceived;
-			PaybackEvents.PaybackTokenStatusFail -= OnSuccessTokenStatusFail;
+			PaybackEvents.PaybackTokenStatusReceived -= OnTokenStatusReceived;
+			PaybackEvents.PaybackTokenStatusFail -= OnTokenStatusFail;
 			_requestTokenStatusRunning = false;
 
 			_dataTokenStatus = (PaybackTokenStatus)e.Content;
@@ -808,12 +808,12 @@ namespace Real.PAYBACK.Integration
 			CheckTokenExpireInfo();
 		}
 
-		private void OnSuccessTokenStatusFail(object sender, ObjectEventArgs e)
+		private void OnTokenStatusFail(object sender, ObjectEventArgs e)
 		{
-			Log.WriteEntry(this.ToString(), "OnSuccessTokenStatusFail called.");
+			Log.WriteEntry(this.ToString(), "OnTokenStatusFail called.");
 
-			PaybackEvents.PaybackTokenStatusReceived -= OnSuccessTokenStatusReceived;
-			PaybackEvents.PaybackTokenStatusFail -= OnSuccessTokenStatusFail;
+			PaybackEvents.PaybackTokenStatusReceived -= OnTokenStatusReceived;
+			PaybackEvents.PaybackTokenStatusFail -= OnTokenStatusFail;
 			_dataTokenStatus = null;
 			_requestTokenStatusRunning = false;
 		}
