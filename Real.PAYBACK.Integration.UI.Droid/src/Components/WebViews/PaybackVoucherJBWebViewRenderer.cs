@@ -119,11 +119,11 @@ namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
         /// <summary>
         /// A weak reference, so the bridge held by the web view does not keep the renderer alive.
         /// </summary>
-        readonly WeakReference<PaybackVoucherJBWebViewRenderer> hybridWebViewRenderer;
+        readonly WeakReference<PaybackVoucherJBWebViewRenderer> voucherWebViewRenderer;
 
-        public VoucherJSBridge(PaybackVoucherJBWebViewRenderer hybridRenderer)
+        public VoucherJSBridge(PaybackVoucherJBWebViewRenderer voucherRenderer)
         {
-            hybridWebViewRenderer = new WeakReference<PaybackVoucherJBWebViewRenderer>(hybridRenderer);
+            voucherWebViewRenderer = new WeakReference<PaybackVoucherJBWebViewRenderer>(voucherRenderer);
         }
 
         /// <summary>
@@ -135,9 +135,9 @@ namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
         public void InvokeAction(string first)
         {
             // If the renderer has been collected, the message is dropped.
-            if (hybridWebViewRenderer != null && hybridWebViewRenderer.TryGetTarget(out PaybackVoucherJBWebViewRenderer hybridRenderer))
+            if (voucherWebViewRenderer != null && voucherWebViewRenderer.TryGetTarget(out PaybackVoucherJBWebViewRenderer voucherRenderer))
             {
-                hybridRenderer.Element.InvokeAction(first);
+                voucherRenderer.Element.InvokeAction(first);
             }
         }
     }
