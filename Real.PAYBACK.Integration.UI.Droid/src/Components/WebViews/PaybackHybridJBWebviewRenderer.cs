@@ -27,13 +27,13 @@ namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
 
         [JavascriptInterface]
         [Export("onRegistrationFinished")]
-        public void InvokeAction(string first)
+        public void InvokeAction(string json)
         {
             PaybackHybridJBWebviewRenderer hybridRenderer;
             // Once the renderer has been collected, the message is dropped.
             if (hybridWebViewRenderer != null && hybridWebViewRenderer.TryGetTarget(out hybridRenderer))
             {
-                hybridRenderer.Element.InvokeAction(first);
+                hybridRenderer.Element.InvokeAction(json);
             }
         }
     }

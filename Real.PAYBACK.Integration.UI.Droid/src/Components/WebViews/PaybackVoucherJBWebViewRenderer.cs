@@ -132,12 +132,12 @@ namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
         /// </summary>
         [JavascriptInterface]
         [Export("OnVoucherActivated")]
-        public void InvokeAction(string first)
+        public void InvokeAction(string json)
         {
             // If the renderer has been collected, the message is dropped.
             if (voucherWebViewRenderer != null && voucherWebViewRenderer.TryGetTarget(out PaybackVoucherJBWebViewRenderer voucherRenderer))
             {
-                voucherRenderer.Element.InvokeAction(first);
+                voucherRenderer.Element.InvokeAction(json);
             }
         }
     }
