@@ -284,18 +284,18 @@ private void UnsubscribeEvents()
                 {
                     // The cast assumes the content is PaybackConsents; any other type throws and
                     // is only reported to Sentry.
-                    PaybackConsents cr = (PaybackConsents)e.Content;
+                    PaybackConsents consents = (PaybackConsents)e.Content;
 
 
                     string html = "";
                     // The renewable text is used only when the renewable flag is set and a
                     // renewable consent exists; otherwise the plain legal text is shown.
-                    if (cr.renewable && cr.renewableConsent != null)
+                    if (consents.renewable && consents.renewableConsent != null)
                     {
-                        html = cr.renewableConsent.legalText;
+                        html = consents.renewableConsent.legalText;
                     } else
                     {
-                        html = cr.legalText;
+                        html = consents.legalText;
                     }
 
                     // CssStyle is read when the reply arrives, so a style set after the request
