@@ -527,7 +527,7 @@ namespace Real.MELBENO
                 // fires when something went wrong
                 Action<ErrorSchema, string> failCallback = (ErrorSchema error, string id) =>                    UpdateCompleted?.Invoke(this, new UpdateCompleteEventArgs(id, error.Code, error.Message, error));
 
-                _userClient.UpdeteUser(url, auth, User, successCallback, failCallback, requestId);
+                _userClient.UpdateUser(url, auth, User, successCallback, failCallback, requestId);
             }
             catch (Exception ex)
             {
@@ -586,7 +586,7 @@ namespace Real.MELBENO
                 Action<ErrorSchema, string> failCallback = (ErrorSchema error, string id) => UpdateCompleted?.Invoke(this,
                     new UpdateCompleteEventArgs(id, error.Code, error.Message, error));
 
-                _userClient.UpdeteUserProperty(url, auth, body, successCallback, failCallback, requestId);
+                _userClient.UpdateUserProperty(url, auth, body, successCallback, failCallback, requestId);
             }
             catch (Exception ex)
             {

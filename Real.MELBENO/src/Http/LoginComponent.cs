@@ -170,7 +170,7 @@ namespace Real.MELBENO.Http
                     // which the ArgumentException handler turns into 502.
                     ErrorSchema error = JsonConvert.DeserializeObject<ErrorSchema>((response.Error as ApiException)?.Content);
 
-                    RapLoginResponseBody apiErrorReponse = null;
+                    RapLoginResponseBody apiErrorResponse = null;
 
                     if (error != null)
                     {
@@ -178,10 +178,10 @@ namespace Real.MELBENO.Http
                         // public method sees a non-null Item2 and calls success, not failure.
                         // Callers must check Code on the provider result to tell a rejected login
                         // from a real one.
-                        apiErrorReponse = new RapLoginResponseBody { Code = error.Code, Message = error.Message, Description = error.Description };
+                        apiErrorResponse = new RapLoginResponseBody { Code = error.Code, Message = error.Message, Description = error.Description };
                     }
 
-                    return (GetStatus(response.StatusCode, response.Error.Message, response.Error.StackTrace), apiErrorReponse);
+                    return (GetStatus(response.StatusCode, response.Error.Message, response.Error.StackTrace), apiErrorResponse);
                 }
                 else
                 {
@@ -336,17 +336,17 @@ namespace Real.MELBENO.Http
                     // to 502. Unparseable JSON maps to 500.
                     ErrorSchema error = JsonConvert.DeserializeObject<ErrorSchema>((response.Error as ApiException)?.Content);
 
-                    RapRegisterResponseBody apiErrorReponse = null;
+                    RapRegisterResponseBody apiErrorResponse = null;
 
                     if (error != null)
                     {
                         // A parsed error body is copied into the response type, so
                         // RequestProviderRegister calls success with it, and callers have to read
                         // Code to spot a rejection.
-                        apiErrorReponse = new RapRegisterResponseBody { Code = error.Code, Message = error.Message, Description = error.Description };
+                        apiErrorResponse = new RapRegisterResponseBody { Code = error.Code, Message = error.Message, Description = error.Description };
                     }
 
-                    return (GetStatus(response.StatusCode, response.Error.Message, response.Error.StackTrace), apiErrorReponse);
+                    return (GetStatus(response.StatusCode, response.Error.Message, response.Error.StackTrace), apiErrorResponse);
                 }
                 else
                 {

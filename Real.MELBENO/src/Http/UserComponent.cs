@@ -100,12 +100,12 @@ namespace Real.MELBENO.Http
                 // become the status details, and the body stays null.
                 if (response.Result.Error != null)
                 {
-                    var resoponseResult = response.Result;
+                    var responseResult = response.Result;
 
                     return (GetStatus(
-                            resoponseResult.StatusCode,
-                            resoponseResult.Error.Message,
-                            resoponseResult.Error.StackTrace),
+                            responseResult.StatusCode,
+                            responseResult.Error.Message,
+                            responseResult.Error.StackTrace),
                         null);
                 }
 
@@ -185,12 +185,12 @@ namespace Real.MELBENO.Http
 
                 if (response.Result.Error != null)
                 {
-                    var resoponseResult = response.Result;
+                    var responseResult = response.Result;
 
                     return (GetStatus(
-                            resoponseResult.StatusCode,
-                            resoponseResult.Error.Message,
-                            resoponseResult.Error.StackTrace),
+                            responseResult.StatusCode,
+                            responseResult.Error.Message,
+                            responseResult.Error.StackTrace),
                         null);
                 }
 
@@ -268,12 +268,12 @@ namespace Real.MELBENO.Http
 
                 if (response.Result.Error != null)
                 {
-                    var resoponseResult = response.Result;
+                    var responseResult = response.Result;
 
                     return (GetStatus(
-                            resoponseResult.StatusCode,
-                            resoponseResult.Error.Message,
-                            resoponseResult.Error.StackTrace),
+                            responseResult.StatusCode,
+                            responseResult.Error.Message,
+                            responseResult.Error.StackTrace),
                         null);
                 }
 
@@ -302,7 +302,7 @@ namespace Real.MELBENO.Http
         /// Replaces the whole profile with data through PUT. The success callback receives the user
         /// returned by the service, not the data that was sent.
         /// </summary>
-        public async void UpdeteUser(
+        public async void UpdateUser(
             string baseUrl,
             string authorization,
             Schemas.Generated.User data,
@@ -352,12 +352,12 @@ namespace Real.MELBENO.Http
 
                 if (response.Result.Error != null)
                 {
-                    var resoponseResult = response.Result;
+                    var responseResult = response.Result;
 
                     return (GetStatus(
-                            resoponseResult.StatusCode,
-                            resoponseResult.Error.Message,
-                            resoponseResult.Error.StackTrace),
+                            responseResult.StatusCode,
+                            responseResult.Error.Message,
+                            responseResult.Error.StackTrace),
                         null);
                 }
 
@@ -385,7 +385,7 @@ namespace Real.MELBENO.Http
         /// Applies a list of patch operations to the profile. An empty array is still sent, and the
         /// service decides how to handle it.
         /// </summary>
-        public async void UpdeteUserProperty(
+        public async void UpdateUserProperty(
             string baseUrl,
             string authorization,
             PatchSchema[] data,
@@ -436,12 +436,12 @@ namespace Real.MELBENO.Http
 
                 if (response.Result.Error != null)
                 {
-                    var resoponseResult = response.Result;
+                    var responseResult = response.Result;
 
                     return (GetStatus(
-                            resoponseResult.StatusCode,
-                            resoponseResult.Error.Message,
-                            resoponseResult.Error.StackTrace),
+                            responseResult.StatusCode,
+                            responseResult.Error.Message,
+                            responseResult.Error.StackTrace),
                         null);
                 }
 
@@ -526,12 +526,12 @@ namespace Real.MELBENO.Http
 
                 if (response.Result.Error != null)
                 {
-                    var resoponseResult = response.Result;
+                    var responseResult = response.Result;
 
                     return (GetStatus(
-                            resoponseResult.StatusCode,
-                            resoponseResult.Error.Message,
-                            resoponseResult.Error.StackTrace),
+                            responseResult.StatusCode,
+                            responseResult.Error.Message,
+                            responseResult.Error.StackTrace),
                         null);
                 }
 
@@ -612,12 +612,12 @@ namespace Real.MELBENO.Http
 
                 if (response.Result.Error != null)
                 {
-                    var resoponseResult = response.Result;
+                    var responseResult = response.Result;
 
                     return (GetStatus(
-                            resoponseResult.StatusCode,
-                            resoponseResult.Error.Message,
-                            resoponseResult.Error.StackTrace),
+                            responseResult.StatusCode,
+                            responseResult.Error.Message,
+                            responseResult.Error.StackTrace),
                         null);
                 }
 
@@ -698,12 +698,12 @@ namespace Real.MELBENO.Http
 
                 if (response.Result.Error != null)
                 {
-                    var resoponseResult = response.Result;
+                    var responseResult = response.Result;
 
                     return (GetStatus(
-                            resoponseResult.StatusCode,
-                            resoponseResult.Error.Message,
-                            resoponseResult.Error.StackTrace),
+                            responseResult.StatusCode,
+                            responseResult.Error.Message,
+                            responseResult.Error.StackTrace),
                         null);
                 }
 
@@ -782,12 +782,12 @@ namespace Real.MELBENO.Http
 
                 if (response.Result.Error != null)
                 {
-                    var resoponseResult = response.Result;
+                    var responseResult = response.Result;
 
                     return (GetStatus(
-                            resoponseResult.StatusCode,
-                            resoponseResult.Error.Message,
-                            resoponseResult.Error.StackTrace),
+                            responseResult.StatusCode,
+                            responseResult.Error.Message,
+                            responseResult.Error.StackTrace),
                         null);
                 }
 
@@ -870,12 +870,12 @@ namespace Real.MELBENO.Http
 
                 if (response.Result.Error != null)
                 {
-                    var resoponseResult = response.Result;
+                    var responseResult = response.Result;
 
                     return (GetStatus(
-                            resoponseResult.StatusCode,
-                            resoponseResult.Error.Message,
-                            resoponseResult.Error.StackTrace),
+                            responseResult.StatusCode,
+                            responseResult.Error.Message,
+                            responseResult.Error.StackTrace),
                         null);
                 }
 
