@@ -426,11 +426,11 @@ namespace Real.PAYBACK.Integration
 				new EventHandler<LoginCompleteEventArgs>(OnRossoLoginComplete);
 		}
 
-		public void ActivatePayback(string paybackNummber)
+		public void ActivatePayback(string paybackNumber)
 		{
 			Log.WriteEntry(this.ToString(), "ActivatePayback called.");
 
-			if (!ValidatePAYBACKNumber(paybackNummber))
+			if (!ValidatePAYBACKNumber(paybackNumber))
 			{
 				return;
 			}
@@ -445,7 +445,7 @@ namespace Real.PAYBACK.Integration
 			// The handler is attached for one update only and removes itself. The permission flag
 			// is set only after the number has been stored, so the two updates run in that order.
 			_userManager.UpdateCompleted += OnActivatePaybackSuccess;
-			_userManager.UpdateUserProperty("/paybackNumber", paybackNummber, null);
+			_userManager.UpdateUserProperty("/paybackNumber", paybackNumber, null);
 		}
 
 		public void DeactivatePayback()
@@ -776,14 +776,14 @@ namespace Real.PAYBACK.Integration
 			return ValidatePAYBACKNumber(paybackNumber);
 		}
 
-		private bool ValidatePAYBACKNumber(string paybackNummber)
+		private bool ValidatePAYBACKNumber(string paybackNumber)
 		{
-			Log.WriteEntry(this.ToString(), "ValidatePAYBACKNumber(" + paybackNummber + ") called.");
+			Log.WriteEntry(this.ToString(), "ValidatePAYBACKNumber(" + paybackNumber + ") called.");
 
 			//not empty, not null and exactly 10 characters
-			if (!string.IsNullOrEmpty(paybackNummber))
+			if (!string.IsNullOrEmpty(paybackNumber))
 			{
-				if (paybackNummber.Length == 10)
+				if (paybackNumber.Length == 10)
 				{
 					return true;
 				}

@@ -102,7 +102,7 @@ namespace Tests.PaybackUI
         public void ExpiredTokenIsRenewedThroughTheOAuthPage()
         {
             SignIn(true);
-            Assert.False(new PaybackVoucherViewModel().IsPaybackActiv);
+            Assert.False(new PaybackVoucherViewModel().IsPaybackActive);
             var web = (WebView)new ServicePAYBACKOAuth().Content;
             var page = ((UrlWebViewSource)web.Source).Url;
             Navigate(web, page);

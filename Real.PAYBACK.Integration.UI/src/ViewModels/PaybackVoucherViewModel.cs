@@ -112,7 +112,7 @@ namespace Real.PAYBACK.Integration.UI.ViewModels
         /// <summary>
         /// Returns true if paybackManager is <b>active</b>
         /// </summary>
-        public bool IsPaybackActiv
+        public bool IsPaybackActive
         {
             get
             {

@@ -36,7 +36,7 @@ namespace Real.PAYBACK.Integration.UI.Views
                 _consentName = value;
                 // Each non-empty assignment starts a new consent request, even when the name is
                 // unchanged; an empty or null name skips the request.
-                UpdateCensent();
+                UpdateConsent();
             }
         }
 
@@ -199,7 +199,7 @@ private void UnsubscribeEvents()
                 // A consent page is shown as an HtmlWebViewSource, so the request is repeated only
                 // after the user has navigated to another kind of source.
                 if(!(PaybackConsentWebView.Source is HtmlWebViewSource)) {
-                    UpdateCensent();
+                    UpdateConsent();
                 }
             }
             catch (Exception e)
@@ -212,7 +212,7 @@ private void UnsubscribeEvents()
         /// <summary>
         /// Makes a request to the consent API
         /// </summary>
-        private void UpdateCensent()
+        private void UpdateConsent()
         {
             try
             {
@@ -250,10 +250,10 @@ private void UnsubscribeEvents()
         /// <param name="newValue"></param>
         private static void ConsentNamePropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var payackConsentViewInstance = (PaybackConsentView)bindable;
+            var paybackConsentViewInstance = (PaybackConsentView)bindable;
             // newValue is assumed to be non-null, so binding null throws here and not in the
             // setter.
-            payackConsentViewInstance.ConsentName = newValue.ToString();
+            paybackConsentViewInstance.ConsentName = newValue.ToString();
         }
 
         /// <summary>
