@@ -96,8 +96,7 @@ namespace Real.PAYBACK.Integration
 				// Both the token and the endpoint text are appended with no separator, so the
 				// endpoint constant must end in whatever the token needs to follow, such as "=".
 				// With no token the address ends on that constant.
-				string endpoint = _baseUrl + "/" + Services.EndpointEVoucher + token;
-				return endpoint;
+				return _baseUrl + "/" + Services.EndpointEVoucher + token;
 			}
 		}
 
@@ -117,8 +116,7 @@ namespace Real.PAYBACK.Integration
 					token = UserManager.Instance.Token.AccessToken;
 				}
 
-				string endpoint = _baseUrl + "/" + Services.EndpointECoupons + token;
-				return endpoint;
+				return _baseUrl + "/" + Services.EndpointECoupons + token;
 			}
 		}
 
@@ -135,8 +133,7 @@ namespace Real.PAYBACK.Integration
 					bearer = UserManager.Instance.Token.AccessToken;
 				}
 
-				string url = _baseUrl + "/" + endpoint + oAuth + "&bearer=" + bearer;
-				return url;
+				return _baseUrl + "/" + endpoint + oAuth + "&bearer=" + bearer;
 			}
 		}
 
@@ -153,8 +150,7 @@ namespace Real.PAYBACK.Integration
 					token = UserManager.Instance.Token.AccessToken;
 				}
 
-				string url = _baseUrl + "/" + endpoint + token;
-				return url;
+				return _baseUrl + "/" + endpoint + token;
 			}
 		}
 
@@ -771,9 +767,7 @@ namespace Real.PAYBACK.Integration
 			Log.WriteEntry(this.ToString(), "ValidatePAYBACKNumber called.");
 
 			// The caller must ensure User is not null; IsPbUser checks it before calling.
-			string paybackNumber = _userManager.User.PaybackNumber;
-
-			return ValidatePAYBACKNumber(paybackNumber);
+			return ValidatePAYBACKNumber(_userManager.User.PaybackNumber);
 		}
 
 		private bool ValidatePAYBACKNumber(string paybackNumber)
