@@ -66,8 +66,7 @@ namespace Real.PAYBACK.Integration.Components
                 // content is reported as OK, whatever status the server actually sent.
                 if (response.Result.Content != null)
                 {
-                    Refit.ApiResponse<Schemas.PaybackAccountBalance> res = response.Result;
-                    return (HttpStatusCode.OK, res.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 if (response.Result.StatusCode == HttpStatusCode.Unauthorized)
                 {
@@ -124,8 +123,7 @@ namespace Real.PAYBACK.Integration.Components
 
                 if (response.Result.Content != null)
                 {
-                    Refit.ApiResponse<List<Schemas.PaybackAccountStructure>> res = response.Result;
-                    return (HttpStatusCode.OK, res.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 if (response.Result.StatusCode == HttpStatusCode.Unauthorized)
                 {
@@ -288,8 +286,7 @@ namespace Real.PAYBACK.Integration.Components
 
                 if (response.Result.Content != null)
                 {
-                    Refit.ApiResponse<Schemas.PaybackConsents> res = response.Result;
-                    return (HttpStatusCode.OK, res.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 if (response.Result.StatusCode == HttpStatusCode.Unauthorized)
                 {
@@ -411,8 +408,7 @@ namespace Real.PAYBACK.Integration.Components
 
                 if (response.Result.Content != null)
                 {
-                    Refit.ApiResponse<Schemas.PaybackTokenStatus> res = response.Result;
-                    return (HttpStatusCode.OK, res.Content);
+                    return (HttpStatusCode.OK, response.Result.Content);
                 }
                 if (response.Result.StatusCode == HttpStatusCode.Unauthorized)
                 {

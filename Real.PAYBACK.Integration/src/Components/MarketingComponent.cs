@@ -77,8 +77,7 @@ namespace Real.PAYBACK.Integration.Components
                 // reported as BadRequest.
                 if (policyResult.Result.Content != null)
                 {
-                    var policyResponse = policyResult.Result;
-                    return (System.Net.HttpStatusCode.OK, policyResponse.Content);
+                    return (System.Net.HttpStatusCode.OK, policyResult.Result.Content);
                 }
                 else
                 {
