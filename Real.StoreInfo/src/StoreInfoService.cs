@@ -80,7 +80,6 @@ namespace Real.StoreInfo
         /// </summary>
         async Task<(HttpStatusCode status, StoreInformationJSON result)> GET(string bkz)
         {
-            var sender = this?.ToString() + ".ServerCartRequestAsync";
             try
             {
                 var apiResponse = GetRestService<IStoreInformationService>(StoreConfig.Instance.InfoBaseUrl);

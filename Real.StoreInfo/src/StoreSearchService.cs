@@ -134,7 +134,6 @@ namespace Real.StoreInfo
 
         async Task<(HttpStatusCode status, StoreFinderResult result)> GET()
         {
-            var sender = this?.ToString() + ".ServerCartRequestAsync";
             try
             {
                 var apiResponse = GetRestService<IStoreSearchService>(StoreConfig.Instance.SearchBaseUrl);
@@ -182,7 +181,6 @@ namespace Real.StoreInfo
         /// </summary>
         async Task<(HttpStatusCode status, StoreFinderResult result)> GETbyLocation(double latitude, double longitude, int radius)
         {
-            var sender = this?.ToString() + ".ServerCartRequestAsync";
             try
             {
                 var apiResponse = GetRestService<IStoreSearchService>(StoreConfig.Instance.SearchBaseUrl);

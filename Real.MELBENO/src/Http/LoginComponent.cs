@@ -52,7 +52,6 @@ namespace Real.MELBENO.Http
 
         async Task<(ErrorSchema, TokenSchema)> RequestLoginPOST(string baseUrl, RossoLoginRequest body)
         {
-            string where = $"{this}.ServerCartRequestAsync";
             try
             {
                 // A REST client is built per call from baseUrl, so a bad URL surfaces as an
@@ -146,7 +145,6 @@ namespace Real.MELBENO.Http
         /// </summary>
         async Task<(ErrorSchema, RapLoginResponseBody)> RequestProviderLoginPOST(string baseUrl, RapLoginRequestBody body)
         {
-            string where = $"{this}.ServerCartRequestAsync";
             try
             {
                 Interfaces.ILogin apiResponse = GetRestService<Interfaces.ILogin>(baseUrl);
@@ -239,7 +237,6 @@ namespace Real.MELBENO.Http
         /// </summary>
         async Task<(ErrorSchema, RossoRegisterResponseBody)> RegisterPOST(string baseUrl, string authentication, RossoRegisterRequestBody body)
         {
-            string where = $"{this}.ServerCartRequestAsync";
             try
             {
                 Interfaces.ILogin apiResponse = GetRestService<Interfaces.ILogin>(baseUrl);
@@ -313,7 +310,6 @@ namespace Real.MELBENO.Http
 
         async Task<(ErrorSchema, RapRegisterResponseBody)> RequestProviderRegisterPOST(string baseUrl, RapRegisterRequestBody body)
         {
-            string where = $"{this}.ServerCartRequestAsync";
             try
             {
                 Interfaces.ILogin apiResponse = GetRestService<Interfaces.ILogin>(baseUrl);
@@ -405,7 +401,6 @@ namespace Real.MELBENO.Http
         /// </summary>
         async Task<(ErrorSchema, TokenSchema)> RefreshTokenPOST(string baseUrl, string authentication, RossoRefreshTokenRequest body)
         {
-            string where = $"{this}.ServerCartRequestAsync";
             try
             {
                 Interfaces.ILogin apiResponse = GetRestService<Interfaces.ILogin>(baseUrl);

@@ -72,9 +72,6 @@ namespace Real.MELBENO.Http
         )
         {
             IUsers apiResponse;
-            // The same name string is built in every helper regardless of the method. It is not
-            // read anywhere in these methods.
-            var functionName = this + ".ServerCartRequestAsync";
             try
             {
                 // A REST client for IUsers is obtained for each call from baseUrl. A malformed
@@ -168,7 +165,6 @@ namespace Real.MELBENO.Http
         )
         {
             IUsers apiResponse;
-            var functionName = this + ".ServerCartRequestAsync";
             try
             {
                 apiResponse = GetRestService<IUsers>(baseUrl);
@@ -250,7 +246,6 @@ namespace Real.MELBENO.Http
         )
         {
             IUsers apiResponse;
-            var functionName = this + ".ServerCartRequestAsync";
             try
             {
                 apiResponse = GetRestService<IUsers>(baseUrl);
@@ -335,7 +330,6 @@ namespace Real.MELBENO.Http
         )
         {
             IUsers apiResponse;
-            var functionName = this + ".ServerCartRequestAsync";
             try
             {
                 apiResponse = GetRestService<IUsers>(baseUrl);
@@ -419,7 +413,6 @@ namespace Real.MELBENO.Http
         )
         {
             IUsers apiResponse;
-            var functionName = this + ".ServerCartRequestAsync";
             try
             {
                 apiResponse = GetRestService<IUsers>(baseUrl);
@@ -505,7 +498,6 @@ namespace Real.MELBENO.Http
         )
         {
             IUsers apiResponse;
-            var functionName = this + ".ServerCartRequestAsync";
             try
             {
                 apiResponse = GetRestService<IUsers>(baseUrl);
@@ -593,7 +585,6 @@ namespace Real.MELBENO.Http
         )
         {
             IUsers apiResponse;
-            var functionName = this + ".ServerCartRequestAsync";
             try
             {
                 apiResponse = GetRestService<IUsers>(baseUrl);
@@ -681,7 +672,6 @@ namespace Real.MELBENO.Http
         )
         {
             IUsers apiResponse;
-            var functionName = this + ".ServerCartRequestAsync";
             try
             {
                 apiResponse = GetRestService<IUsers>(baseUrl);
@@ -765,7 +755,6 @@ namespace Real.MELBENO.Http
         )
         {
             IUsers apiResponse;
-            var functionName = this + ".ServerCartRequestAsync";
             try
             {
                 apiResponse = GetRestService<IUsers>(baseUrl);
@@ -850,7 +839,6 @@ namespace Real.MELBENO.Http
         )
         {
             IUsers apiResponse;
-            var functionName = this + ".ServerCartRequestAsync";
             try
             {
                 apiResponse = GetRestService<IUsers>(baseUrl);

@@ -45,8 +45,6 @@ namespace Real.PAYBACK.Integration.Components
         /// </summary>
         private async Task<(HttpStatusCode, Schemas.PaybackAccountBalance)> AccountBalanceGET(string accessToken)
         {
-            string exceptionMessage = this + ".AccountBalanceGET";
-
             try
             {
                 IEndpoints apiResponse = base.GetRestService<IEndpoints>(BaseUrl);
@@ -107,8 +105,6 @@ namespace Real.PAYBACK.Integration.Components
         /// </summary>
         private async Task<(HttpStatusCode, List<Schemas.PaybackAccountStructure>)> AccountStructureGET(string accessToken)
         {
-            string exceptionMessage = this + ".AccountStructureGET";
-
             try
             {
                 IEndpoints apiResponse = base.GetRestService<IEndpoints>(BaseUrl);
@@ -161,8 +157,6 @@ namespace Real.PAYBACK.Integration.Components
         /// </summary>
         private async Task<(HttpStatusCode, string)> CacheDELETE(string accessToken)
         {
-            string exceptionMessage = this + ".AccountConsentsGET";
-
             try
             {
                 IEndpoints apiResponse = base.GetRestService<IEndpoints>(BaseUrl);
@@ -218,7 +212,6 @@ namespace Real.PAYBACK.Integration.Components
         /// </summary>
         private async Task<(HttpStatusCode, string)> DisconnectDELETE(string accessToken)
         {
-            string exceptionMessage = this + ".AccountConsentsGET";
             try
             {
                 IEndpoints apiResponse = base.GetRestService<IEndpoints>(BaseUrl);
@@ -269,8 +262,6 @@ namespace Real.PAYBACK.Integration.Components
         /// </summary>
         private async Task<(HttpStatusCode, Schemas.PaybackConsents)> AccountConsentsGET(string accessToken, string consentsIdentifier)
         {
-            string exceptionMessage = this + ".AccountConsentsGET";
-
             try
             {
                 IEndpoints apiResponse = base.GetRestService<IEndpoints>(BaseUrl);
@@ -334,8 +325,6 @@ namespace Real.PAYBACK.Integration.Components
         /// </summary>
         private async Task<(HttpStatusCode, Schemas.PaybackConsents)> AccountConsentsUPDATE(string accessToken, string consentsIdentifier, Dictionary<string, string> body)
         {
-            string exceptionMessage = this + ".AccountConsentsUPDATE";
-
             try
             {
                 IEndpoints apiResponse = base.GetRestService<IEndpoints>(BaseUrl);
@@ -392,8 +381,6 @@ namespace Real.PAYBACK.Integration.Components
         /// </summary>
         private async Task<(HttpStatusCode, Schemas.PaybackTokenStatus)> AccountTokenStatusGET(string accessToken)
         {
-            string exceptionMessage = this + ".AccountTokenStatusGET";
-
             try
             {
                 IEndpoints apiResponse = base.GetRestService<IEndpoints>(BaseUrl);
