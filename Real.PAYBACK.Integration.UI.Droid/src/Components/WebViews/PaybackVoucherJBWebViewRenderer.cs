@@ -44,7 +44,7 @@ namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
             {
                 var webView = new WebView(Android.App.Application.Context);
                 webView.Settings.JavaScriptEnabled = true;
-                if ((int)Build.VERSION.SdkInt >= 19)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 {
                     WebView.SetWebContentsDebuggingEnabled(false);
                 }

@@ -33,7 +33,7 @@ namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
                     Android.Webkit.CookieManager.Instance.SetAcceptThirdPartyCookies(Control, true);
                 }
 
-                if ((int)Build.VERSION.SdkInt >= 19)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 {
                     // This switch applies to every web view in the process and exists from API 19.
                     Android.Webkit.WebView.SetWebContentsDebuggingEnabled(false);
