@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using RenbeTro.BaseApi.Logging;
 using Newtonsoft.Json.Linq;
 using Real.MELBENO.Events;
@@ -187,7 +188,7 @@ namespace Real.MELBENO
                     // The success callback can carry a non-200 status. A 428 means the provider
                     // account is not yet linked and registration is needed; any other code is
                     // reported as a failure using the code and message from the response body.
-                    if (status.Code == 200)
+                    if (status.Code == (int)HttpStatusCode.OK)
                     {
                         Log.WriteEntry(TAG, "RequestProviderLogin() successful");
                         // Expires is passed through unchanged, unlike password login, which
@@ -198,7 +199,7 @@ namespace Real.MELBENO
                         // argument type.
                         LoginComplete?.Invoke(this, new TokenRefreshedEventArgs(Token));
                     }
-                    else if (status.Code == 428)
+                    else if (status.Code == (int)HttpStatusCode.PreconditionRequired)
                     {
                         Log.WriteEntry(TAG, "RequestProviderLogin() successful, but requires registration");
                         // fire register step event

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using Real.MELBENO.Events;
 
 namespace Real.MELBENO.Jobs
@@ -43,10 +44,10 @@ namespace Real.MELBENO.Jobs
             {
                 // 200 means a pending change and 204 means none. Any other status leaves Result
                 // false but still marks the job complete.
-                if (e.StatusCode == 200)
+                if (e.StatusCode == (int)HttpStatusCode.OK)
                 {
                     _result = true;
-                } else if (e.StatusCode == 204)
+                } else if (e.StatusCode == (int)HttpStatusCode.NoContent)
                 {
                     _result = false;
                 }
