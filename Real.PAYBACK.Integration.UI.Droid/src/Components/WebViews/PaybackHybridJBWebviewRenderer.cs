@@ -77,36 +77,8 @@ namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
                 // Registered before LoadUrl because interfaces appear in JavaScript only after the
                 // next page load.
                 Control.AddJavascriptInterface(new JSBridge(this), "jsBridge");
-                Control.SetWebViewClient(new InjectingWebViewClient(this));
+                Control.SetWebViewClient(new ScriptInjectingWebViewClient(JavaScriptFunction));
                 Control.LoadUrl(Element.Uri);
-            }
-        }
-
-        private class InjectingWebViewClient : WebViewClient
-        {
-            readonly WeakReference<PaybackHybridJBWebviewRenderer> renderer;
-
-            public InjectingWebViewClient(PaybackHybridJBWebviewRenderer renderer)
-            {
-                this.renderer = new WeakReference<PaybackHybridJBWebviewRenderer>(renderer);
-            }
-
-            public override void OnPageFinished(WebView view, string url)
-            {
-                base.OnPageFinished(view, url);
-                PaybackHybridJBWebviewRenderer target;
-                if (renderer.TryGetTarget(out target))
-                {
-                    target.InjectJS(JavaScriptFunction);
-                }
-            }
-        }
-
-        private void InjectJS(string script)
-        {
-            if (Control != null)
-            {
-                Control.LoadUrl(string.Format("javascript: {0}", script));
             }
         }
     }

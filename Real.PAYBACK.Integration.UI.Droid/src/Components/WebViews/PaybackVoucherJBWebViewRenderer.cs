@@ -55,7 +55,7 @@ namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
                     Android.Webkit.CookieManager.Instance.SetAcceptThirdPartyCookies(webView, true);
                 }
 
-                webView.SetWebViewClient(new VoucherWebViewClient());
+                webView.SetWebViewClient(new ScriptInjectingWebViewClient(JavaScriptFunction));
                 SetNativeControl(webView);
             }
             // The bridge is removed from the old element before the new one binds, so the name
@@ -71,31 +71,6 @@ namespace Real.PAYBACK.Integration.UI.Droid.Components.WebViews
                 // after the next page load.
                 Control.AddJavascriptInterface(new VoucherJSBridge(this), "VoucherJSBridge");
                 Control.LoadUrl(Element.Uri);
-                InjectJS(JavaScriptFunction);
-            }
-        }
-
-        /// <summary>
-        /// Runs the script in the current page through a javascript: URL. Does nothing without a
-        /// native control.
-        /// </summary>
-        private void InjectJS(string script)
-        {
-            if (Control != null)
-            {
-                Control.LoadUrl(string.Format("javascript: {0}", script));
-            }
-        }
-
-        /// <summary>
-        /// Defines the page function once each page has finished loading.
-        /// </summary>
-        private class VoucherWebViewClient : WebViewClient
-        {
-            public override void OnPageFinished(WebView view, string url)
-            {
-                base.OnPageFinished(view, url);
-                view.LoadUrl(string.Format("javascript: {0}", JavaScriptFunction));
             }
         }
 
