@@ -499,13 +499,12 @@ namespace DravaVo
 
             try
             {
-                // An update for any other store sets HasOffers to true, even if MyStore itself has
-                // no offers.
+                // An update for any other store leaves HasOffers as it is.
                 if (e.Bkz.Equals(MyStore.Bkz) && e.IsNotAdvertising)
                 {
                     HasOffers = false;
                 }
-                else
+                else if (e.Bkz.Equals(MyStore.Bkz))
                 {
                     HasOffers = true;
                 }

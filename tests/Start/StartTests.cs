@@ -10,6 +10,8 @@ using DravaVo.Features.StoreDetail.Views;
 using DravaVo.Features.WeeklyOffers.Views;
 using DravaVo.Styles;
 using StandInDevice;
+using VelvaRia;
+using VelvaRia.Events;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -117,6 +119,10 @@ namespace Tests.Start
                 StartInShell("Invalidenstraße 50", "Berlin");
                 var again = Phone.Start();
                 again.Show();
+                Assert.DoesNotContain((string)again.App.Resources["AppShellFlyoutMenuItemOffers"], again.Do("tap Menu").Split(Environment.NewLine));
+                again.Do("back");
+                // An update of another store, which has offers, leaves the entry hidden.
+                Assert.Equal("1001", Tests.VelvaRia.App.Next<StoreUpdateEvent>(() => Gateway.Instance.StoreUpdate.GetUpdateForStore("1001")).Bkz);
                 Assert.DoesNotContain((string)again.App.Resources["AppShellFlyoutMenuItemOffers"], again.Do("tap Menu").Split(Environment.NewLine));
             }
             finally
