@@ -249,6 +249,28 @@ namespace Tests.VelvaRia
         }
 
         [Fact]
+        public void AccountLookupTakesOnlyItsOwnReply()
+        {
+            var user = App.SignIn(_email);
+            Assert.True(Wait.For(() => Gateway.Instance.AppUser.Data?.AccountNumber == user.AccountNumber));
+            Gateway.Instance.AppUser.Data = null;
+            try
+            {
+                Gateway.Instance.AppUser.GetViaRossoAccountNumber(user.AccountNumber);
+                // A push-id lookup meanwhile finds the app offline.
+                StandIn.NetworkAccess = NetworkAccess.None;
+                AppUserApi.Instance.RequestUser(VelreVel.AppBackend.Model.RequestType.ONE_SIGNAL, Guid.NewGuid().ToString("N")).Wait();
+                StandIn.NetworkAccess = NetworkAccess.Internet;
+                Assert.True(Wait.For(() => Gateway.Instance.AppUser.Data?.AccountNumber == user.AccountNumber));
+            }
+            finally
+            {
+                StandIn.NetworkAccess = NetworkAccess.Internet;
+                Gateway.Instance.Identity.Logout();
+            }
+        }
+
+        [Fact]
         public void LoginUserDataUpdateAndLogout()
         {
             App.SignIn(_email);

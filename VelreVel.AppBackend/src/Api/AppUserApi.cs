@@ -285,7 +285,7 @@ namespace VelreVel.AppBackend.Api
             if (!IsOnline)
             {              
                 ApiEvents.Instance.AppUser.RaiseRequestCompleteEvent(
-                    this, new AppBackend.Events.Models.AppUserEventArgs(DateTime.Now, false, $"APP CURRENTLY OFFLINE")
+                    this, new AppBackend.Events.Models.AppUserEventArgs(DateTime.Now, false, $"APP CURRENTLY OFFLINE") { RequestType = reqType }
                 );
                 return;
             }
@@ -319,26 +319,26 @@ namespace VelreVel.AppBackend.Api
                 if (result.response != null && result.status == HttpStatusCode.OK)
                 {
                     ApiEvents.Instance.AppUser.RaiseRequestCompleteEvent(
-                        this, new AppBackend.Events.Models.AppUserEventArgs(requestedAt, result.response)
+                        this, new AppBackend.Events.Models.AppUserEventArgs(requestedAt, result.response) { RequestType = reqType }
                     );
                     UserData = result.response;                  
                 }
                 else if (result.response == null && result.status == HttpStatusCode.OK)
                 {                 
                     ApiEvents.Instance.AppUser.RaiseRequestCompleteEvent(
-                        this, new AppBackend.Events.Models.AppUserEventArgs(requestedAt, true, $"{result.status} - No Content")
+                        this, new AppBackend.Events.Models.AppUserEventArgs(requestedAt, true, $"{result.status} - No Content") { RequestType = reqType }
                     );
                 }
                 else if (result.status == HttpStatusCode.NotFound)
                 {                
                     ApiEvents.Instance.AppUser.RaiseRequestCompleteEvent(
-                        this, new AppBackend.Events.Models.AppUserEventArgs(requestedAt, true, $"{result.status} - Not Found")
+                        this, new AppBackend.Events.Models.AppUserEventArgs(requestedAt, true, $"{result.status} - Not Found") { RequestType = reqType }
                     );
                 }
                 else
                 {
                     ApiEvents.Instance.AppUser.RaiseRequestCompleteEvent(
-                        this, new AppBackend.Events.Models.AppUserEventArgs(requestedAt, false, $"{result.status} - FAILED")
+                        this, new AppBackend.Events.Models.AppUserEventArgs(requestedAt, false, $"{result.status} - FAILED") { RequestType = reqType }
                     );
                 }
             }

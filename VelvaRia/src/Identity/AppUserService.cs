@@ -170,8 +170,13 @@ namespace VelvaRia.Identity
 
             try
             {
-                // Each handler unsubscribes itself first, so it runs for one response only and a
-                // re-run of the search does not add a second subscription.
+                // A reply to another lookup is left to its own handler. Each handler then
+                // unsubscribes itself first, so it runs for one response of its own lookup only
+                // and a re-run of the search does not add a second subscription.
+                if (e != null && e.RequestType != RequestType.ROSSO)
+                {
+                    return;
+                }
                 ApiEvents.Instance.AppUser.RequestComplete -= OnAppUserViaRossoReceived;
                 if(e==null)
                 {
@@ -260,6 +265,10 @@ namespace VelvaRia.Identity
 
             try
             {
+                if (e != null && e.RequestType != RequestType.ONE_SIGNAL)
+                {
+                    return;
+                }
                 ApiEvents.Instance.AppUser.RequestComplete -= OnAppUserViaOneSignalReceived;
                 if(e==null)
                 {

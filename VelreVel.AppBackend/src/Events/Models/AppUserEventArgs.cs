@@ -10,6 +10,10 @@ namespace VelreVel.AppBackend.Events.Models
         public AppUser User { get; set; }
         public bool IsSuccess { get; set; }
         public string Message { get; set; }
+        /// <summary>
+        /// The lookup a RequestUser reply answers; null for other requests.
+        /// </summary>
+        public RequestType? RequestType { get; set; }
 
         /// <summary>
         /// Leaves RequestedAt at DateTime.MinValue, IsSuccess false, and User and Message null.
