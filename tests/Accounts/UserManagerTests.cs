@@ -180,5 +180,19 @@ namespace Tests.Accounts
                 StandIn.NetworkAccess = NetworkAccess.Internet;
             }
         }
+
+        [Fact]
+        public void AddressRecordsKeepThePhoneNumberAsWritten()
+        {
+            var json = "{\"id\": 1, \"addressAddition\": \"\", \"address_validated\": true, \"birthday\": \"1980-05-01T00:00:00\", \"company\": \"\", " +
+                "\"country\": \"DE\", \"familyName\": \"Muster\", \"fax\": \"\", \"gender\": \"m\", \"givenName\": \"Max\", \"mobile\": \"\", " +
+                "\"phone\": \"+49 0211 12345\", \"postalCode\": \"40549\", \"streetName\": \"Heerdter Landstraße\", \"streetNumber\": \"120\", " +
+                "\"title\": \"\", \"town\": \"Düsseldorf\"}";
+            foreach (var record in new object[] { Anonymous4.FromJson(json), Anonymous5.FromJson(json) })
+            {
+                Assert.Contains("\"phone\":\"+49 0211 12345\"", Newtonsoft.Json.JsonConvert.SerializeObject(record));
+                System.ComponentModel.DataAnnotations.Validator.ValidateObject(record, new System.ComponentModel.DataAnnotations.ValidationContext(record), true);
+            }
+        }
     }
 }

@@ -16,7 +16,7 @@ namespace Real.MELBENO.Schemas.Generated
         private Gender2 _gender;
         private string _givenName;
         private string _mobile;
-        private double _phone;
+        private string _phone;
         private string _postalCode;
         private string _streetName;
         private string _streetNumber;
@@ -220,7 +220,7 @@ namespace Real.MELBENO.Schemas.Generated
         
         [Newtonsoft.Json.JsonPropertyAttribute("phone", Required = Newtonsoft.Json.Required.Always, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
         [System.ComponentModel.DataAnnotations.StringLength(100)]
-        public double Phone
+        public string Phone
         {
             get
             {
