@@ -89,8 +89,11 @@ namespace Tests.Coupons
         public void GuestHasNoCouponsAndIsSentToLogin()
         {
             Gateway.Instance.AppUser.Data = null;
+            Gateway.Instance.CouponCenter.Status.CouponsAvailable = 0;
             var page = Screen.Show(new CouponCenterPage(), modal: false);
             Assert.Equal(new[] { "Zurzeit sind keine Coupons für Sie verfügbar.", "Coupons aktivieren" }, Screen.Texts(page));
+            // With no coupons to load, the loading indicator goes again.
+            Assert.True(Wait.For(() => !Application.Current.MainPage.IsBusy));
             Screen.OnMain(() => ((IButtonController)Screen.All(page).OfType<Button>().Single()).SendClicked());
             Assert.True(Wait.For(() => Shell.Current.Navigation.NavigationStack.Last() is LoginPage));
         }

@@ -106,7 +106,7 @@ namespace DravaVo.Features.CouponCenter.ViewModels
             try
             {
                 // The loading dialog is hidden later by OnCouponRequestComplete or
-                // ActivateCouponCenter, not here, except on the persistent-coupon path.
+                // ActivateCouponCenter, not here, except where no coupons are requested.
                 Device.BeginInvokeOnMainThread(() => LoadingDialog.ShowDialog());
 
                 IsCouponListEmpty = true;
@@ -127,10 +127,9 @@ namespace DravaVo.Features.CouponCenter.ViewModels
                 {
                     GetCoupons();
                 }
-
-                // Persistent coupons replace the subscription made by GetCoupons above, so only
-                // the latest subscription is kept for unsubscribing.
-                if (Gateway.Instance.CouponCenter.HasPersistentCoupons)
+                // Without a GetCoupons request above, whose reply carries them too, the
+                // persistent coupons alone are published.
+                else if (Gateway.Instance.CouponCenter.HasPersistentCoupons)
                 {
                     CouponsReceivedSub = MessageBus.Instance.Subscribe<CouponsReceivedEvent>(OnCouponRequestComplete);
                     Gateway.Instance.CouponCenter.GetPersistentCoupons();
@@ -138,6 +137,10 @@ namespace DravaVo.Features.CouponCenter.ViewModels
                     // arrive.
                     Device.BeginInvokeOnMainThread(() => LoadingDialog.HideDialog());
                     return;
+                }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() => LoadingDialog.HideDialog());
                 }
             }
             catch (Exception ex)
