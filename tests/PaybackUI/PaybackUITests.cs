@@ -158,9 +158,13 @@ namespace Tests.PaybackUI
         public void ConsentViewShowsTheRenewedMarketingTextAndAGrantIsKept()
         {
             SignIn(true, true);
+            // A service consent view on the same screen asks for its own consent meanwhile.
+            var service = (WebView)new PaybackConsentView { ConsentName = "INTEGRATION_OIMIKI" }.Content;
             var html = ConsentPage("INTEGRATION_MARKETING", "p { font-size: 1.6rem; }");
             Assert.Contains("<style>p { font-size: 1.6rem; }</style>", html);
             Assert.Contains("now also by push message", html);
+            Assert.True(Wait.For(() => service.Source is HtmlWebViewSource));
+            Assert.Contains("my PAYBACK points balance", ((HtmlWebViewSource)service.Source).Html);
 
             PaybackConsents changed = null;
             EventHandler<ObjectEventArgs> onConsent = (s, e) => changed = (PaybackConsents)e.Content;

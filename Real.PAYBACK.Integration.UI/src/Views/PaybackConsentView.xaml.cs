@@ -224,9 +224,8 @@ private void UnsubscribeEvents()
                 // other name is ignored, and the comparison is case-sensitive.
                 if (Enum.GetName(typeof(ConsentsType), ConsentsType.INTEGRATION_OIMIKI).Equals(ConsentName))
                 {
-                    // Subscribes once per request and unsubscribes in the handler, so every reply
-                    // removes one subscription; this view also handles replies to requests made
-                    // elsewhere.
+                    // Subscribes once per request and unsubscribes in the handler on the reply for
+                    // this view's consent, wherever it was requested.
                     PaybackEvents.PaybackAccountConsentsStateReceived += OnPaybackConsentsReceived;
                     PaybackManager.Instance.GetConsents(ConsentsType.INTEGRATION_OIMIKI);
                 }
@@ -277,8 +276,13 @@ private void UnsubscribeEvents()
         {
             try
             {
-                // The handler is removed first, so a failure while building the page does not
-                // leave the subscription attached.
+                // A reply for another consent is left to the view that asked for it. The handler
+                // is then removed first, so a failure while building the page does not leave the
+                // subscription attached.
+                if (e.Content is PaybackConsents reply && reply.shortName != ConsentName)
+                {
+                    return;
+                }
                 PaybackEvents.PaybackAccountConsentsStateReceived -= OnPaybackConsentsReceived;
                 if (e.Content != null)
                 {
