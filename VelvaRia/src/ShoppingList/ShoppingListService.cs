@@ -89,8 +89,8 @@ namespace VelvaRia.ShoppingList
             {
                 if (ShoppingListCollection.Count <= 2)
                 {
-                    // The returned value is not used, so this call has no effect on the
-                    // collection.
+                    // The storage sets the stored lists, where there are any, on
+                    // Gateway.Instance.ShoppingList itself.
                     Gateway.Instance.Storage.GetShoppingListCollection();
                 }
                 // Publishes the Gateway collection, which may be a different instance from

@@ -25,8 +25,8 @@ namespace Real.MELBENO.Profile.Profiles
                 case ProfilePlatform.Android:
                     _baseProviderAuthUrl = string.Format(Services.BaseProviderAuthTestingUrl, "android");
                     _basePlatformUrl = string.Format(Services.BasePlattformUrlTesting, "android");
-                    // "{{TOKEN}}" formats to the literal {TOKEN}, which is left in the link for
-                    // later substitution, prefixed by the Testing fallback URL.
+                    // "{{TOKEN}}" is an argument, so it reaches the link as it is, for later
+                    // substitution, prefixed by the Testing fallback URL.
                     _tokenLinkTemplateUrl = _fallbackRossoUrl + string.Format(Services.TokenLinkTemplateUrl, "<ANDROID_APP_ID_TESTING>", "{{TOKEN}}");
                     break;
                 case ProfilePlatform.iOS:
